@@ -1,0 +1,6 @@
+namespace GaldeTo
+{
+    public class PomoUtils
+    {
+    }
+}

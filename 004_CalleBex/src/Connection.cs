@@ -1,0 +1,9 @@
+using SQLite;
+
+namespace CalleBex
+{
+    public static class Connection
+    {
+        public static SQLiteAsyncConnection DbConnection;
+    }
+}

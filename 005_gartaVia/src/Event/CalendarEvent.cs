@@ -1,0 +1,10 @@
+namespace gartaVia.Event
+{
+    public class ShowBetaMessageEvent
+    {
+        public bool IsShow { get; set; }
+    }
+    public class CalendarWebBrowserSyncEvent
+    {
+    }
+}

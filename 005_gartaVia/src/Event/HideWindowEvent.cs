@@ -1,0 +1,7 @@
+namespace gartaVia.Event
+{
+    public class HideWindowEvent
+    {
+        public HideWindowEvent() { }
+    }
+}

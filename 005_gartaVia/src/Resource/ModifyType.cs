@@ -1,0 +1,11 @@
+namespace gartaVia.Resource
+{
+    public enum ModifyType
+    {
+        Add,
+        Delete,
+        Modify,
+        Expand,
+        Collapse
+    }
+}

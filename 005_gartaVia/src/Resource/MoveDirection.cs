@@ -1,0 +1,8 @@
+namespace gartaVia.Resource
+{
+    public enum MoveDirection
+    {
+        Up,
+        Down
+    }
+}

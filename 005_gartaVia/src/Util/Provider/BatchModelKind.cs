@@ -1,0 +1,7 @@
+namespace gartaVia.Util.Provider
+{
+    public enum BatchModelKind
+    { 
+        Task, Note, TaskAndNote
+    }
+}

@@ -1,0 +1,202 @@
+using System.Threading.Tasks;
+using gartaVia.Dal;
+using gartaVia.Models;
+using gartaVia.Util;
+using gartaVia.ViewModels;
+
+namespace gartaVia.Views.Calendar
+{
+    public class CalendarHelper
+    {
+        private static bool _cellDragging;
+
+        private static MainWindow GetMainWindow()
+        {
+            return App.Window;
+        }
+
+        public static ICalendarView GetCalendar()
+        {
+            if (!IsInCalendar())
+            {
+                return null;
+            }
+            return GetMainWindow()?.GetCalendarView();
+        }
+
+        public static ICalendarView GetGridWidget()
+        {
+            return App.GetGridWidgetCalendar();
+        }
+
+        private static ArrangeTaskPanel GetArrangeTaskPanel()
+        {
+            if (!IsInCalendar())
+            {
+                return null;
+            }
+            return GetMainWindow()?.GetArrangeTaskPanel();
+        }
+
+        private static bool IsInCalendar()
+        {
+            return GetMainWindow() == null || GetMainWindow().CalendarSelected;
+        }
+
+        public static async void NotifySync()
+        {
+            if (IsInCalendar())
+            {
+                await Task.Delay(200);
+                GetMainWindow()?.LoadProjectDataAndSync(); //修改类型后重绘
+            }
+        }
+
+        public static async void Reload()
+        {
+            if (IsInCalendar())
+            {
+                GetMainWindow()?.GetCalendarView().Reload();
+            }
+        }
+
+        #region notify changed
+
+        public static void NotifyTaskChanged(TaskDetailViewModel task)
+        {
+            GetCalendar()?.ModelChanged(CalendarDisplayModel.Build(task));
+            GetGridWidget()?.ModelChanged(CalendarDisplayModel.Build(task));
+        }
+
+        public static async void NotifyItemChanged(CheckItemViewModel item)
+        {
+            var c = await LoadProjectColor(item.TaskServerId);
+            item.Color = c;
+
+            GetCalendar()?.ModelChanged(CalendarDisplayModel.Build(item));
+            GetGridWidget()?.ModelChanged(CalendarDisplayModel.Build(item));
+        }
+
+        private static async Task<string> LoadProjectColor(string taskId)
+        {
+            var task = await TaskDao.GetThinTaskById(taskId);
+            if (task != null)
+            {
+                var project = await ProjectDao.GetProjectById(task.projectId);
+                if (project != null)
+                {
+                    return project.color;
+                }
+            }
+            return null;
+        }
+
+        public static void NotifyRepeatTaskCompleted(TaskCompleteExtra extra)
+        {
+            GetCalendar()?.RepeatTaskCompleted(extra);
+            GetGridWidget()?.RepeatTaskCompleted(extra);
+            NotifySync();
+        }
+
+        #region 添加
+
+        public static void NotifyTaskDeleted(string taskId)
+        {
+            GetCalendar()?.ModelDelete(new CalendarDisplayModel()
+            {
+                id = taskId,
+                type = 0,
+                taskId = taskId
+            });
+            GetGridWidget()?.ModelDelete(new CalendarDisplayModel()
+            {
+                id = taskId,
+                type = 0,
+                taskId = taskId
+            });
+            NotifySync();
+        }
+
+        public static void NotifyTaskAdd(CalendarDisplayModel task, bool notify = true)
+        {
+            GetCalendar()?.ModelAdded(task);
+            GetGridWidget()?.ModelAdded(task);
+            if (notify)
+            {
+                NotifySync();
+            }
+        }
+
+        public static void NotifyTaskAdd(TaskModel task)
+        {
+            GetCalendar()?.ModelAdded(CalendarDisplayModel.Build(task));
+            GetGridWidget()?.ModelAdded(CalendarDisplayModel.Build(task));
+            NotifySync();
+        }
+
+        #endregion
+
+        public static void NotifyTitleChanged(string taskId, string itemId, string title)
+        {
+            GetCalendar()?.TitleChanged(taskId, itemId, title);
+            GetGridWidget()?.TitleChanged(taskId, itemId, title);
+        }
+
+        public static void NotifyItemStatusChanged(string taskId, string itemId, bool completed)
+        {
+            GetCalendar()?.ItemStatsChanged(taskId, itemId, completed);
+            GetGridWidget()?.ItemStatsChanged(taskId, itemId, completed);
+            NotifySync();
+        }
+
+        public static void NotifyTaskToText(string taskId)
+        {
+            GetCalendar()?.TaskToText(taskId);
+            GetGridWidget()?.TaskToText(taskId);
+            NotifySync();
+        }
+
+        public static void NotifyItemDeleted(string taskId, string itemId)
+        {
+            var model = new CalendarDisplayModel()
+            {
+                type = 1,
+                id = itemId,
+                taskId = taskId
+            };
+
+            GetCalendar()?.ModelDelete(model);
+            GetGridWidget()?.ModelDelete(model);
+            NotifySync();
+        }
+
+        public static void NotifyArrangeTaskTitleChanged(string taskTaskId, string text)
+        {
+            GetArrangeTaskPanel()?.TaskTitleChanged(taskTaskId, text);
+        }
+
+        public static void NotifyReloadArrangeTasks()
+        {
+            GetArrangeTaskPanel()?.DelayReload();
+        }
+        #endregion
+
+        #region 拖动
+        public static void SetCellDragging()
+        {
+            _cellDragging = true;
+        }
+
+        public static void CancelCellDragging()
+        {
+            _cellDragging = false;
+        }
+
+        public static bool IsCellDragging()
+        {
+            return _cellDragging;
+        }
+        #endregion
+
+    }
+}

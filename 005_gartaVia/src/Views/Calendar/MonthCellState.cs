@@ -1,0 +1,9 @@
+namespace gartaVia.Views.Calendar
+{
+    public enum MonthCellState
+    {
+        Normal,
+        Selected,
+        Drop
+    }
+}

@@ -1,0 +1,9 @@
+namespace gartaVia.Views
+{
+    public class CustomRepeatCloseEvent
+    {
+        public CustomRepeatCloseEvent()
+        {
+        }
+    }
+}

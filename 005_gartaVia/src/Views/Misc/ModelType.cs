@@ -1,0 +1,10 @@
+namespace gartaVia.Views.Misc
+{
+    public enum ModelType
+    {
+        Project,
+        SubProject,
+        Group,
+        GroupAll
+    }
+}

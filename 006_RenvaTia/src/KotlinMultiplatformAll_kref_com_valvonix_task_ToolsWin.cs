@@ -1,0 +1,9 @@
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+
+[NativeCppClass]
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+internal struct KotlinMultiplatformAll_kref_com_valvonix_task_ToolsWin
+{
+    private long data;
+}

@@ -1,0 +1,9 @@
+using System.Runtime.InteropServices;
+using System.Runtime.CompilerServices;
+
+[NativeCppClass]
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+internal struct KotlinMultiplatformAll_kref_kotlin_Int
+{
+    private long data;
+}

@@ -1,0 +1,9 @@
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+
+[NativeCppClass]
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+internal struct KotlinMultiplatformAll_kref_kotlin_collections_Set
+{
+    private long data;
+}

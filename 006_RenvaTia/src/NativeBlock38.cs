@@ -1,0 +1,10 @@
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+
+[StructLayout(LayoutKind.Sequential, Size = 38)]
+[NativeCppClass]
+[UnsafeValueType]
+internal struct NativeBlock38
+{
+    private long data;
+}

@@ -1,0 +1,10 @@
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+
+[StructLayout(LayoutKind.Sequential, Size = 42)]
+[NativeCppClass]
+[UnsafeValueType]
+internal struct NativeBlock42
+{
+    private long data;
+}

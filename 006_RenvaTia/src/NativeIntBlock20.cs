@@ -1,0 +1,9 @@
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+
+[StructLayout(LayoutKind.Sequential, Size = 20)]
+[NativeCppClass]
+internal struct NativeIntBlock20
+{
+    private int data;
+}

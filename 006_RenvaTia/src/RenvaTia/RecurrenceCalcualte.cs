@@ -1,0 +1,6 @@
+namespace RenvaTia
+{
+    public class RecurrenceCalcualte
+    {
+    }
+}
