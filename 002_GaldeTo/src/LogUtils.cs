@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Security.AccessControl;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -92,9 +91,8 @@ namespace GaldeTo
             // FileShare.ReadWrite lets the delayed old handle and AddDebugLog keep the same file
             // open at once.
             fs = new FileStream(fileName, FileMode.Append,
-                FileSystemRights.AppendData | FileSystemRights.Synchronize, FileShare.ReadWrite,
+                FileAccess.Write, FileShare.ReadWrite,
                 BufferSize, FileOptions.None);
-            // sync 使用SynchronizeGrant，否则在拆分日志的时候会报Access Denied
             _fileName = fileName;
             _fileStream = fs;
             return fs;
@@ -137,7 +135,7 @@ namespace GaldeTo
                     {
                         using (var myFileStream =
                                 new FileStream(url, FileMode.Append,
-                                    FileSystemRights.AppendData | FileSystemRights.Synchronize, FileShare.ReadWrite,
+                                    FileAccess.Write, FileShare.ReadWrite,
                                     BufferSize, FileOptions.None))
                             myFileStream.Write(myByte, 0, myByte.Length);
                     }

@@ -1,4 +1,4 @@
-namespace gartaVia.Framework.Lang
+namespace GaldeTo.Lang
 {
     /// <summary>
     /// Order matters: UtilLog keeps a message only when its level is at or below the configured

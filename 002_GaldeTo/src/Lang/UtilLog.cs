@@ -3,9 +3,8 @@ using System.Diagnostics;
 using System.IO.Compression;
 using System.Threading;
 using System.Threading.Tasks;
-using gartaVia.Util;
 
-namespace gartaVia.Framework.Lang
+namespace GaldeTo.Lang
 {
     public static class UtilLog
     {
@@ -38,9 +37,9 @@ namespace gartaVia.Framework.Lang
 
         public static void Admin(string msg)
         {
-            // Admin lines appear only when App.IsAdmin. They still pass the level filter, since
+            // Admin lines appear only when GlobalSettings.IsAdmin. They still pass the level filter, since
             // Admin ranks below Info.
-            if (App.IsAdmin) Log(LogLevel.Admin, msg);
+            if (GlobalSettings.IsAdmin) Log(LogLevel.Admin, msg);
         }
 
         public static void Info(string format, params object[] arg)
