@@ -1,5 +1,5 @@
 using System.Windows.Media;
-using gartaVia.Resource.LocalSettings;
+using static gartaVia.Resource.LocalSettings;
 using gartaVia.Util;
 
 namespace gartaVia.Models

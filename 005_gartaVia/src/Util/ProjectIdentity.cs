@@ -1,5 +1,5 @@
 using gartaVia.Properties;
-using gartaVia.Resource.Constants;
+using static gartaVia.Resource.Constants;
 using System;
 using gartaVia.Models;
 

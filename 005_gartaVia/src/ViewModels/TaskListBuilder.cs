@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using gartaVia.Dal;
 using gartaVia.Models;
-using gartaVia.Resource.Constants;
+using static gartaVia.Resource.Constants;
 using gartaVia.Util;
 using gartaVia.Views;
 

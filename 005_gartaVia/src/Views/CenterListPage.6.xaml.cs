@@ -14,7 +14,7 @@ using gartaVia.Resource;
 using gartaVia.Util;
 using gartaVia.Util.Provider;
 using gartaVia.ViewModels;
-using gartaVia.Resource.Constants;
+using static gartaVia.Resource.Constants;
 using gartaVia.Util.Cache;
 using gartaVia.Util.Sync;
 using gartaVia.Models;

@@ -10,7 +10,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using gartaVia.Dal;
 using gartaVia.Models;
-using gartaVia.Resource.Constants;
+using static gartaVia.Resource.Constants;
 using gartaVia.Util;
 using gartaVia.Util.DateParser;
 using gartaVia.Util.Listener;

@@ -23,7 +23,7 @@ using gartaVia.Dal.Dao;
 using gartaVia.Dal.DbActions.DatabaseRepair;
 using gartaVia.Event;
 using gartaVia.Models;
-using gartaVia.Resource.Constants;
+using static gartaVia.Resource.Constants;
 using gartaVia.Util;
 using gartaVia.Util.Custom;
 using gartaVia.Util.Provider;

@@ -1,6 +1,6 @@
 using System.Linq;
 using System.Windows.Controls;
-using gartaVia.Resource.LocalSettings;
+using static gartaVia.Resource.LocalSettings;
 using gartaVia.Util.Twitter;
 
 namespace gartaVia.Views.Config

@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using gartaVia.Resource.LocalSettings;
+using static gartaVia.Resource.LocalSettings;
 using gartaVia.ViewModels;
 using gartaVia.Views.QuickAdd;
 

@@ -1,0 +1,7 @@
+namespace gartaVia.Resource
+{
+    public enum ListMode
+    {
+        Normal
+    }
+}

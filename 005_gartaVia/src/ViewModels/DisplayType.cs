@@ -1,0 +1,8 @@
+namespace gartaVia.ViewModels
+{
+    public enum DisplayType
+    {
+        Task,
+        Subtask
+    }
+}

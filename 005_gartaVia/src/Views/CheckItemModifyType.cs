@@ -1,0 +1,11 @@
+namespace gartaVia.Views
+{
+    public enum CheckItemModifyType
+    {
+        Add,
+        Check,
+        Uncheck,
+        TitleChange,
+        SetTime
+    }
+}
