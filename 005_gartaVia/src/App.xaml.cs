@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Windows;
 using CalleBex;
 using GaldeTo;
+using gartaVia.Resource;
 using ObdaNo;
 using SQLite;
 
@@ -14,6 +17,40 @@ namespace gartaVia
 
         public static MainWindow Window { get; private set; }
 
+        public static SQLiteAsyncConnection _Connection => Connection;
+
+        public static CultureInfo Ci => GlobalSettings.Ci;
+
+        public static CultureInfo _Ci => Ci;
+
+        public static bool IsAdmin => GlobalSettings.IsAdmin;
+
+        public static ListMode Mode { get; set; } = ListMode.Normal;
+
+        /// <summary>
+        /// The user's tags as "#name", and how many tasks carry each; TaskDao.GetTagListAsync fills them.
+        /// </summary>
+        public static List<string> TagList { get; set; }
+
+        public static List<string> _TagList => TagList;
+
+        public static Dictionary<string, int> TagDictionary { get; set; } = new Dictionary<string, int>();
+
+        /// <summary>
+        /// The tag under the mouse in a task's title, and the text box that the tag popup completes.
+        /// </summary>
+        public static string mouseTagName { get; set; }
+
+        public static UIElement showTagUIElement { get; set; }
+
+        public static int showTagUIElementSelectionStart { get; set; }
+
+        public static string startString { get; set; }
+
+        public static bool IsProjectOrGroupDragging { get; set; }
+
+        public static bool IsRegisterSuccess { get; set; }
+
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
@@ -22,6 +59,8 @@ namespace gartaVia
             var dataDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ValvoNix");
             AppPaths.Init(dataDir + Path.DirectorySeparatorChar, AppDomain.CurrentDomain.BaseDirectory);
             Directory.CreateDirectory(AppPaths.DataDir);
+            ConfigImporter.Import();
+            GlobalSettings.UserId = gartaVia.Properties.Settings.Default.LoginUserId;
 
             Connection = new SQLiteAsyncConnection(AppPaths.ValvoNixDbPath);
             CalleBex.Connection.DbConnection = Connection;

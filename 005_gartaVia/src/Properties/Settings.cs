@@ -76,6 +76,7 @@ namespace gartaVia.Properties
         [UserScopedSetting] public string RecentProjects { get => (string)this["RecentProjects"]; set => this["RecentProjects"] = value; }
         [UserScopedSetting, DefaultSettingValue("0")] public int ShowCustomSmartList { get => (int)this["ShowCustomSmartList"]; set => this["ShowCustomSmartList"] = value; }
         [UserScopedSetting, DefaultSettingValue("0")] public int SmartListAll { get => (int)this["SmartListAll"]; set => this["SmartListAll"] = value; }
+        [UserScopedSetting, DefaultSettingValue("0")] public int SmartList7Day { get => (int)this["SmartList7Day"]; set => this["SmartList7Day"] = value; }
         [UserScopedSetting, DefaultSettingValue("0")] public int SmartListToday { get => (int)this["SmartListToday"]; set => this["SmartListToday"] = value; }
         [UserScopedSetting, DefaultSettingValue("0")] public int SmartListTomorrow { get => (int)this["SmartListTomorrow"]; set => this["SmartListTomorrow"] = value; }
         [UserScopedSetting, DefaultSettingValue("0")] public int SmartListComplete { get => (int)this["SmartListComplete"]; set => this["SmartListComplete"] = value; }
