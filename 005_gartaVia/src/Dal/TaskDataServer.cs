@@ -66,7 +66,7 @@ namespace gartaVia.Dal
         {
             var x = await Task.Run(async () =>
             {
-                List<TaskModel> query = await App._Connection.Table<TaskModel>()
+                List<TaskModel> query = await App.Connection.Table<TaskModel>()
                     .Where(v => v.id.Equals(id)).ToListAsync();
 
                 if (query.Count != 0)
