@@ -1,4 +1,4 @@
-using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using gartaVia.Models;
 
@@ -10,10 +10,10 @@ namespace gartaVia.Dal
     /// </summary>
     public class AttachmentDao : BaseDao<AttachmentModel>
     {
-        public static async Task<List<AttachmentModel>> GetTaskAttachments(string taskId)
+        public static async Task<ObservableCollection<AttachmentModel>> GetTaskAttachments(string taskId)
         {
-            return await App.Connection.Table<AttachmentModel>().Where(a => a.taskId == taskId && a.deleted == 0)
-                .OrderBy(a => a.createdTime).ToListAsync();
+            return new ObservableCollection<AttachmentModel>(await App.Connection.Table<AttachmentModel>()
+                .Where(a => a.taskId == taskId && a.deleted == 0).OrderBy(a => a.createdTime).ToListAsync());
         }
 
         public static async Task<AttachmentModel> GetAttachmentById(string id)

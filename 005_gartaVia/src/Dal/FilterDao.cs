@@ -6,9 +6,12 @@ namespace gartaVia.Dal
 {
     public class FilterDao : BaseDao<FilterModel>
     {
+        /// <summary>
+        /// The filters not deleted, in sort order.
+        /// </summary>
         public static async Task<List<FilterModel>> GetAllFilters()
         {
-            return await App.Connection.Table<FilterModel>().OrderBy(f => f.sortOrder).ToListAsync();
+            return await App.Connection.Table<FilterModel>().Where(f => f.deleted == 0).OrderBy(f => f.sortOrder).ToListAsync();
         }
 
         public static async Task<FilterModel> GetFilterById(string id)

@@ -12,5 +12,13 @@ namespace gartaVia.Models
         public string name { get; set; }
         public long sortOrder { get; set; }
         public string sortType { get; set; }
+        /// <summary>
+        /// 0 not yet on the server, 1 changed since the last sync.
+        /// </summary>
+        public int syncStatus { get; set; }
+        /// <summary>
+        /// 1 once deleted here; the row stays until the deletion is synced.
+        /// </summary>
+        public int deleted { get; set; }
     }
 }

@@ -15,6 +15,7 @@ namespace gartaVia.Models
         /// </summary>
         public int status { get; set; }
         public long sortOrder { get; set; }
+        public DateTime? startDate { get; set; }
         /// <summary>
         /// The local _Id of the task.
         /// </summary>
