@@ -34,7 +34,8 @@ namespace gartaVia
                 typeof(Models.SyncStatusModel), typeof(Models.TaskSortOrderInDateModel), typeof(Models.SectionStatusModel),
                 typeof(Models.UserModel), typeof(Models.UserPublicProfilesModel), typeof(Models.ColumnModel)).Wait();
             Connection.CreateTablesAsync(CreateFlags.None, typeof(Models.TagModel), typeof(Models.TeamModel),
-                typeof(Models.HabitModel), typeof(Models.PomodoroSummaryModel), typeof(Models.WidgetSettingModel)).Wait();
+                typeof(Models.HabitModel), typeof(Models.PomodoroSummaryModel), typeof(Models.WidgetSettingModel),
+                typeof(Models.TaskDefaultModel)).Wait();
 
             Window = new MainWindow();
             MainWindow = Window;
