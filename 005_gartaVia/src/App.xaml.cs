@@ -27,15 +27,14 @@ namespace gartaVia
             CalleBex.Connection.DbConnection = Connection;
             Connection.CreateTablesAsync(CreateFlags.None, typeof(TimerModel), typeof(TimerStatisticsModel),
                 typeof(FocusOptionModel), typeof(ReminderTimeModel), typeof(ReminderDelayModel),
-                typeof(CalendarConnectInfo), typeof(WindowModel), typeof(TaskStickyModel)).Wait();
-            Connection.CreateTablesAsync(CreateFlags.None, typeof(Models.TaskModel), typeof(Models.ProjectModel),
-                typeof(Models.ProjectGroupModel), typeof(Models.TaskReminderModel), typeof(Models.TaskDetailItemModel),
-                typeof(Models.AttachmentModel), typeof(Models.CommentModel), typeof(Models.FilterModel),
-                typeof(Models.SyncStatusModel), typeof(Models.TaskSortOrderInDateModel), typeof(Models.SectionStatusModel),
-                typeof(Models.UserModel), typeof(Models.UserPublicProfilesModel), typeof(Models.ColumnModel)).Wait();
-            Connection.CreateTablesAsync(CreateFlags.None, typeof(Models.TagModel), typeof(Models.TeamModel),
-                typeof(Models.HabitModel), typeof(Models.PomodoroSummaryModel), typeof(Models.WidgetSettingModel),
-                typeof(Models.TaskDefaultModel)).Wait();
+                typeof(CalendarConnectInfo), typeof(WindowModel), typeof(TaskStickyModel),
+                typeof(Models.TaskModel), typeof(Models.ProjectModel), typeof(Models.ProjectGroupModel),
+                typeof(Models.TaskReminderModel), typeof(Models.TaskDetailItemModel), typeof(Models.AttachmentModel),
+                typeof(Models.CommentModel), typeof(Models.FilterModel), typeof(Models.SyncStatusModel),
+                typeof(Models.TaskSortOrderInDateModel), typeof(Models.SectionStatusModel), typeof(Models.UserModel),
+                typeof(Models.UserPublicProfilesModel), typeof(Models.ColumnModel), typeof(Models.TagModel),
+                typeof(Models.TeamModel), typeof(Models.HabitModel), typeof(Models.PomodoroSummaryModel),
+                typeof(Models.WidgetSettingModel), typeof(Models.TaskDefaultModel)).Wait();
 
             Window = new MainWindow();
             MainWindow = Window;
