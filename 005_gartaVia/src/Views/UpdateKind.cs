@@ -1,13 +1,12 @@
-using gartaVia.Resource;
-
 namespace gartaVia.Views
 {
     /// <summary>
-    /// How a task changed, as recorded for its sync by SyncStatusDao.
+    /// How a task changed, as the kind that SyncStatusDao records: 4 added, 0 changed (the
+    /// callers' literal kinds).
     /// </summary>
     public static class UpdateKind
     {
-        public const int TaskAdded = SyncStatus.Normal;
-        public const int TaskUpdated = SyncStatus.Modify;
+        public const int TaskAdded = 4;
+        public const int TaskUpdated = 0;
     }
 }
