@@ -10,13 +10,13 @@ namespace CalleBex
             var modelList = await GetAllAsync();
             if (modelList?.Count > 0)
             {
-                modelList.ForEach(async model =>
+                foreach (var model in modelList)
                 {
                     if (ignoreId != model.id)
                     {
                         await DeleteAsync(model);
                     }
-                });
+                }
             }
         }
     }
