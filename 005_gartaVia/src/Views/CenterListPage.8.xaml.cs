@@ -69,7 +69,7 @@ namespace gartaVia.Views
         internal TextBlock chooseTimeDateTextBlock;
         internal Popup chooseTimePopup;
         internal Grid chooseTimePopupGrid;
-        internal Calendar chooseDatePopupCalendar;
+        internal System.Windows.Controls.Calendar chooseDatePopupCalendar;
         internal Grid setTimePopupGrid;
         internal Button chooseTimePopupButton;
         internal Grid chooseTimePopupClearGrid;
@@ -314,7 +314,7 @@ namespace gartaVia.Views
             chooseTimePopup.Child = chooseTimePopupGrid;
             addTaskButtonStackPanel.Children.Add(chooseTimePopup);
 
-            chooseDatePopupCalendar = new Calendar();
+            chooseDatePopupCalendar = new System.Windows.Controls.Calendar();
             chooseDatePopupCalendar.SelectedDatesChanged += chooseDatePopupCalendar_SelectedDatesChanged;
             chooseTimePopupGrid.Children.Add(chooseDatePopupCalendar);
 

@@ -45,7 +45,7 @@ namespace gartaVia.Views {
         internal System.Windows.Shapes.Path repertPath;
         internal Popup chooseTimePopup;
         internal Grid chooseTimePopupGrid;
-        internal Calendar chooseDatePopupCalendar;
+        internal System.Windows.Controls.Calendar chooseDatePopupCalendar;
         internal Grid setTimePopupGrid;
         internal Button chooseTimePopupButton;
         internal Grid chooseTimePopupClearGrid;
@@ -152,7 +152,7 @@ namespace gartaVia.Views {
             chooseTimePopup.Closed += choosePopup_Closed;
             chooseTimePopup.MouseLeftButtonDown += chooseTimePopup_MouseLeftButtonDown;
             chooseTimePopupGrid = new Grid();
-            chooseDatePopupCalendar = new Calendar();
+            chooseDatePopupCalendar = new System.Windows.Controls.Calendar();
             chooseDatePopupCalendar.SelectedDatesChanged += chooseDatePopupCalendar_SelectedDatesChanged;
             setTimePopupGrid = new Grid();
             setTimePopupGrid.MouseEnter += setTimePopupGrid_MouseEnter;

@@ -1025,7 +1025,7 @@ namespace gartaVia.Views
         /// </summary>
         public void OnDetailTaskChanged(string taskId, string itemId, TaskModifyType type)
         {
-            Log.d("detail_changed", "type:" + type + ", taskId:" + taskId + ", itemId" + itemId);
+            GaldeTo.Lang.UtilLog.Debug("detail_changed type:" + type + ", taskId:" + taskId + ", itemId" + itemId);
 
             switch (type)
             {

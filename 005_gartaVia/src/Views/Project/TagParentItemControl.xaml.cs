@@ -10,7 +10,7 @@ using gartaVia.Resource.Langulage;
 using gartaVia.Util;
 using gartaVia.ViewModels;
 using Button = System.Windows.Controls.Button;
-using MessageBox = gartaVia.Views.Misc.MessageBox;
+using MessageBox = System.Windows.MessageBox;
 using Point = System.Windows.Point;
 using TextBox = System.Windows.Controls.TextBox;
 
