@@ -31,7 +31,6 @@ using Application = System.Windows.Application;
 using CheckBox = System.Windows.Controls.CheckBox;
 using Control = System.Windows.Controls.Control;
 using DatePicker = System.Windows.Controls.DatePicker;
-using DateTimeConverter = gartaVia.Converter.DateTimeConverter;
 using Point = System.Drawing.Point;
 using Size = System.Drawing.Size;
 using System.Diagnostics.CodeAnalysis;
