@@ -14,6 +14,10 @@ namespace gartaVia.Properties
         [UserScopedSetting] public string LoginUserId { get => (string)this["LoginUserId"]; set => this["LoginUserId"] = value; }
         [UserScopedSetting] public string LoginUserName { get => (string)this["LoginUserName"]; set => this["LoginUserName"] = value; }
         [UserScopedSetting] public string LoginUserAuth { get => (string)this["LoginUserAuth"]; set => this["LoginUserAuth"] = value; }
+        /// <summary>
+        /// The server that Communicator talks to; by default the local replacement in stubs/server.
+        /// </summary>
+        [UserScopedSetting, DefaultSettingValue("http://127.0.0.1:8086")] public string ServerUrl { get => (string)this["ServerUrl"]; set => this["ServerUrl"] = value; }
         [UserScopedSetting] public string LoginAvatarUrl { get => (string)this["LoginAvatarUrl"]; set => this["LoginAvatarUrl"] = value; }
         [UserScopedSetting, DefaultSettingValue("0")] public int InBoxId { get => (int)this["InBoxId"]; set => this["InBoxId"] = value; }
         [UserScopedSetting] public string InServerBoxId { get => (string)this["InServerBoxId"]; set => this["InServerBoxId"] = value; }

@@ -1,7 +1,7 @@
 using System;
 using gartaVia.Models;
 using gartaVia.Util;
-using gartaVia.Util.Refactor;
+using DiffMatchPatch;
 
 
 namespace gartaVia.Util.Sync
