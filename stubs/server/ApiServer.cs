@@ -68,6 +68,11 @@ namespace LocalServer
             var request = context.Request;
             Reply reply;
             string json;
+            if ((request.Path.Value ?? "").StartsWith("/api/v1/attachment/", StringComparison.Ordinal))
+            {
+                await ServeAttachment(context);
+                return;
+            }
             try
             {
                 string text;
@@ -91,6 +96,61 @@ namespace LocalServer
             context.Response.StatusCode = (int)reply.Status;
             context.Response.ContentType = "application/json; charset=utf-8";
             await context.Response.WriteAsync(json);
+        }
+
+        /// <summary>
+        /// An attachment's file, kept by attachment id: POST sends it as a form file, GET fetches it.
+        /// </summary>
+        private async Task ServeAttachment(HttpContext context)
+        {
+            var request = context.Request;
+            var header = (string)request.Headers.Authorization ?? "";
+            var token = header.StartsWith("OAuth ", StringComparison.Ordinal) ? header.Substring(6) : null;
+            Account account;
+            lock (_lock)
+            {
+                account = token != null && _tokens.TryGetValue(token, out var userId) ? _accounts[userId] : null;
+            }
+            if (account == null)
+            {
+                context.Response.StatusCode = (int)HttpStatusCode.Unauthorized;
+                return;
+            }
+            var id = (request.Path.Value ?? "").TrimEnd('/').Split('/').Last();
+            if (HttpMethods.IsPost(request.Method) && request.HasFormContentType)
+            {
+                var file = (await request.ReadFormAsync()).Files.FirstOrDefault();
+                if (file == null)
+                {
+                    context.Response.StatusCode = (int)HttpStatusCode.BadRequest;
+                    return;
+                }
+                using (var stream = new MemoryStream())
+                {
+                    await file.CopyToAsync(stream);
+                    lock (_lock)
+                    {
+                        account.Files[id] = stream.ToArray();
+                    }
+                }
+                context.Response.StatusCode = (int)HttpStatusCode.OK;
+                return;
+            }
+            byte[] content = null;
+            lock (_lock)
+            {
+                if (HttpMethods.IsGet(request.Method))
+                {
+                    account.Files.TryGetValue(id, out content);
+                }
+            }
+            if (content == null)
+            {
+                context.Response.StatusCode = (int)HttpStatusCode.NotFound;
+                return;
+            }
+            context.Response.ContentType = "application/octet-stream";
+            await context.Response.Body.WriteAsync(content, 0, content.Length);
         }
 
         private Reply Route(string method, string[] path, Func<string, string> query, string header, JsonNode body)
@@ -124,6 +184,19 @@ namespace LocalServer
                     Touch(t);
                     return Ok(JsonValue.Create(a[1]));
                 });
+            }
+            if (Is(method, path, "GET api/v2/project/*/task/*/comments", out a))
+            {
+                return Ok(account.Comments.TryGetValue(a[1], out var comments) ? comments.DeepClone() : new JsonArray());
+            }
+            if (Is(method, path, "POST api/v2/project/*/task/*/comments", out a))
+            {
+                if (!account.Comments.TryGetValue(a[1], out var comments))
+                {
+                    account.Comments[a[1]] = comments = new JsonArray();
+                }
+                comments.Add(body?.DeepClone());
+                return Ok(null);
             }
             if (Is(method, path, "POST api/v2/project/*/task/*/attend", out a))
             {
@@ -335,6 +408,8 @@ namespace LocalServer
             public readonly Dictionary<string, Entry> Tasks = new Dictionary<string, Entry>();
             public readonly Dictionary<string, Entry> Projects = new Dictionary<string, Entry>();
             public readonly Dictionary<string, Entry> Columns = new Dictionary<string, Entry>();
+            public readonly Dictionary<string, JsonArray> Comments = new Dictionary<string, JsonArray>();
+            public readonly Dictionary<string, byte[]> Files = new Dictionary<string, byte[]>();
         }
 
         /// <summary>

@@ -51,6 +51,11 @@ namespace gartaVia.Dal
             return await App.Connection.InsertAllAsync(items);
         }
 
+        public static async Task<int> DeleteChecklistItem(string id)
+        {
+            return await App.Connection.ExecuteAsync("delete from TaskDetailItemModel where id = ?", id);
+        }
+
         public static async Task<int> DeleteTaskDetailItemListDbByTaskIdAsync(string taskId)
         {
             return await App.Connection.ExecuteAsync("delete from TaskDetailItemModel where TaskServerId = ?", taskId);

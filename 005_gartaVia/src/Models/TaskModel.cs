@@ -48,6 +48,10 @@ namespace gartaVia.Models
         public DateTime? completedTime { get; set; }
         public int priority { get; set; }
         /// <summary>
+        /// Percent done, set in the detail or worked out from the checklist.
+        /// </summary>
+        public int? progress { get; set; }
+        /// <summary>
         /// 0 open, 2 completed.
         /// </summary>
         public int status { get; set; }

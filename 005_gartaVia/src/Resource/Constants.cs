@@ -45,10 +45,19 @@ namespace gartaVia.Resource
 
         /// <summary>
         /// What an attached file is, by its extension; the name is stored as the attachment's fileType.
+        /// OTHER is a kind that cannot be attached.
         /// </summary>
         public enum AttachmentKind
         {
             IMAGE,
+            AUDIO,
+            VIDEO,
+            PDF,
+            DOC,
+            XLS,
+            PPT,
+            ZIP,
+            TEXT,
             OTHER
         }
 

@@ -133,6 +133,41 @@ namespace gartaVia.Util
         }
 
         /// <summary>
+        /// The comments of the task on the server, oldest first.
+        /// </summary>
+        public static Task<List<CommentModel>> GetComments(string projectId, string taskId)
+        {
+            return Call(http => UtilHttp.GetJsonAsync<List<CommentModel>>(http, TaskPath(projectId, taskId) + "/comments"));
+        }
+
+        public static Task<bool> AddComment(string projectId, string taskId, CommentModel comment)
+        {
+            return Call(http => UtilHttp.PostJsonSuccessAsync(http, TaskPath(projectId, taskId) + "/comments", JsonConvert.SerializeObject(comment)));
+        }
+
+        /// <summary>
+        /// Where an attachment's file is sent (POST, as a form file) and fetched (GET).
+        /// </summary>
+        public static string GetAttachmentUrl(string projectId, string taskId, string attachmentId)
+        {
+            return BaseUrl.GetApiDomain().TrimEnd('/') + "/api/v1/attachment/" + Esc(projectId) + "/" + Esc(taskId) + "/" + Esc(attachmentId);
+        }
+
+        /// <summary>
+        /// Signs a file transfer with the signed-in user's token.
+        /// </summary>
+#pragma warning disable SYSLIB0014
+        public static void Authorize(WebClient client)
+#pragma warning restore SYSLIB0014
+        {
+            var token = Settings.Default.LoginUserAuth;
+            if (!string.IsNullOrEmpty(token))
+            {
+                client.Headers.Add("Authorization", "OAuth " + token);
+            }
+        }
+
+        /// <summary>
         /// Signs a request with the user's token.
         /// </summary>
         internal static void Authorize(HttpRequestMessage request, string token)

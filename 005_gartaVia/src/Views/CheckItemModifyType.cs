@@ -6,6 +6,7 @@ namespace gartaVia.Views
         Check,
         Uncheck,
         TitleChange,
-        SetTime
+        SetTime,
+        Delete
     }
 }
