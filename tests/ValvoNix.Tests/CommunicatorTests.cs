@@ -40,9 +40,20 @@ namespace ValvoNix.Tests
     }
 
     /// <summary>
+    /// The test classes that talk to the local server share one, since the ServerUrl setting and
+    /// Communicator's client are one for the whole process.
+    /// </summary>
+    [CollectionDefinition(Name)]
+    public class LocalServerCollection : ICollectionFixture<LocalServerFixture>
+    {
+        public const string Name = "LocalServer";
+    }
+
+    /// <summary>
     /// Communicator against the local server; each test signs in as a user of its own.
     /// </summary>
-    public class CommunicatorTests : IClassFixture<LocalServerFixture>
+    [Collection(LocalServerCollection.Name)]
+    public class CommunicatorTests
     {
         public CommunicatorTests(LocalServerFixture server)
         {
