@@ -56,7 +56,7 @@ namespace gartaVia.Views.Detail
         /// </summary>
         public void Show(string taskId, string itemId, double left, double right)
         {
-            Place(left + Width <= SystemParameters.WorkArea.Right ? left : right - Width, Mouse.GetPosition(null).Y);
+            Place(left + Width <= SystemParameters.WorkArea.Right ? left : right - Width, System.Windows.Forms.Cursor.Position.Y);
             Detail.Navigate(taskId, itemId, string.Empty, string.Empty, true, false);
             Open();
         }
