@@ -20,5 +20,9 @@ namespace gartaVia.Models
         /// 1 once deleted here; the row stays until the deletion is synced.
         /// </summary>
         public int deleted { get; set; }
+        /// <summary>
+        /// Which tasks the filter shows: a FilterRule as JSON.
+        /// </summary>
+        public string rule { get; set; }
     }
 }

@@ -19,5 +19,9 @@ namespace gartaVia.Models
         public DateTime modifiedTime { get; set; }
         public bool? closed { get; set; }
         public string groupId { get; set; }
+        /// <summary>
+        /// "NOTE" for a list of notes; a list of tasks has "TASK" or none.
+        /// </summary>
+        public string kind { get; set; }
     }
 }

@@ -724,12 +724,12 @@ namespace gartaVia.Views
         {
             if (!await CheckProjectOverLimit())
             {
-                var addProjectDialog = new EditProjectDialog
+                var addProjectDialog = new AddListDialog
                                        {
                                            Owner = Window.GetWindow(this),
                                            Title = Utils.GetString("Add_List")
                                        };
-                addProjectDialog.OnProjectSaved += OnProjectSaved;
+                addProjectDialog.setSaveAddCallback(this);
                 addProjectDialog.ShowDialog();
             }
         }
@@ -982,12 +982,12 @@ namespace gartaVia.Views
             }
             if (projectListItemViewModel.Icon == Utils.GetIcon("ic_svg_path_normal_list") || projectListItemViewModel.Icon == Utils.GetIcon("ic_svg_path_share_list"))
             {
-                var editProjectDialog = new EditProjectDialog(new ProjectViewModel(await ProjectDao.QueryModelListDbByIdAsync(projectListItemViewModel._Id)))
+                var editProjectDialog = new AddListDialog(new ProjectViewModel(await ProjectDao.QueryModelListDbByIdAsync(projectListItemViewModel._Id)))
                                         {
                                             Owner = Window.GetWindow(this),
                                             Title = Utils.GetString("Edit_List")
                                         };
-                editProjectDialog.OnProjectSaved += OnProjectSaved;
+                editProjectDialog.setSaveAddCallback(this);
                 editProjectDialog.ShowDialog();
             }
             menuListView.SelectedIndex = -1;
@@ -1227,7 +1227,7 @@ namespace gartaVia.Views
         {
             if (this._selectedProject != null)
             {
-                this._saveSelectedProject = ProjectIdentity.Copy(_selectedProject);
+                this._saveSelectedProject = _selectedProject.Copy(_selectedProject);
             }
         }
 
@@ -1235,7 +1235,7 @@ namespace gartaVia.Views
         {
             if (this._saveSelectedProject != null)
             {
-                this._selectedProject = ProjectIdentity.Copy(_saveSelectedProject);
+                this._selectedProject = _saveSelectedProject.Copy(_saveSelectedProject);
                 HighlightSelectedProject();
                 ProjectRestored?.Invoke(this, this._selectedProject);
                 _saveSelectedProject = null;

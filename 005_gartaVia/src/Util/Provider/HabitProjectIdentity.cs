@@ -2,7 +2,7 @@ namespace gartaVia.Util.Provider
 {
     public class HabitProjectIdentity : ProjectIdentity
     {
-        public override bool CanEdit { get; }
+        public override bool CanEdit => false;
         public override string Id
         {
             get

@@ -103,7 +103,7 @@ namespace gartaVia.Views.Misc
             return new ProjectDisplayModel()
             {
                 Type = string.IsNullOrEmpty(project.groupId) || project.groupId == "NONE"
-                    ? ModelType.Normal
+                    ? ModelType.Project
                     : ModelType.SubProject,
                 Id = project.id,
                 Title = project.name,

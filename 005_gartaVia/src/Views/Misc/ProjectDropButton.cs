@@ -2,7 +2,7 @@ using gartaVia.Util;
 
 namespace gartaVia.Views.Misc
 {
-    public class ProjectDropButton : DropIconButton
+    public partial class ProjectDropButton : DropIconButton
     {
         bool _selected;
 

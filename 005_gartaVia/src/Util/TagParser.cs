@@ -1,0 +1,22 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+
+namespace gartaVia.Util
+{
+    /// <summary>
+    /// Reads the tags written in a task's text: a "#" at the start or after a space, followed by the
+    /// tag's name up to the next space or "#".
+    /// </summary>
+    public static class TagParser
+    {
+        private static readonly Regex TagPattern = new Regex(@"(?<=^|\s)[#＃]([^\s#＃]+)");
+
+        /// <returns>the tags' names without their "#", each once, in the order they stand</returns>
+        public static List<string> ParseTags(string content)
+        {
+            if (string.IsNullOrEmpty(content)) return new List<string>();
+            return TagPattern.Matches(content).Select(m => m.Groups[1].Value).Distinct().ToList();
+        }
+    }
+}
