@@ -16,5 +16,6 @@ namespace gartaVia.Models
         public string etag { get; set; }
         public int userId { get; set; }
         public string sync_status { get; set; }
+        public string teamId { get; set; }
     }
 }

@@ -19,6 +19,7 @@ namespace gartaVia.Models
         public DateTime modifiedTime { get; set; }
         public bool? closed { get; set; }
         public string groupId { get; set; }
+        public string teamId { get; set; }
         /// <summary>
         /// "NOTE" for a list of notes; a list of tasks has "TASK" or none.
         /// </summary>

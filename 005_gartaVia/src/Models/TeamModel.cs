@@ -11,5 +11,6 @@ namespace gartaVia.Models
         public string id { get; set; }
         public bool expired { get; set; }
         public bool open { get; set; }
+        public string name { get; set; }
     }
 }

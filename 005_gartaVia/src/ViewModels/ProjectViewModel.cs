@@ -1,4 +1,11 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using gartaVia.Dal;
 using gartaVia.Models;
+using gartaVia.Properties;
+using gartaVia.Resource;
+using gartaVia.Util;
 
 namespace gartaVia.ViewModels
 {
@@ -27,6 +34,7 @@ namespace gartaVia.ViewModels
             InAll = project.inAll;
             closed = project.closed;
             userCount = project.userCount;
+            TeamId = project.teamId;
         }
 
         public ProjectModel Project { get; }
@@ -64,5 +72,49 @@ namespace gartaVia.ViewModels
         public bool? closed { get; set; }
 
         public int userCount { get; set; }
+
+        public string TeamId { get; set; }
+
+        /// <summary>
+        /// Stores the list, as a new one when it has no stored row; false when another list has its
+        /// name.
+        /// </summary>
+        public async Task<bool> SaveAsync()
+        {
+            var projects = await ProjectDao.GetProjectListWithInboxDbAsync();
+            if (projects.Any(p => p.id != id && p.name == Name))
+            {
+                return false;
+            }
+            var project = string.IsNullOrEmpty(id) ? null : await ProjectDao.QueryProjectListDbByIdAsync(id);
+            if (project == null)
+            {
+                project = new ProjectModel
+                {
+                    id = Utils.GetGuid(),
+                    userid = Settings.Default.LoginUserId,
+                    isOwner = true,
+                    userCount = 1,
+                    teamId = TeamId,
+                    sortType = Constants.SortType.sortOrder.ToString(),
+                    sync_status = Constants.SyncStatus.SYNC_NEW.ToString()
+                };
+            }
+            else if (project.sync_status != Constants.SyncStatus.SYNC_NEW.ToString())
+            {
+                project.sync_status = Constants.SyncStatus.SYNC_UPDATE.ToString();
+            }
+            project.name = Name;
+            project.color = Color;
+            project.Colorindex = Colorindex;
+            project.inAll = InAll;
+            project.groupId = groupId;
+            project.sortOrder = sortOrder;
+            project.modifiedTime = DateTime.UtcNow;
+            await ProjectDao.UpdateOrInsertProjectListDbAsync(project);
+            id = project.id;
+            closed = project.closed;
+            return true;
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using gartaVia.Util;
 using gartaVia.Util.Provider;
 using gartaVia.ViewModels;
 

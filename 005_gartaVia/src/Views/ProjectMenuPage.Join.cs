@@ -1,10 +1,6 @@
-using System;
 using System.Linq;
 using System.Threading.Tasks;
-using gartaVia.Dal;
 using gartaVia.Models;
-using gartaVia.Properties;
-using gartaVia.Resource;
 using gartaVia.Util;
 using gartaVia.ViewModels;
 
@@ -43,38 +39,10 @@ namespace gartaVia.Views
         /// </summary>
         public async Task<bool> onListChange(ProjectViewModel projectViewModel)
         {
-            var projects = await ProjectDao.GetProjectListWithInboxDbAsync();
-            if (projects.Any(p => p.id != projectViewModel.id && p.name == projectViewModel.Name))
+            if (!await projectViewModel.SaveAsync())
             {
                 return false;
             }
-            var project = string.IsNullOrEmpty(projectViewModel.id) ? null : await ProjectDao.QueryProjectListDbByIdAsync(projectViewModel.id);
-            if (project == null)
-            {
-                project = new ProjectModel
-                {
-                    id = Utils.GetGuid(),
-                    userid = Settings.Default.LoginUserId,
-                    isOwner = true,
-                    userCount = 1,
-                    sortType = Constants.SortType.sortOrder.ToString(),
-                    sync_status = Constants.SyncStatus.SYNC_NEW.ToString()
-                };
-            }
-            else if (project.sync_status != Constants.SyncStatus.SYNC_NEW.ToString())
-            {
-                project.sync_status = Constants.SyncStatus.SYNC_UPDATE.ToString();
-            }
-            project.name = projectViewModel.Name;
-            project.color = projectViewModel.Color;
-            project.Colorindex = projectViewModel.Colorindex;
-            project.inAll = projectViewModel.InAll;
-            project.groupId = projectViewModel.groupId;
-            project.sortOrder = projectViewModel.sortOrder;
-            project.modifiedTime = DateTime.UtcNow;
-            await ProjectDao.UpdateOrInsertProjectListDbAsync(project);
-            projectViewModel.id = project.id;
-            projectViewModel.closed = project.closed;
             OnProjectSaved(this, projectViewModel);
             return true;
         }

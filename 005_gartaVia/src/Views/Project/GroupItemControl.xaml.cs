@@ -7,7 +7,6 @@ using System.Windows.Media.Animation;
 using gartaVia.Cache;
 using gartaVia.Dal;
 using gartaVia.Resource;
-using gartaVia.Resource.XAML;
 using gartaVia.ViewModels;
 using gartaVia.Util;
 using gartaVia.Util.Provider;

@@ -6,7 +6,6 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using gartaVia.Dal;
 using gartaVia.Models;
-using gartaVia.Resource.Langulage;
 using gartaVia.Util;
 using gartaVia.ViewModels;
 using Button = System.Windows.Controls.Button;
