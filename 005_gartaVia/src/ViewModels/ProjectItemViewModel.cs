@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Windows.Media;
 using gartaVia.Cache;
 using gartaVia.Models;
 using gartaVia.Resource;
@@ -54,7 +53,7 @@ namespace gartaVia.ViewModels
     public abstract class ProjectItemViewModel : BaseViewModel
     {
         private int _count;
-        private Geometry _icon;
+        private object _icon;
 
         public string Id { get; protected set; }
 
@@ -62,7 +61,10 @@ namespace gartaVia.ViewModels
 
         public string TeamId { get; protected set; }
 
-        public Geometry Icon
+        /// <summary>
+        /// The icon's geometry, or its path markup.
+        /// </summary>
+        public object Icon
         {
             get => _icon;
             set
