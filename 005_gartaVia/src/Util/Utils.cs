@@ -51,9 +51,27 @@ namespace gartaVia.Util
             return resource as Geometry ?? (resource as System.Windows.Shapes.Path)?.Data;
         }
 
-        public static Geometry GetIcon(string key)
+        /// <summary>
+        /// The icon's geometry. Some callers keep it as a Geometry and others as its path text (and
+        /// compare icons by that text), so the result converts to either.
+        /// </summary>
+        public static IconData GetIcon(string key)
         {
-            return GetIconData(key);
+            return new IconData(GetIconData(key));
+        }
+
+        public sealed class IconData
+        {
+            private readonly Geometry _geometry;
+
+            public IconData(Geometry geometry)
+            {
+                _geometry = geometry;
+            }
+
+            public static implicit operator Geometry(IconData icon) => icon?._geometry;
+
+            public static implicit operator string(IconData icon) => icon?._geometry?.ToString();
         }
 
         public static ImageSource GetImageSource(string key)
