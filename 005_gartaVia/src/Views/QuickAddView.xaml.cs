@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.ServiceModel.Channels;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -13,7 +12,6 @@ using gartaVia.Models;
 using static gartaVia.Resource.Constants;
 using gartaVia.Util;
 using gartaVia.Util.DateParser;
-using gartaVia.Util.Listener;
 using gartaVia.ViewModels;
 using gartaVia.Views.Misc;
 using gartaVia.Views.Time;
@@ -95,7 +93,7 @@ namespace gartaVia.Views
         {
             AddTaskRichTextBox.LostFocus -= TaskTextLostFocus;
 
-            var setDateOrDurationDialog = new SetDateOrDurationDialog(SetDateGrid, _model.TimeData);
+            var setDateOrDurationDialog = new SetDateOrDurationDialog(SetDateGrid, _model.TimeData ?? new TimeData());
             setDateOrDurationDialog.Save += (obj, data) =>
             {
                 AddTaskRichTextBox.LostFocus += TaskTextLostFocus;
@@ -131,7 +129,7 @@ namespace gartaVia.Views
                 SetPriorityPopup.IsOpen = false;
                 return;
             }
-            var dialog = new SetPriorityDialog(SetProjectPopup);
+            var dialog = new SetPriorityDialog(SetPriorityPopup);
             dialog.PrioritySelect += PrioritySelect;
             dialog.Show();
         }
@@ -413,7 +411,7 @@ namespace gartaVia.Views
 
         private async Task<bool> CheckTaskLimit()
         {
-            var limit = (int)await Utils.GetUserLimit(Constants.LimitKind.ProjectTaskNumber);
+            var limit = (int)await Utils.GetUserLimit(LimitKind.ProjectTaskNumber);
 
             var taskLength = (await TaskDao.GetTaskListDbByProjectsIdNotCompleteAsync(_model.ProjectId)).Count;
 

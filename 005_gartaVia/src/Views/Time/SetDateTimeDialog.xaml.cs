@@ -19,7 +19,7 @@ namespace gartaVia.Views.Time
         /// never restores earlier values.
         /// </summary>
         public TimeData TimeData { get; }
-        private SelectTimeDropDialog _selectTimeDialog;
+        private Component.SelectTimeDropControl _selectTimeDialog;
         public event EventHandler<TimeData> Save;
         public event EventHandler Clear;
         public event EventHandler SwitchDuration;
@@ -110,7 +110,7 @@ namespace gartaVia.Views.Time
                 // Detached while the date is set from code, so OnDateSelected does not run and
                 // rewrite a lunar rule or StartDate.
                 Calendar.SelectedDateChanged -= this.OnSelectedDateChanged;
-                if (sender is CustomRepeatDialog)
+                if (sender is CustomRepeatControl)
                 {
                     Calendar.SelectedDate = TimeData.StartDate;
                 }
