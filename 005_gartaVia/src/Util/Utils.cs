@@ -348,14 +348,6 @@ namespace gartaVia.Util
             return Language.StartsWith("ja", StringComparison.OrdinalIgnoreCase);
         }
 
-        /// <summary>
-        /// Whether the text holds a Chinese character.
-        /// </summary>
-        public static bool IsChinese(string text)
-        {
-            return text != null && Regex.IsMatch(text, "[\u4e00-\u9fa5]");
-        }
-
         public static bool IsShowHoliday()
         {
             return LocalSettings.Settings.EnableHoliday;

@@ -21,14 +21,6 @@ namespace gartaVia.Util
         #region ids and account
 
         /// <summary>
-        /// A new id for a task, item, reminder, attachment, comment or folder: 32 hex digits.
-        /// </summary>
-        public static string GetGuid()
-        {
-            return Guid.NewGuid().ToString("N");
-        }
-
-        /// <summary>
         /// The signed-in user's id (Settings: LoginUserId), 0 when no one is signed in.
         /// </summary>
         public static long GetCurrentUserId()

@@ -16,14 +16,6 @@ namespace gartaVia.Util
         #region dates
 
         /// <summary>
-        /// No date: null, or a date in the year 1 (DateTime.MinValue, a default DateTime).
-        /// </summary>
-        public static bool IsEmptyDate(DateTime? date)
-        {
-            return !date.HasValue || date.Value.Year <= 1;
-        }
-
-        /// <summary>
         /// The due date to store with a task. When only the start moved, the due date moves by as
         /// much, so that the task keeps its length; an empty date is stored as none.
         /// </summary>
