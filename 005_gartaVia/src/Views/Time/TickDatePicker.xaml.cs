@@ -27,6 +27,7 @@ namespace gartaVia.Views.Time
         public TickDatePicker()
         {
             InitializeComponent();
+            Loaded += (sender, e) => RefreshRepeatDays();
         }
 
         public string RepeatFlag { get; set; }
@@ -126,12 +127,19 @@ namespace gartaVia.Views.Time
             if (!_settingFromCode && MonthCalendar.SelectedDate.HasValue)
             {
                 SelectedDateChanged?.Invoke(this, MonthCalendar.SelectedDate.Value);
+                // The repeat starts on the picked date.
+                RefreshRepeatDays();
             }
         }
 
         private void OnDisplayDateChanged(object sender, CalendarDateChangedEventArgs e)
         {
-            // The day buttons of the new month are laid out first.
+            RefreshRepeatDays();
+        }
+
+        // After the day buttons of the shown month are laid out.
+        private void RefreshRepeatDays()
+        {
             Dispatcher.BeginInvoke(new Action(() =>
             {
                 _repeatDays = RepeatDaysOfMonth(MonthCalendar.DisplayDate);

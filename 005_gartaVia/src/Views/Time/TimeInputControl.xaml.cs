@@ -27,7 +27,14 @@ namespace gartaVia.Views.Time
         private SelectTimeDropControl _dropControl;
 
         public event EventHandler<DateTime> SelectedTimeChanged;
-        public event EventHandler<TimeZoneViewModel> TimeZoneChanged;
+        private EventHandler<TimeZoneViewModel> _timeZoneChanged;
+
+        /// <summary>The zone can be changed only where someone takes the change.</summary>
+        public event EventHandler<TimeZoneViewModel> TimeZoneChanged
+        {
+            add { _timeZoneChanged += value; ShowTimeZone(); }
+            remove { _timeZoneChanged -= value; ShowTimeZone(); }
+        }
 
         public TimeInputControl()
         {
@@ -60,7 +67,9 @@ namespace gartaVia.Views.Time
 
         private void ShowTimeZone()
         {
-            TimeZoneButton.Visibility = _enableEditTimeZone && LocalSettings.Settings.EnableTimeZone ? Visibility.Visible : Visibility.Collapsed;
+            TimeZoneButton.Visibility = _enableEditTimeZone && _timeZoneChanged != null && LocalSettings.Settings.EnableTimeZone
+                ? Visibility.Visible
+                : Visibility.Collapsed;
             TimeZoneText.Text = _timeZone.DisplayName;
         }
 
@@ -186,7 +195,7 @@ namespace gartaVia.Views.Time
             {
                 TimeZonePopup.IsOpen = false;
                 TimeZone = zone;
-                TimeZoneChanged?.Invoke(this, zone);
+                _timeZoneChanged?.Invoke(this, zone);
             };
             TimeZonePopup.Child = select;
             TimeZonePopup.IsOpen = true;

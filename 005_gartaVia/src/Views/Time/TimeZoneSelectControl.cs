@@ -1,10 +1,15 @@
 using System;
 using System.Linq;
+using System.Windows;
 using System.Windows.Controls;
+using gartaVia.Resource;
 
 namespace gartaVia.Views.Time
 {
-    /// <summary>A list of the system's time zones, opened on the given one; picking another raises OnTimeZoneChanged.</summary>
+    /// <summary>
+    /// A list of the system's time zones, opened on the given one; picking another raises
+    /// OnTimeZoneChanged. It shows only while the settings turn time zones on.
+    /// </summary>
     public class TimeZoneSelectControl : UserControl
     {
         private readonly ComboBox _zones = new ComboBox { DisplayMemberPath = nameof(TimeZoneViewModel.DisplayName), MaxDropDownHeight = 300 };
@@ -24,6 +29,7 @@ namespace gartaVia.Views.Time
                 }
             };
             Content = _zones;
+            Visibility = LocalSettings.Settings.EnableTimeZone ? Visibility.Visible : Visibility.Collapsed;
         }
     }
 }
