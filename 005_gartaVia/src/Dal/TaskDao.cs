@@ -10,7 +10,7 @@ namespace gartaVia.Dal
     /// Tasks, looked up by their server id. A "thin" task is the row alone; a full one also
     /// carries its checklist items and reminders. A task in the trash has deleted = 1.
     /// </summary>
-    public class TaskDao : BaseDao<TaskModel>
+    public partial class TaskDao : BaseDao<TaskModel>
     {
         /// <summary>
         /// The gap left between the sort orders of tasks put at the top of a list.

@@ -36,6 +36,7 @@ namespace gartaVia.Properties
         [UserScopedSetting, DefaultSettingValue("true")] public bool ShowSubtasks { get => (bool)this["ShowSubtasks"]; set => this["ShowSubtasks"] = value; }
         [UserScopedSetting, DefaultSettingValue("false")] public bool HideComplete { get => (bool)this["HideComplete"]; set => this["HideComplete"] = value; }
         [UserScopedSetting, DefaultSettingValue("true")] public bool ShowDetails { get => (bool)this["ShowDetails"]; set => this["ShowDetails"] = value; }
+        [UserScopedSetting, DefaultSettingValue("")] public string CalendarHiddenProjects { get => (string)this["CalendarHiddenProjects"]; set => this["CalendarHiddenProjects"] = value; }
         [UserScopedSetting, DefaultSettingValue("false")] public bool ShowArrangePanel { get => (bool)this["ShowArrangePanel"]; set => this["ShowArrangePanel"] = value; }
         [UserScopedSetting, DefaultSettingValue("false")] public bool ShowProjectWidget { get => (bool)this["ShowProjectWidget"]; set => this["ShowProjectWidget"] = value; }
         [UserScopedSetting, DefaultSettingValue("false")] public bool ShowGridWidget { get => (bool)this["ShowGridWidget"]; set => this["ShowGridWidget"] = value; }

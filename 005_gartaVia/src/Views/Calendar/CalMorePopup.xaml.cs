@@ -31,6 +31,7 @@ namespace gartaVia.Views.Calendar
                 Placement = PlacementMode.Mouse,
                 Child = this
             };
+            _popup.Closed += (sender, e) => PrintPopup.IsOpen = false;
         }
 
         /// <summary>

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using gartaVia.Dal;
 using gartaVia.Models;
@@ -179,6 +181,51 @@ namespace gartaVia.Views.Calendar
         {
             GetArrangeTaskPanel()?.DelayReload();
         }
+        #endregion
+
+        #region 布局
+
+        /// <summary>
+        /// Gives a row of day cells the bars of models: first the tasks over several days, each in
+        /// the first row below everything its days already hold, so that its bars line up (Stuff
+        /// fills the gaps), longer ones first; then the tasks of one day, all-day ones before timed
+        /// ones by time.
+        /// </summary>
+        public static void FillDayCells(IReadOnlyList<IDayCell> cells, IEnumerable<CalendarDisplayModel> models)
+        {
+            foreach (var cell in cells)
+            {
+                cell.ClearModels();
+            }
+            if (cells.Count == 0) return;
+            var rowStart = cells[0].Date().Date;
+            var rowEnd = cells[cells.Count - 1].Date().Date;
+            var inRow = models.Where(m => m.startDate.HasValue && m.startDate.Value.Date <= rowEnd
+                                          && CalendarDisplayViewModel.GetLastDay(m) >= rowStart).ToList();
+            var spans = inRow.Where(m => CalendarDisplayViewModel.GetLastDay(m) > m.startDate.Value.Date)
+                .OrderBy(m => m.startDate.Value.Date)
+                .ThenByDescending(CalendarDisplayViewModel.GetLastDay)
+                .ThenBy(m => m.title)
+                .ToList();
+            foreach (var model in spans)
+            {
+                var last = CalendarDisplayViewModel.GetLastDay(model);
+                var days = cells.Where(c => c.Date().Date >= model.startDate.Value.Date && c.Date().Date <= last).ToList();
+                if (days.Count == 0) continue;
+                var index = days.Max(c => c.ModelCount());
+                foreach (var cell in days)
+                {
+                    cell.AddSpanModel(CalendarDisplayViewModel.Build(model, cell.Date(), rowStart), index);
+                }
+            }
+            foreach (var model in inRow.Except(spans).OrderBy(m => m.isAllDay == true ? 0 : 1)
+                         .ThenBy(m => m.startDate).ThenBy(m => m.title))
+            {
+                var cell = cells.FirstOrDefault(c => c.Date().Date == model.startDate.Value.Date);
+                cell?.AddPointModel(CalendarDisplayViewModel.Build(model, cell.Date(), rowStart));
+            }
+        }
+
         #endregion
 
         #region 拖动

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using gartaVia.Models;
-using gartaVia.Util.Frequency;
 
 namespace gartaVia.Views.Calendar
 {

@@ -253,8 +253,8 @@ namespace gartaVia.Views.Calendar
             initModel.IsAllDay = true;
 
             var detail = new TaskDetailWindow();
-            detail.TaskAdded -= this.OnTaskAdded;
-            detail.TaskAdded += this.OnTaskAdded;
+            detail.TaskAdded -= OnTaskAdded;
+            detail.TaskAdded += OnTaskAdded;
             detail.Disappear -= this.OnDetailClosed;
             detail.Disappear += this.OnDetailClosed;
             detail.Show(Utils.GetPopupMargin(e, this), initModel, string.Empty);

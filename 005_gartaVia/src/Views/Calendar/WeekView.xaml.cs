@@ -1059,7 +1059,7 @@ namespace gartaVia.Views.Calendar
             {
                 // Completing a subtask sets status 2 and hides it. Undoing sets status 0 and shows
                 // it again.
-                model.status = completed ? 0 : 2;
+                model.status = completed ? 2 : 0;
                 model.showItem = !completed;
             }
 

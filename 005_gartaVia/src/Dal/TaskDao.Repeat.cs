@@ -1,0 +1,70 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using gartaVia.Models;
+using gartaVia.Util;
+
+namespace gartaVia.Dal
+{
+    /// <summary>
+    /// The later occurrences of repeating tasks that the calendar draws beside the tasks themselves.
+    /// </summary>
+    public partial class TaskDao
+    {
+        /// <summary>
+        /// Enough for a daily repeat over any range the calendar shows; it also ends a rule that
+        /// never moves on.
+        /// </summary>
+        private const int MaxOccurrences = 1000;
+
+        public static List<CalendarDisplayModel> GetDerivativeTasks(DateTime startDate, DateTime endDate, RepeatTaskModel task)
+        {
+            return GetDerivativeTasks(startDate, endDate, new List<RepeatTaskModel> { task }, HolidayManager.GetCacheHolidays());
+        }
+
+        /// <summary>
+        /// Every occurrence after a task's own start that meets [startDate, endDate), keeping the
+        /// task's time of day and length. A rule with TT_SKIP leaves out the occurrences on Chinese
+        /// public holidays (HOLIDAY) and on Saturdays and Sundays (WEEKEND).
+        /// </summary>
+        public static List<CalendarDisplayModel> GetDerivativeTasks(DateTime startDate, DateTime endDate,
+            List<RepeatTaskModel> tasks, List<HolidayModel> holidays)
+        {
+            var result = new List<CalendarDisplayModel>();
+            var holidayDates = new HashSet<DateTime>((holidays ?? new List<HolidayModel>())
+                .Where(h => h.region == HolidayRegion.cn).Select(h => h.date.Date));
+            foreach (var task in tasks ?? new List<RepeatTaskModel>())
+            {
+                if (!task.StartDate.HasValue || string.IsNullOrEmpty(task.RepeatFlag)) continue;
+                var skip = task.RepeatFlag.Split(';').FirstOrDefault(p => p.StartsWith("TT_SKIP=")) ?? string.Empty;
+                var length = task.DueDate - task.StartDate;
+                var date = task.StartDate.Value;
+                for (var i = 0; i < MaxOccurrences; i++)
+                {
+                    var next = Utils.RRule2NextDateTime(task.RepeatFlag, date);
+                    if (next <= date || next >= endDate) break;
+                    date = next;
+                    if (skip.Contains("HOLIDAY") && holidayDates.Contains(date.Date)) continue;
+                    if (skip.Contains("WEEKEND") && (date.DayOfWeek == DayOfWeek.Saturday || date.DayOfWeek == DayOfWeek.Sunday)) continue;
+                    var dueDate = date + length;
+                    if (dueDate.HasValue ? dueDate.Value <= startDate : date < startDate) continue;
+                    result.Add(new CalendarDisplayModel
+                    {
+                        id = task.TaskId,
+                        taskId = task.TaskId,
+                        type = 0,
+                        title = task.Title,
+                        startDate = date,
+                        dueDate = dueDate,
+                        isAllDay = task.IsAllDay,
+                        color = task.Color,
+                        repeatFlag = task.RepeatFlag,
+                        repeatFrom = task.RepeatFrom,
+                        derivative = true
+                    });
+                }
+            }
+            return result;
+        }
+    }
+}

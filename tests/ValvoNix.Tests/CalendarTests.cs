@@ -1,0 +1,186 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using gartaVia.Models;
+using gartaVia.Util;
+using gartaVia.Util.LunarUtils;
+using gartaVia.ViewModels;
+using gartaVia.Views.Calendar;
+using Xunit;
+
+namespace ValvoNix.Tests
+{
+    public class CalendarGridTests
+    {
+        [Theory]
+        [InlineData("2024-09-15", 0, "2024-09-01")] // the 1st is the week's first day
+        [InlineData("2024-09-15", 1, "2024-08-26")] // weeks from Monday: back to the Monday before
+        [InlineData("2025-10-31", 0, "2025-09-28")]
+        [InlineData("2025-10-31", 1, "2025-09-29")]
+        [InlineData("2025-10-31", -1, "2025-09-27")] // weeks from Saturday
+        [InlineData("2025-10-31", 6, "2025-09-27")]
+        public void TheMonthGridStartsOnTheWeeksFirstDayOnOrBeforeThe1st(string date, int weekFromDiff, string expected)
+        {
+            var start = GeoHelper.GetMonthStartDate(DateTime.Parse(date), weekFromDiff);
+
+            Assert.Equal(DateTime.Parse(expected), start);
+            var first = new DateTime(DateTime.Parse(date).Year, DateTime.Parse(date).Month, 1);
+            Assert.True(start.AddDays(GeoHelper.MonthDays) > first.AddMonths(1).AddDays(-1));
+        }
+
+        [Fact]
+        public void AWeekPositionTurnsIntoItsDayAndQuarterOfAnHour()
+        {
+            var monday = new DateTime(2025, 10, 27);
+            const double width = 100;
+
+            // x 330 is in the fourth column; the sections hand on its left edge less 2 px.
+            var left = GeoHelper.CalHorizontolOffset(330, width);
+            Assert.Equal(GeoHelper.TimeLineWidth + 200, left);
+            Assert.Equal(monday.AddDays(2), GeoHelper.TranslateDate(left - 2, monday, width));
+            Assert.Equal(monday.AddDays(6), GeoHelper.TranslateDate(GeoHelper.CalHorizontolOffset(5000, width) - 2, monday, width));
+            Assert.Null(GeoHelper.TranslateDate(GeoHelper.TimeLineWidth + 700, monday, width));
+
+            // 88 px an hour: 10:20 is drawn at 909 px and snaps back to 10:15; the day ends at 23:45.
+            Assert.Equal(615, GeoHelper.TranslateMinute(GeoHelper.MinuteToY(620)));
+            Assert.Equal(0, GeoHelper.TranslateMinute(-40));
+            Assert.Equal(1425, GeoHelper.TranslateMinute(GeoHelper.DayHeight + 100));
+        }
+    }
+
+    public class CalendarWeekLayoutTests
+    {
+        private static CalendarDisplayModel Timed(string id, DateTime start, DateTime? due)
+        {
+            return new CalendarDisplayModel { id = id, taskId = id, startDate = start, dueDate = due, isAllDay = false };
+        }
+
+        [Fact]
+        public void ATimedTaskIsCutToTheDayAndOneWithoutDueDateIsHalfAnHour()
+        {
+            var day = new DateTime(2025, 10, 28);
+
+            var overnight = TaskCellViewModel.Build(Timed("a", day.AddHours(-2), day.AddHours(1)), day);
+            Assert.Equal(day, overnight.DisplayStartDate);
+            Assert.Equal(0, overnight.Top);
+            Assert.Equal(88, overnight.Height, 3);
+            Assert.Equal(string.Empty, overnight.ItemId);
+
+            var point = TaskCellViewModel.Build(Timed("b", day.AddHours(9), null), day);
+            Assert.Equal(GeoHelper.MinuteToY(540), point.Top, 3);
+            Assert.Equal(44, point.Height, 3);
+
+            var item = TaskCellViewModel.Build(new CalendarDisplayModel { id = "i", taskId = "t", type = 1, startDate = day.AddHours(23).AddMinutes(50) }, day);
+            Assert.Equal("i", item.ItemId);
+            Assert.Equal("t", item.TaskId);
+        }
+
+        [Fact]
+        public void OverlappingTasksShareTheColumnAndOthersKeepItWhole()
+        {
+            var day = new DateTime(2025, 10, 28);
+            var first = TaskCellViewModel.Build(Timed("a", day.AddHours(9), day.AddHours(11)), day);
+            var second = TaskCellViewModel.Build(Timed("b", day.AddHours(10), day.AddHours(12)), day);
+            var third = TaskCellViewModel.Build(Timed("c", day.AddHours(11), day.AddHours(13)), day);
+            var alone = TaskCellViewModel.Build(Timed("d", day.AddHours(15), null), day);
+            var model = new WeekDayCellViewModel { Date = day, Cells = new List<TaskCellViewModel> { alone, third, second, first } };
+
+            model.Layout();
+
+            // The third starts as the first ends, so it takes the first's column again.
+            Assert.Equal(new[] { 0, 1, 0 }, new[] { first.Column, second.Column, third.Column });
+            Assert.All(new[] { first, second, third }, cell => Assert.Equal(2, cell.ColumnCount));
+            Assert.Equal(0, alone.Column);
+            Assert.Equal(1, alone.ColumnCount);
+        }
+
+        [Fact]
+        public void ATaskOverSeveralDaysHasAHeadBodyAndTailAndTitlesOnEachRow()
+        {
+            var task = new CalendarDisplayModel
+            {
+                id = "a", taskId = "a", title = "trip", isAllDay = true,
+                startDate = new DateTime(2025, 10, 25), dueDate = new DateTime(2025, 10, 28)
+            };
+            var rowStart = new DateTime(2025, 10, 26);
+
+            // An all-day due date is the midnight after the last day.
+            Assert.Equal(new DateTime(2025, 10, 27), CalendarDisplayViewModel.GetLastDay(task));
+            var head = CalendarDisplayViewModel.Build(task, new DateTime(2025, 10, 25), rowStart.AddDays(-7));
+            var body = CalendarDisplayViewModel.Build(task, rowStart, rowStart);
+            var tail = CalendarDisplayViewModel.Build(task, new DateTime(2025, 10, 27), rowStart);
+            Assert.Equal(new[] { DateSpanType.Head, DateSpanType.Body, DateSpanType.Tail }, new[] { head.DateSpan, body.DateSpan, tail.DateSpan });
+            Assert.True(head.ShowTitle && body.ShowTitle);
+            Assert.False(tail.ShowTitle);
+
+            var single = new CalendarDisplayModel { id = "b", startDate = new DateTime(2025, 10, 27, 9, 0, 0), dueDate = new DateTime(2025, 10, 27, 10, 0, 0) };
+            Assert.Equal(DateSpanType.Full, CalendarDisplayViewModel.Build(single, new DateTime(2025, 10, 27), rowStart).DateSpan);
+        }
+    }
+
+    public class LunarAndHolidayTests
+    {
+        [Fact]
+        public void TheLunarDateItsFestivalsAndTheSolarTermsAreFound()
+        {
+            var newYear = new ChineseCalendar(new DateTime(2025, 1, 29));
+            Assert.Equal(1, newYear.ChineseDay);
+            Assert.Equal("正月", newYear.ChineseMonthString);
+            Assert.Equal("初一", newYear.ChineseDayString);
+            Assert.Equal("春节", newYear.ChineseCalendarHoliday);
+            Assert.Equal("除夕", new ChineseCalendar(new DateTime(2025, 1, 28)).ChineseCalendarHoliday);
+            Assert.Equal("中秋节", new ChineseCalendar(new DateTime(2024, 9, 17)).ChineseCalendarHoliday);
+
+            // 2023 had a second second month.
+            var leap = new ChineseCalendar(new DateTime(2023, 3, 22));
+            Assert.True(leap.IsLeapMonth);
+            Assert.Equal("闰二月", leap.ChineseMonthString);
+            Assert.Equal(string.Empty, new ChineseCalendar(new DateTime(2023, 4, 4)).ChineseCalendarHoliday);
+            Assert.Equal("二十", new ChineseCalendar(new DateTime(2023, 4, 10)).ChineseDayString);
+
+            Assert.Equal("清明", new ChineseCalendar(new DateTime(2025, 4, 4)).ChineseTwentyFourDay);
+            Assert.Equal("冬至", new ChineseCalendar(new DateTime(2024, 12, 21)).ChineseTwentyFourDay);
+            Assert.Equal(string.Empty, new ChineseCalendar(new DateTime(2024, 12, 22)).ChineseTwentyFourDay);
+            Assert.Equal("国庆节", new ChineseCalendar(new DateTime(2025, 10, 1)).DateHoliday);
+            Assert.Equal("母亲节", new ChineseCalendar(new DateTime(2025, 5, 11)).WeekDayHoliday);
+        }
+
+        [Fact]
+        public void ADayOutsideTheLunarCalendarHasNothingToShow()
+        {
+            var calendar = new ChineseCalendar(new DateTime(1800, 1, 1));
+
+            Assert.Equal(default, calendar.Date);
+            Assert.Equal(string.Empty, calendar.ChineseMonthString + calendar.ChineseDayString + calendar.ChineseCalendarHoliday
+                                       + calendar.DateHoliday + calendar.WeekDayHoliday + calendar.ChineseTwentyFourDay);
+        }
+
+        [Fact]
+        public void TheHolidaysOfChinaAndJapanFollowTheirRules()
+        {
+            var year = DateTime.Today.Year;
+            var holidays = HolidayManager.GetCacheHolidays();
+            List<DateTime> Days(HolidayRegion region, string name) =>
+                holidays.Where(h => h.region == region && h.name == name).Select(h => h.date).ToList();
+
+            Assert.Equal(Enumerable.Range(1, 3).Select(day => new DateTime(year, 10, day)), Days(HolidayRegion.cn, "国庆节").Where(d => d.Year == year));
+            var springFestival = Days(HolidayRegion.cn, "春节").Where(d => d.Year == year).ToList();
+            Assert.Equal(3, springFestival.Count);
+            Assert.Equal("春节", new ChineseCalendar(springFestival[0]).ChineseCalendarHoliday);
+            Assert.Equal("除夕", new ChineseCalendar(springFestival[0].AddDays(-1)).ChineseCalendarHoliday);
+            Assert.Contains(springFestival[0].AddDays(-1), Days(HolidayRegion.cn, "除夕"));
+
+            var comingOfAge = Days(HolidayRegion.jp, "成人の日").Single(d => d.Year == year);
+            Assert.Equal(DayOfWeek.Monday, comingOfAge.DayOfWeek);
+            Assert.InRange(comingOfAge.Day, 8, 14);
+            Assert.Contains(Days(HolidayRegion.jp, "春分の日").Single(d => d.Year == year).Day, new[] { 20, 21 });
+            // A holiday on a Sunday gives the next free day off.
+            foreach (var sunday in holidays.Where(h => h.region == HolidayRegion.jp && h.date.DayOfWeek == DayOfWeek.Sunday))
+            {
+                var next = sunday.date.AddDays(1);
+                while (holidays.Any(h => h.region == HolidayRegion.jp && h.date == next && h.name != "振替休日")) next = next.AddDays(1);
+                Assert.Contains(holidays, h => h.region == HolidayRegion.jp && h.date == next && h.name == "振替休日");
+            }
+        }
+    }
+}
