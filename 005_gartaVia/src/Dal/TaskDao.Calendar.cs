@@ -3,12 +3,14 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using gartaVia.Models;
+using gartaVia.Properties;
 
 namespace gartaVia.Dal
 {
     /// <summary>
     /// What the calendar shows: the dated tasks and checklist items of open lists, and the repeating
-    /// tasks whose later occurrences it draws. Each takes its list's color.
+    /// tasks whose later occurrences it draws. Each takes its list's color; the lists that the
+    /// calendar is set to hide (CalendarHiddenProjects) are left out like closed ones.
     /// </summary>
     public partial class TaskDao
     {
@@ -94,8 +96,15 @@ namespace gartaVia.Dal
         /// </summary>
         private static bool IsInOpenProject(Dictionary<string, ProjectModel> projects, string projectId)
         {
-            return projectId == null || !projects.TryGetValue(projectId, out var project)
-                   || !(project.delete_status || project.closed == true);
+            if (projectId == null) return true;
+            if (GetHiddenProjects().Contains(projectId)) return false;
+            return !projects.TryGetValue(projectId, out var project) || !(project.delete_status || project.closed == true);
+        }
+
+        public static HashSet<string> GetHiddenProjects()
+        {
+            return new HashSet<string>((Settings.Default.CalendarHiddenProjects ?? string.Empty)
+                .Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
         }
 
         private static string GetColor(Dictionary<string, ProjectModel> projects, TaskModel task)

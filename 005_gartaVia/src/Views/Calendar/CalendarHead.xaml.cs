@@ -1,11 +1,11 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using gartaVia.Cache;
+using gartaVia.Dal;
 using gartaVia.Properties;
 using gartaVia.Util;
 using gartaVia.Views.Config;
@@ -136,14 +136,14 @@ namespace gartaVia.Views.Calendar
         private MenuItem BuildListFilter()
         {
             var lists = new MenuItem { Header = Utils.GetString("CalendarLists") };
-            var hidden = GetHiddenProjects();
+            var hidden = TaskDao.GetHiddenProjects();
             foreach (var project in CacheManager.GetProjects().Where(p => p.closed != true && !p.delete_status)
                          .OrderBy(p => p.Isinbox ? 0 : 1).ThenBy(p => p.sortOrder))
             {
                 var name = project.Isinbox ? Utils.GetString("Inbox") : project.name;
                 lists.Items.Add(BuildOption(name, !hidden.Contains(project.id), value =>
                 {
-                    var now = GetHiddenProjects();
+                    var now = TaskDao.GetHiddenProjects();
                     if (value) now.Remove(project.id);
                     else now.Add(project.id);
                     Settings.Default.CalendarHiddenProjects = string.Join(",", now);
@@ -152,12 +152,6 @@ namespace gartaVia.Views.Calendar
                 }));
             }
             return lists;
-        }
-
-        private static HashSet<string> GetHiddenProjects()
-        {
-            return new HashSet<string>((Settings.Default.CalendarHiddenProjects ?? string.Empty)
-                .Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
         }
 
         #endregion
