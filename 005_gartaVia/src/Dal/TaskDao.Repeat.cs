@@ -12,10 +12,10 @@ namespace gartaVia.Dal
     public partial class TaskDao
     {
         /// <summary>
-        /// Enough for a daily repeat over any range the calendar shows; it also ends a rule that
-        /// never moves on.
+        /// The occurrences are stepped through from the task's own date, so an old daily task takes
+        /// one step a day up to the range; this ends the walk in any case.
         /// </summary>
-        private const int MaxOccurrences = 1000;
+        private const int MaxOccurrences = 100000;
 
         public static List<CalendarDisplayModel> GetDerivativeTasks(DateTime startDate, DateTime endDate, RepeatTaskModel task)
         {
@@ -24,8 +24,8 @@ namespace gartaVia.Dal
 
         /// <summary>
         /// Every occurrence after a task's own start that meets [startDate, endDate), keeping the
-        /// task's time of day and length. A rule with TT_SKIP leaves out the occurrences on Chinese
-        /// public holidays (HOLIDAY) and on Saturdays and Sundays (WEEKEND).
+        /// task's time of day and length, no more than the rule's COUNT. A rule with TT_SKIP leaves out
+        /// the occurrences on Chinese public holidays (HOLIDAY) and on Saturdays and Sundays (WEEKEND).
         /// </summary>
         public static List<CalendarDisplayModel> GetDerivativeTasks(DateTime startDate, DateTime endDate,
             List<RepeatTaskModel> tasks, List<HolidayModel> holidays)
@@ -36,10 +36,15 @@ namespace gartaVia.Dal
             foreach (var task in tasks ?? new List<RepeatTaskModel>())
             {
                 if (!task.StartDate.HasValue || string.IsNullOrEmpty(task.RepeatFlag)) continue;
-                var skip = task.RepeatFlag.Split(';').FirstOrDefault(p => p.StartsWith("TT_SKIP=")) ?? string.Empty;
+                var parts = task.RepeatFlag.Split(';');
+                var skip = parts.FirstOrDefault(p => p.StartsWith("TT_SKIP=")) ?? string.Empty;
+                // COUNT counts the task's own date too.
+                var count = int.TryParse(parts.FirstOrDefault(p => p.StartsWith("COUNT="))?.Substring(6), out var c)
+                    ? c - 1
+                    : MaxOccurrences;
                 var length = task.DueDate - task.StartDate;
                 var date = task.StartDate.Value;
-                for (var i = 0; i < MaxOccurrences; i++)
+                for (var i = 0; i < Math.Min(count, MaxOccurrences); i++)
                 {
                     var next = Utils.RRule2NextDateTime(task.RepeatFlag, date);
                     if (next <= date || next >= endDate) break;

@@ -1,10 +1,13 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Input;
 using gartaVia.Dal;
 using gartaVia.Models;
 using gartaVia.Util;
 using gartaVia.ViewModels;
+using gartaVia.Views.Detail;
 
 namespace gartaVia.Views.Calendar
 {
@@ -182,6 +185,29 @@ namespace gartaVia.Views.Calendar
             GetArrangeTaskPanel()?.DelayReload();
         }
         #endregion
+
+        /// <summary>
+        /// Opens a task of the calendar in the detail popup beside element. A deleted task goes from
+        /// the calendar at once; once the popup goes, the calendars and the arrange panel load
+        /// again, so that what was changed there shows.
+        /// </summary>
+        public static TaskDetailWindow ShowTaskDetail(string taskId, string itemId, MouseEventArgs e, FrameworkElement element)
+        {
+            var margin = Utils.GetPopupMargin(e, element, false, 0d);
+            var window = new TaskDetailWindow();
+            window.Detail.TaskChanged += (id, item, type) =>
+            {
+                if (type == Views.TaskModifyType.TaskDelete) NotifyTaskDeleted(id);
+            };
+            window.Disappear += (sender, args) =>
+            {
+                Reload();
+                GetGridWidget()?.Reload();
+                NotifyReloadArrangeTasks();
+            };
+            window.Show(taskId, itemId, margin.Left, margin.Right);
+            return window;
+        }
 
         #region 布局
 

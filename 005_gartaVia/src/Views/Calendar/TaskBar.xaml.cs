@@ -5,8 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using gartaVia.Converter;
-using gartaVia.Util;
-using gartaVia.Views.Detail;
 
 namespace gartaVia.Views.Calendar
 {
@@ -99,10 +97,8 @@ namespace gartaVia.Views.Calendar
 
         private void ShowDetail(MouseEventArgs e)
         {
-            var margin = Utils.GetPopupMargin(e, this, false, 0d);
-            var window = new TaskDetailWindow();
+            var window = CalendarHelper.ShowTaskDetail(Model.TaskId, Model.ItemId, e, this);
             window.Disappear += (o, args) => Model.IsSelected = false;
-            window.Show(Model.TaskId, Model.ItemId, margin.Left, margin.Right);
             Model.IsSelected = true;
         }
     }

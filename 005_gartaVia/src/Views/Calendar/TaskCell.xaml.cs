@@ -6,7 +6,6 @@ using System.Windows.Media;
 using gartaVia.Converter;
 using gartaVia.Models;
 using gartaVia.Util;
-using gartaVia.Views.Detail;
 
 namespace gartaVia.Views.Calendar
 {
@@ -68,8 +67,7 @@ namespace gartaVia.Views.Calendar
             _pressed = false;
             e.Handled = true;
             if (string.IsNullOrEmpty(Model.TaskId) || CalendarHelper.IsCellDragging()) return;
-            var margin = Utils.GetPopupMargin(e, this, false, 0d);
-            new TaskDetailWindow().Show(Model.TaskId, Model.ItemId, margin.Left, margin.Right);
+            CalendarHelper.ShowTaskDetail(Model.TaskId, Model.ItemId, e, this);
         }
 
         private void OnHandleDown(object sender, MouseButtonEventArgs e)
