@@ -184,3 +184,67 @@ namespace ValvoNix.Tests
         }
     }
 }
+
+namespace ValvoNix.Tests
+{
+    public class CalendarRepeatTests
+    {
+        private static RepeatTaskModel Task(string flag, DateTime start, DateTime? due, bool allDay = false)
+        {
+            return new RepeatTaskModel { TaskId = "t", Title = "repeat", StartDate = start, DueDate = due, IsAllDay = allDay, Color = "#FF4CA1FF", RepeatFlag = flag };
+        }
+
+        private static List<DateTime> Starts(IEnumerable<CalendarDisplayModel> models)
+        {
+            return models.Select(m => m.startDate.Value).ToList();
+        }
+
+        [Fact]
+        public void TheOccurrencesInTheRangeKeepTheTasksTimeAndLength()
+        {
+            var task = Task("RRULE:FREQ=DAILY;INTERVAL=1", new DateTime(2025, 10, 1, 9, 0, 0), new DateTime(2025, 10, 1, 10, 0, 0));
+
+            var models = gartaVia.Dal.TaskDao.GetDerivativeTasks(new DateTime(2025, 10, 6), new DateTime(2025, 10, 13),
+                new List<RepeatTaskModel> { task }, new List<HolidayModel>());
+
+            Assert.Equal(Enumerable.Range(6, 7).Select(day => new DateTime(2025, 10, day, 9, 0, 0)), Starts(models));
+            Assert.All(models, m =>
+            {
+                Assert.True(m.derivative);
+                Assert.Equal("t", m.id);
+                Assert.Equal(0, m.type);
+                Assert.Equal(TimeSpan.FromHours(1), m.dueDate - m.startDate);
+                Assert.Equal("#FF4CA1FF", m.color);
+            });
+        }
+
+        [Fact]
+        public void CountSkipsAndSpansDecideWhichOccurrencesShow()
+        {
+            var range = (from: new DateTime(2025, 9, 29), to: new DateTime(2025, 10, 13));
+
+            // COUNT includes the task's own date: two more.
+            var counted = Task("RRULE:FREQ=WEEKLY;BYDAY=MO,WE;COUNT=3", new DateTime(2025, 9, 29), null, true);
+            Assert.Equal(new[] { new DateTime(2025, 10, 1), new DateTime(2025, 10, 6) },
+                Starts(gartaVia.Dal.TaskDao.GetDerivativeTasks(range.from, range.to, new List<RepeatTaskModel> { counted }, null)));
+
+            // Work days only: no weekends and no Chinese public holidays (a Japanese one does not count).
+            var holidays = new[] { 1, 2, 3, 6 }.Select(day => new HolidayModel { date = new DateTime(2025, 10, day), region = HolidayRegion.cn })
+                .Append(new HolidayModel { date = new DateTime(2025, 10, 8), region = HolidayRegion.jp }).ToList();
+            var workDays = Task("RRULE:FREQ=DAILY;INTERVAL=1;TT_SKIP=HOLIDAY,WEEKEND", new DateTime(2025, 9, 29), null, true);
+            Assert.Equal(new[] { 30 }.Select(day => new DateTime(2025, 9, day)).Concat(new[] { 7, 8, 9, 10 }.Select(day => new DateTime(2025, 10, day))),
+                Starts(gartaVia.Dal.TaskDao.GetDerivativeTasks(range.from, range.to, new List<RepeatTaskModel> { workDays }, holidays)));
+
+            // A yearly three-day task shows from the occurrence that began before the range and ends in it.
+            var trip = Task("RRULE:FREQ=YEARLY", new DateTime(2024, 12, 30), new DateTime(2025, 1, 2), true);
+            var models = gartaVia.Dal.TaskDao.GetDerivativeTasks(new DateTime(2026, 1, 1), new DateTime(2026, 2, 1), new List<RepeatTaskModel> { trip }, null);
+            Assert.Equal(new[] { new DateTime(2025, 12, 30) }, Starts(models));
+            Assert.Equal(new DateTime(2026, 1, 2), models[0].dueDate);
+
+            // A rule that has ended gives nothing.
+            var ended = Task("RRULE:FREQ=DAILY;UNTIL=20251001T000000Z", new DateTime(2025, 9, 29), null, true);
+            Assert.Equal(new[] { new DateTime(2025, 9, 30), new DateTime(2025, 10, 1) },
+                Starts(gartaVia.Dal.TaskDao.GetDerivativeTasks(range.from, range.to, new List<RepeatTaskModel> { ended }, null)));
+        }
+    }
+}

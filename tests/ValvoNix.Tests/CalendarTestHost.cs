@@ -1,0 +1,19 @@
+using System.Globalization;
+
+// The calendar tests link the program's date and repeat rules (Util/UtilsDate.cs), whose other members
+// read the WPF program's culture and strings; these give them the invariant culture and the key.
+namespace gartaVia
+{
+    internal static class App
+    {
+        public static CultureInfo Ci => CultureInfo.InvariantCulture;
+    }
+}
+
+namespace gartaVia.Util
+{
+    public static partial class Utils
+    {
+        public static string GetString(string key) => key;
+    }
+}
