@@ -15,7 +15,7 @@ namespace gartaVia
     {
         public static SQLiteAsyncConnection Connection { get; private set; }
 
-        public static MainWindow Window { get; private set; }
+        public static MainWindow Window { get; set; }
 
         public static SQLiteAsyncConnection _Connection => Connection;
 

@@ -24,7 +24,7 @@ namespace LocalServer
     /// plain stand-in: any identity gets an account, and an account is never paid ("pro": false).
     /// Requests other than sign-in carry "Authorization: OAuth TOKEN".
     /// </summary>
-    public sealed class ApiServer : IDisposable
+    public sealed partial class ApiServer : IDisposable
     {
         private readonly WebApplication _app;
         private readonly object _lock = new object();
@@ -71,6 +71,11 @@ namespace LocalServer
             if ((request.Path.Value ?? "").StartsWith("/api/v1/attachment/", StringComparison.Ordinal))
             {
                 await ServeAttachment(context);
+                return;
+            }
+            if (request.Path.Value == "/sign/autoSignOn")
+            {
+                await ServeStatistics(context);
                 return;
             }
             try
@@ -173,6 +178,7 @@ namespace LocalServer
                 _signOnTokens[signOnToken] = userId;
                 return Ok(JsonValue.Create(signOnToken));
             }
+            if (Is(method, path, "POST api/v2/focus/batch/focusOp", out _)) return Ok(FocusBatch(userId, body));
             if (Is(method, path, "PUT api/v2/task/*", out a)) return Ok(Save(account.Tasks, a[0], body).Data);
             if (Is(method, path, "GET api/v2/project/*/task/*", out a)) return WithTask(account, a[1], t => Ok(t.Data));
             if (Is(method, path, "POST api/v2/project/*/task/*/assign", out a))

@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 
 using gartaVia.Dal;
-using gartaVia.Dal.DBService;
 using gartaVia.Event;
 using gartaVia.Models;
 using gartaVia.Util;
