@@ -2,6 +2,7 @@
 // package registry serves; a plain stand-in, as a browser engine is not rebuilt. ChromiumWebBrowser shows
 // no page: setting Address raises FrameLoadEnd with that address once the caller's current work on the
 // UI thread is done, so handlers added just after the set still receive it; the main frame runs no script.
+// An authorization address of a sign-in service goes on to the redirect that ThirdPartySignIn answers.
 using System;
 using System.Windows.Controls;
 
@@ -44,6 +45,11 @@ namespace CefSharp.Wpf
             {
                 _address = value;
                 Dispatcher.BeginInvoke(new Action(() => FrameLoadEnd?.Invoke(this, new FrameLoadEndEventArgs(value))));
+                var signedIn = ThirdPartySignIn.Answer(value);
+                if (signedIn != null)
+                {
+                    Dispatcher.BeginInvoke(new Action(() => Address = signedIn));
+                }
             }
         }
 
