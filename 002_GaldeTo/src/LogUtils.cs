@@ -167,5 +167,13 @@ namespace GaldeTo
         {
             AddDebugLog(msg, "sync_log");
         }
+
+        /// <summary>
+        /// A reminder shown to the user, as one line of JSON in toast_log.
+        /// </summary>
+        public static void AddToastLog(object task)
+        {
+            AddDebugLog(DateTime.Now.ToString("s") + " " + Newtonsoft.Json.JsonConvert.SerializeObject(task), "toast_log");
+        }
     }
 }

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 
+using GaldeTo;
 using gartaVia.Dal;
 using gartaVia.Event;
 using gartaVia.Models;
