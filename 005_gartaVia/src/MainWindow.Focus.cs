@@ -8,6 +8,7 @@ using gartaVia.Util;
 using gartaVia.ViewModels;
 using gartaVia.Views;
 using gartaVia.Views.Config;
+using gartaVia.Views.Project;
 
 namespace gartaVia
 {
@@ -26,14 +27,16 @@ namespace gartaVia
         private KeyBinding _pomoBinding;
 
         /// <summary>
-        /// The focus part of App's start (reminders, widgets), the focus timer's shortcut, and the
-        /// window's system menu: settings, the focus timer, the desktop widgets and sign-in.
+        /// The focus part of App's start (reminders, widgets), the focus timer's shortcut, the
+        /// window's system menu (settings, the focus timer, the desktop widgets and sign-in), and the
+        /// guide to folders when one is made by dragging a list onto another.
         /// </summary>
         partial void InitFocus()
         {
             App.StartFocus();
             RegisterPomoShortcut(this);
             SourceInitialized += AddSystemMenuCommands;
+            ProjectMenu.ProjectGroupDragCreated += (sender, groupId) => new GroupGuideWindow().ShowDialog();
         }
 
         /// <summary>
