@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Threading;
 using CalleBex;
+using GaldeTo;
 using gartaVia.Dal;
 using gartaVia.Models;
 using gartaVia.Resource;
@@ -27,11 +28,15 @@ namespace gartaVia
         public static TaskDueList _TaskDueList { get; } = new TaskDueList();
 
         /// <summary>
-        /// Once, from the main window's start: the table of the saved focus sessions, the focus operations the server has not
-        /// had yet, the desktop widgets, and the check that shows each reminder when it falls due.
+        /// From the main window's start, once: the table of the saved focus sessions, the focus
+        /// operations the server has not had yet, the desktop widgets, and the check that shows each
+        /// reminder when it falls due.
         /// </summary>
         internal static void StartFocus()
         {
+            // The user signed in now (a sign-in makes a new main window). CalleBex keeps rows by user
+            // and matches them with "UserId = ?", which never holds for null: signed out, the user is "".
+            GlobalSettings.UserId = Properties.Settings.Default.LoginUserId ?? "";
             if (ReminderTimer.IsEnabled)
             {
                 return;
