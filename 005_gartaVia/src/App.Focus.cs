@@ -36,7 +36,7 @@ namespace gartaVia
         {
             // The user signed in now (a sign-in makes a new main window). CalleBex keeps rows by user
             // and matches them with "UserId = ?", which never holds for null: signed out, the user is "".
-            GlobalSettings.UserId = Properties.Settings.Default.LoginUserId ?? "";
+            GlobalSettings.UserId = gartaVia.Properties.Settings.Default.LoginUserId ?? "";
             if (ReminderTimer.IsEnabled)
             {
                 return;
