@@ -5,8 +5,8 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 
+using GaldeTo;
 using gartaVia.Dal;
-using gartaVia.Dal.DBService;
 using gartaVia.Event;
 using gartaVia.Models;
 using gartaVia.Util;
