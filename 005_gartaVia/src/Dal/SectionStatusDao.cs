@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using gartaVia.Models;
 
@@ -8,6 +9,12 @@ namespace gartaVia.Dal
     /// </summary>
     public class SectionStatusDao : BaseDao<SectionStatusModel>
     {
+        public static async Task<List<string>> GetClosedSections(string projectIdentity)
+        {
+            var rows = await App.Connection.Table<SectionStatusModel>().Where(s => s.Identity == projectIdentity).ToListAsync();
+            return rows.ConvertAll(s => s.SectionName);
+        }
+
         public static async Task OpenProjectSection(string projectIdentity, string sectionName)
         {
             await App.Connection.ExecuteAsync("delete from SectionStatusModel where Identity = ? and SectionName = ?",

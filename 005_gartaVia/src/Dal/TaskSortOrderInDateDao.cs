@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using gartaVia.Models;
 
@@ -18,6 +19,11 @@ namespace gartaVia.Dal
                 model._Id = stored._Id;
             }
             return await UpdateOrInsertModelListDbAsync(model);
+        }
+
+        public static async Task<List<TaskSortOrderInDateModel>> GetTaskSortOrderInDates(string projectId)
+        {
+            return await App.Connection.Table<TaskSortOrderInDateModel>().Where(m => m.projectid == projectId).ToListAsync();
         }
 
         public static async Task<int> DeleteTaskSortOrderInDateDbByProjectIdAsync(string projectId)

@@ -6,6 +6,8 @@ namespace gartaVia.Resource
         Delete,
         Modify,
         Expand,
-        Collapse
+        Collapse,
+        OPENSection = Expand,
+        CloseSection = Collapse
     }
 }

@@ -18,14 +18,11 @@ using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using gartaVia.Controls;
 using gartaVia.Dal;
 using gartaVia.Models;
 using gartaVia.Resource;
 using gartaVia.Util;
-using gartaVia.Util.Comm;
 using gartaVia.Util.Sync;
-using gartaVia.Views.Habits;
 using gartaVia.ViewModels;
 using Application = System.Windows.Application;
 using CheckBox = System.Windows.Controls.CheckBox;
@@ -43,19 +40,15 @@ using Image = System.Windows.Controls.Image;
 using ListView = System.Windows.Controls.ListView;
 using MouseEventArgs = System.Windows.Input.MouseEventArgs;
 using Panel = System.Windows.Controls.Panel;
-using RadioButton = gartaVia.Controls.RadioButton;
 using TextBox = System.Windows.Controls.TextBox;
 using UserControl = System.Windows.Controls.UserControl;
 using Window = System.Windows.Window;
 using System.Windows.Media.Effects;
 using Microsoft.Win32;
 using System.Windows.Threading;
-using TimeZone = gartaVia.Util.Time.TimeZone;
 using Thickness = System.Windows.Thickness;
 using System.ServiceModel;
 using System.Windows.Resources;
-using gartaVia.Views.Plugin;
-using gartaVia.Resource.Animation;
 
 namespace gartaVia.Views
 {

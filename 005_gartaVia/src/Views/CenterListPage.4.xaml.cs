@@ -21,13 +21,7 @@ using gartaVia.Util.DateParser;
 using gartaVia.Util.Provider;
 using gartaVia.Util.Sync;
 using gartaVia.ViewModels;
-using gartaVia.Views.ListControl;
 using gartaVia.Properties;
-using gartaVia.Util.CopyTask;
-using gartaVia.Util.Print;
-using gartaVia.Views.RightDetail;
-using gartaVia.Util.Input;
-using gartaVia.Views.DatePopup;
 using Chronic;
 using Newtonsoft.Json;
 
@@ -56,7 +50,7 @@ namespace gartaVia.Views
             }
             if ((sender as Grid).Tag.ToString() == "6")
             {
-                await TaskSortOrderInDateDao.DeleteTaskSortOrderInDateDBByProjectIdAsync(projectData.ProjectIdentity.Id);
+                await TaskSortOrderInDateDao.DeleteTaskSortOrderInDateDBByProjectIdAsync(projectData.SortOrderId);
                 if (this.projectIdentity != null)
                 {
                     this.projectIdentity.SortType = projectData.SortType;

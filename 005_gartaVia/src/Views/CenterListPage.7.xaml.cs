@@ -24,9 +24,6 @@ using System.Runtime.CompilerServices;
 using System.Windows.Threading;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using gartaVia.Util.Update;
-using gartaVia.Util.QiniuFileOperation;
-using gartaVia.Util.Tag;
 
 namespace gartaVia.Views
 {
@@ -315,7 +312,7 @@ namespace gartaVia.Views
                                     singleModel.date = Utils.DateToSortOrderDate(newDropSection.SectionDate);
                                     singleModel.taskid = model.id;
                                     singleModel.taskName = model.Title;
-                                    singleModel.projectid = projectData.ProjectIdentity.Id;
+                                    singleModel.projectid = projectData.SortOrderId;
                                     singleModel.sortOrder = nowSortOrderInDate;
                                     model.SortOrderInDate = nowSortOrderInDate;
                                     await TaskSortOrderInDateDao.UpdateOrInsertTaskSortOrderInDateAsync(singleModel);
@@ -377,7 +374,7 @@ namespace gartaVia.Views
                             date = Utils.DateToSortOrderDate(newDropSection.SectionDate),
                             taskid = projectData.DisplayListTask[oldDropIndex2].id,
                             taskName = projectData.DisplayListTask[oldDropIndex2].Title,
-                            projectid = projectData.ProjectIdentity.Id,
+                            projectid = projectData.SortOrderId,
                             sortOrder = nowOrder
                         });
                         #endregion

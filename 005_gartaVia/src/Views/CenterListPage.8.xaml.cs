@@ -1,17 +1,7 @@
 using EventBus;
 using EventBus.Events;
-using gartaVia.Dialog;
 using gartaVia.Util;
-using gartaVia.Util.Listener;
-using gartaVia.Util.UmengAnalyticsUtil;
-using gartaVia.Views.CenterListPageActivity;
-using gartaVia.Views.RightDetailPageActivity;
-using IWshRuntimeLibrary;
-using gartaVia.Views.LeftMenuPageActivity;
-using gartaVia.Views.RightDetailPageModel;
-using gartaVia.Views.Setting;
 using gartaVia.Util.Sync;
-using gartaVia.Util.UmengAnalyticsUtil.Util;
 using gartaVia.Models;
 using CefSharp;
 using System.IO;

@@ -13,32 +13,14 @@ using System.Windows.Threading;
 using EventBus;
 using gartaVia.Dal;
 using gartaVia.Event;
-using gartaVia.Event.Attachment;
-using gartaVia.Event.Notification;
-using gartaVia.Event.Search;
-using gartaVia.Event.Sort;
-using gartaVia.Event.Sync;
 using gartaVia.Resource;
 using gartaVia.Util;
 using gartaVia.Util.DateParser;
-using gartaVia.Util.Http;
-using gartaVia.Util.Notification;
 using gartaVia.Util.Provider;
 using gartaVia.Util.Sync;
 using gartaVia.Models;
 using gartaVia.ViewModels;
-using gartaVia.Util.Setting;
-using static gartaVia.Util.Http.HttpProxy;
-using gartaVia.Util.Attachment;
-using gartaVia.Util.Notification.Model;
-using gartaVia.Util.Network;
-using gartaVia.Util.Statistics;
-using gartaVia.Util.Statistics.Debug;
-using gartaVia.Util.Statistics.Pv;
-using gartaVia.Views.SortLists;
 using static gartaVia.Resource.Constants;
-using gartaVia.Util.Drawing;
-using gartaVia.Util.Webapi.Model;
 using MColor = System.Windows.Media.Color;
 using Image = System.Windows.Controls.Image;
 using ListBox = System.Windows.Controls.ListBox;
@@ -152,6 +134,7 @@ namespace gartaVia.Views
         private void Init()
         {
             this.chooseRemindPopupComboBox.ItemsSource = this.defaultChooseRemindPopupComboBoxItemList;
+            this.InitChooseItems();
             this.eventBus.Register(this);//比页面调用生命周期更早，所以需要放到构造函数
             this.chooseOrderProjectComboBoxItem.Visibility = Visibility.Collapsed;
             this.chooseOrderCustomComboBoxItem.Visibility = Visibility.Visible;

@@ -8,10 +8,8 @@ using gartaVia.Dal;
 using gartaVia.Resource;
 using gartaVia.Util;
 using gartaVia.ViewModels;
-using gartaVia.Views.Dialog;
 using gartaVia.Views.QuickAdd;
 using gartaVia.Views.Tag;
-using MessageBox = gartaVia.Views.Dialog.MessageBox;
 
 namespace gartaVia.Views.TaskList
 {
