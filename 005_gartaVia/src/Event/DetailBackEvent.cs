@@ -17,12 +17,12 @@ namespace gartaVia.Event
 
     public class MultipleSelectedEvent
     {
-        public MultipleSelectedEvent() { taskList = new ObservableCollection<DisplayItemModel>(); }
+        public MultipleSelectedEvent() { taskList = new ObservableCollection<TaskViewModel>(); }
 
         /// <summary>
         /// 选择的任务列表
         /// </summary>
-        public ObservableCollection<DisplayItemModel> taskList { get; set; }
+        public ObservableCollection<TaskViewModel> taskList { get; set; }
     }
 
     public class TagSelectEvent

@@ -11,6 +11,7 @@ using gartaVia.Event;
 using gartaVia.Models;
 using gartaVia.Resource;
 using gartaVia.Util;
+using gartaVia.Util.Provider;
 using gartaVia.Util.Sync;
 using gartaVia.ViewModels;
 using static gartaVia.Resource.Constants;

@@ -472,7 +472,7 @@ namespace gartaVia.Views {
           projectData.DisplayListTask.IndexOf(item));
       try {
         if (listViewItem != null)
-          Keyboard.Focus(((VisualTreeHelper.GetChild(
+          Keyboard.Focus((VisualTreeHelper.GetChild(VisualTreeHelper.GetChild(
               VisualTreeHelper.GetChild(
                   VisualTreeHelper.GetChild(
                       VisualTreeHelper.GetChild(
