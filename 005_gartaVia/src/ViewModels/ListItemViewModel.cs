@@ -125,7 +125,7 @@ namespace gartaVia.ViewModels
                 _Id = -10007,
                 id = (-10007).ToString(),
                 FirstVisibility = Visible,
-                Icon = Utils.GetIcon("ic_svg_path_add_new_list"),
+                Icon = Utils.GetIcon("ic_svg_path_add_new_list")?.ToString(),
                 DisplayName = Utils.GetString("Left_Menu_Project_Add_List"),
                 NumVisibility = Collapsed,
                 Type = ListItemType.AddProject
@@ -146,7 +146,7 @@ namespace gartaVia.ViewModels
                 _Id = -10013,
                 id = (-10013).ToString(),
                 FirstVisibility = Visible,
-                Icon = Utils.GetIcon("ic_svg_path_add_new_list"),
+                Icon = Utils.GetIcon("ic_svg_path_add_new_list")?.ToString(),
                 DisplayName = Utils.GetString("add_custom_smart_list"),
                 NumVisibility = Collapsed,
                 Type = ListItemType.AddFilter
@@ -198,7 +198,7 @@ namespace gartaVia.ViewModels
             return new ListItemViewModel()
             {
                 id = tagName,
-                Icon = Utils.GetIcon("ic_svg_path_tag"),
+                Icon = Utils.GetIcon("ic_svg_path_tag")?.ToString(),
                 name = tagName,
                 DisplayName = tagName.Substring(1),
                 firstVisibility = Visible,
@@ -221,7 +221,7 @@ namespace gartaVia.ViewModels
             return new ListItemViewModel()
             {
                 id = filter.id,
-                Icon = Utils.GetIcon("ic_svg_path_filter"),
+                Icon = Utils.GetIcon("ic_svg_path_filter")?.ToString(),
                 name = filter.name,
                 DisplayName = filter.name,
                 firstVisibility = Visible,

@@ -150,9 +150,14 @@ namespace gartaVia.Views.TaskList
                 await RunBatch(batch, helper => helper.SetStartDate(date));
                 return;
             }
-            if (IsSubtask) await TaskHelper.SetCheckItemDate(Model.TaskId, Model.Id, date);
+            if (IsSubtask) await SetItemDate(date);
             else await TaskHelper.SetStartDate(Model.TaskId, date);
             NotifyChanged();
+        }
+
+        private Task SetItemDate(DateTime? date)
+        {
+            return TaskHelper.SetCheckItemDate(Model.TaskId, Model.Id, new TimeDataModel { TaskId = Model.TaskId, ItemId = Model.Id, StartDate = date });
         }
 
         public async void ClearDate()
@@ -164,7 +169,7 @@ namespace gartaVia.Views.TaskList
                 await RunBatch(batch, helper => helper.ClearDate());
                 return;
             }
-            if (IsSubtask) await TaskHelper.SetCheckItemDate(Model.TaskId, Model.Id, null);
+            if (IsSubtask) await SetItemDate(null);
             else await TaskHelper.ClearDate(Model.TaskId);
             NotifyChanged();
         }
@@ -201,7 +206,7 @@ namespace gartaVia.Views.TaskList
                 if (batch != null) await RunBatch(batch, helper => helper.SetDate(data));
                 else
                 {
-                    if (IsSubtask) await TaskHelper.SetCheckItemDate(Model.TaskId, Model.Id, data.StartDate);
+                    if (IsSubtask) await SetItemDate(data.StartDate);
                     else await TaskHelper.SetDate(Model.TaskId, data, true);
                     NotifyChanged();
                 }
@@ -216,21 +221,21 @@ namespace gartaVia.Views.TaskList
             popup.IsOpen = true;
         }
 
+        /// <summary>
+        /// Deletes the row's task (or checklist item): the list it sits in deletes it and takes
+        /// the row away; a card outside a list deletes it itself.
+        /// </summary>
         public async void DeleteTask()
         {
             if (!CanChange()) return;
-            if (IsSubtask)
+            var list = TaskList;
+            if (list != null)
             {
-                var item = await TaskDetailItemDao.GetChecklistItemById(Model.Id);
-                if (item == null) return;
-                await TaskDetailItemDao.DeleteModelListDbAsync(item._Id);
-                await SyncStatusDao.AddSyncStatus(Model.TaskId, 0);
+                list.DeleteTask(Model.Id, TaskDeleteType.RemoveText);
+                return;
             }
-            else
-            {
-                await TaskHelper.DeleteTask(Model.TaskId);
-            }
-            TaskList?.DeleteTask(Model.Id, TaskDeleteType.RemoveText);
+            await TaskHelper.DeleteTask(Model.TaskId);
+            NotifyChanged();
         }
 
         /// <summary>
@@ -516,7 +521,7 @@ namespace gartaVia.Views.TaskList
 
         public Task SetPriority(int priority) => TaskHelper.BatchSetPriority(_taskIds, priority);
 
-        public Task SetStartDate(DateTime? date) => TaskHelper.BatchSetStartDate(_taskIds, date);
+        public Task SetStartDate(DateTime date) => TaskHelper.BatchSetStartDate(_taskIds, date);
 
         public Task SetDate(TimeData timeData) => TaskHelper.BatchSetDate(_taskIds, timeData);
 
