@@ -1,5 +1,4 @@
 using gartaVia.Properties;
-using gartaVia.Views.Calendar;
 using gartaVia.Views.Widget;
 
 namespace gartaVia
@@ -7,19 +6,12 @@ namespace gartaVia
     public partial class App
     {
         /// <summary>
-        /// The desktop widgets while shown (Settings.ShowProjectWidget, Settings.ShowGridWidget).
+        /// The desktop widgets while shown (Settings.ShowProjectWidget, Settings.ShowGridWidget); the
+        /// calendar finds the grid widget's month through App.GetGridWidgetCalendar (App.Calendar.cs).
         /// </summary>
         public static ProjectWidget ProjectWidget { get; private set; }
 
         public static GridWidget GridWidget { get; private set; }
-
-        /// <summary>
-        /// The calendar of the desktop widget, which CalendarHelper tells of each change; null when not shown.
-        /// </summary>
-        public static ICalendarView GetGridWidgetCalendar()
-        {
-            return GridWidget?.GetMonthView();
-        }
 
         static partial void OpenWidgets()
         {
