@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Net;
 using gartaVia.Views;
 
@@ -11,6 +12,14 @@ namespace gartaVia.Util
     /// </summary>
     public class AttachmentDownloadUtils
     {
+        /// <summary>
+        /// Handlers of every download's progress and end besides those of TaskDetailPage: the other
+        /// form of the detail, RightDetailPage, adds its own.
+        /// </summary>
+        public static event DownloadProgressChangedEventHandler ProgressChanged;
+
+        public static event AsyncCompletedEventHandler Completed;
+
         private readonly string _projectId;
         private readonly string _taskId;
         private readonly string _attachmentId;
@@ -41,7 +50,9 @@ namespace gartaVia.Util
             client.Headers.Add("attachmentId", _attachmentId);
             Communicator.Authorize(client);
             client.DownloadProgressChanged += TaskDetailPage.DownloadProgressChanged;
+            client.DownloadProgressChanged += ProgressChanged;
             client.DownloadFileCompleted += TaskDetailPage.Completed;
+            client.DownloadFileCompleted += Completed;
             client.DownloadFileAsync(new Uri(Communicator.GetAttachmentUrl(_projectId, _taskId, string.IsNullOrEmpty(_refId) ? _attachmentId : _refId)), path);
         }
     }

@@ -15,6 +15,14 @@ namespace gartaVia.Util
     /// </summary>
     public class AttachmentUploadUtils
     {
+        /// <summary>
+        /// Handlers of every upload's progress and end besides those of TaskDetailPage: the other
+        /// form of the detail, RightDetailPage, adds its own.
+        /// </summary>
+        public static event UploadProgressChangedEventHandler ProgressChanged;
+
+        public static event AsyncCompletedEventHandler Completed;
+
         private readonly string _projectId;
         private readonly string _taskId;
         private readonly AttachmentModel _attachment;
@@ -34,6 +42,7 @@ namespace gartaVia.Util
             client.Headers.Add("attachmentId", _attachment.id);
             Communicator.Authorize(client);
             client.UploadProgressChanged += TaskDetailPage.UploadProgressChanged;
+            client.UploadProgressChanged += ProgressChanged;
             client.UploadFileCompleted += OnCompleted;
             client.UploadFileAsync(new Uri(Communicator.GetAttachmentUrl(_projectId, _taskId, _attachment.id)), "POST", _attachment.localPath);
         }
@@ -50,7 +59,9 @@ namespace gartaVia.Util
                 stored.sync_status = Constants.SyncStatus.SYNC_DONE.ToString();
                 await AttachmentDao.UpdateAttachment(stored);
             }
-            TaskDetailPage.UploadCompleted(sender, new AsyncCompletedEventArgs(e.Error, e.Cancelled, e.UserState));
+            var args = new AsyncCompletedEventArgs(e.Error, e.Cancelled, e.UserState);
+            TaskDetailPage.UploadCompleted(sender, args);
+            Completed?.Invoke(sender, args);
         }
     }
 }

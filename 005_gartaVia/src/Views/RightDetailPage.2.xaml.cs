@@ -21,10 +21,8 @@ using gartaVia.Views.CustomControl;
 using NHotkey.Wpf;
 using gartaVia.Properties;
 using gartaVia.Service;
-using IWshRuntimeLibrary;
 using CalleBex;
 using File = System.IO.File;
-using UmengSDK;
 using Path = System.IO.Path;
 
 namespace gartaVia.Views

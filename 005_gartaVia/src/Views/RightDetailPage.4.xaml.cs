@@ -16,19 +16,14 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Shapes;
-using gartaVia.Business.TouristSwitch;
 using gartaVia.Converter;
 using gartaVia.Dal;
-using gartaVia.Dal.Dao;
-using gartaVia.Dal.DbActions.DatabaseRepair;
 using gartaVia.Event;
 using gartaVia.Models;
 using static gartaVia.Resource.Constants;
 using gartaVia.Util;
-using gartaVia.Util.Custom;
 using gartaVia.Util.Provider;
 using gartaVia.ViewModels;
-using Hotkey = gartaVia.Views.Setting.Hotkey;
 using HotkeyManager = NHotkey.Wpf.HotkeyManager;
 using UserControl = System.Windows.Controls.UserControl;
 using Ical.Net;
@@ -49,9 +44,7 @@ using Panel = System.Windows.Controls.Panel;
 using Path = System.Windows.Shapes.Path;
 using Point = System.Windows.Point;
 using TextBox = System.Windows.Controls.TextBox;
-using gartaVia.Util.Data;
 using System.Windows.Threading;
-using UMeng;
 using gartaVia.Util.Sync;
 
 namespace gartaVia.Views
@@ -544,7 +537,7 @@ namespace gartaVia.Views
         }
         private async void attachmentDownLoadGrid_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            AttachmentViewModel viewModel= this.attachmentProvider.displayAttachmentList.FirstOrDefault(p => p.id == (sender as Grid).Tag.ToString());
+            AttachmentViewModel viewModel= attachmentProvider.displayAttachmentList.FirstOrDefault(p => p.id == (sender as Grid).Tag.ToString());
             if (viewModel == null)
             {
                 return;

@@ -4,24 +4,11 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using System.Windows.Shapes;
-using gartaVia.Dialog;
 using gartaVia.Util;
-using gartaVia.Views.Setting;
 using gartaVia.Resource;
 using System.Windows.Threading;
-using gartaVia.UI;
-using gartaVia.Views.Right;
 using gartaVia.Converter;
-using gartaVia.Views.Import;
-using gartaVia.Views.Specialized.PomoView;
-using gartaVia.Model;
 using gartaVia.Views.Common;
-using gartaVia.Util.TimeParser;
-using gartaVia.Views.Home;
-using gartaVia.Model.ModelViewsTopComponent;
-using gartaVia.Views.MessageInform;
-using gartaVia.Views.Setting.InformMessage;
-using gartaVia.ViewModel.Home;
 
 namespace gartaVia.Views {
     public partial class RightDetailPage : Page, CenterListPage.TaskItemNavigateCallback {
@@ -358,6 +345,7 @@ namespace gartaVia.Views {
             TaskDetailDeleteGrid.MouseLeftButtonUp += TaskDetailDeleteGrid_MouseLeftButtonUp;
             TaskDetailDeleteGrid.MouseEnter += iconGrid_MouseEnter;
             TaskDetailDeleteGrid.MouseLeave += iconGrid_MouseLeave;
+            PlaceControls(chooseTimeOuterGrid, attachmentDropGrid, contentDropGrid, textModeItemGrid, subtaskModeItemGrid);
         }
 
     }

@@ -5,12 +5,9 @@ using System.Windows.Media.Effects;
 using EventBus;
 using Microsoft.Win32;
 using gartaVia.Component;
-using gartaVia.Dal.DBService;
 using gartaVia.Event;
 using gartaVia.Models;
 using gartaVia.Util;
-using gartaVia.Util.Attachment;
-using gartaVia.Util.File;
 using gartaVia.Util.Provider;
 using gartaVia.ViewModels;
 
@@ -22,7 +19,7 @@ namespace gartaVia.Views
     public partial class RightDetailPage : Page, CenterListPage.TaskItemNavigateCallback
     {
 
-        private static TaskModel reviseTaskModel = new TaskModel();
+        private TaskModel reviseTaskModel = new TaskModel();
         private static AttachmentProvider attachmentProvider = new AttachmentProvider();
 
         public interface TaskChangeCallback

@@ -20,7 +20,6 @@ using gartaVia.Models;
 using gartaVia.Resource;
 using gartaVia.Util;
 using gartaVia.Util.DateParser;
-using gartaVia.Util.LocalSettings;
 using gartaVia.Util.Provider;
 using gartaVia.ViewModels;
 using Application = System.Windows.Application;

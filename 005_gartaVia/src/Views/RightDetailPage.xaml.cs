@@ -1,31 +1,19 @@
 using EventBus;
-using gartaVia.Control.Popup;
+using gartaVia.Component;
 using gartaVia.Models;
 using gartaVia.Util;
 using gartaVia.ViewModels;
 using gartaVia.Views.CustomControl;
-using Util;
-using com.valvonix.customui;
-using gartaVia.Business;
 using gartaVia.Dal;
 using gartaVia.Event;
-using gartaVia.Util.Service;
-using gartaVia.Util.Table;
-using gartaVia.Business.Interface;
-using gartaVia.Data;
-using gartaVia.Dialog;
-using gartaVia.Json;
 using gartaVia.Properties;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using gartaVia.Converter;
-using gartaVia.Resource.View.TaskDetail;
-using gartaVia.Views.CenterView;
-using gartaVia.Views.TaskDetail;
-using gartaVia.Util.StartupTasks;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
@@ -193,9 +181,10 @@ namespace gartaVia.Views
         [EventSubscriber]
         public void HandleEvent(MultipleSelectedEvent multipleSelectedEvent) {
 
-            Utils.RunOnUIThread(Dispatcher, () => {
+            Utils.RunOnUIThread(Dispatcher, async () => {
                 if (multipleSelectedEvent.taskList.Count > 1) {
-                    UpdateMultipleSelectedView(multipleSelectedEvent.taskList);
+                    var tasks = await TaskDao.GetTasksInTaskIds(multipleSelectedEvent.taskList.Select(p => p.TaskId).ToList());
+                    UpdateMultipleSelectedView(new ObservableCollection<TaskViewModel>(tasks.Select(p => new TaskViewModel(p))));
                 }
             });
         }
