@@ -345,7 +345,9 @@ namespace gartaVia.Views
             image.AddHandler(MouseLeaveEvent, new MouseEventHandler(attachmenImageGrid_MouseLeave));
             image.AppendChild(Element(typeof(Image), (Image.SourceProperty, new Binding("LocalPath")), (Image.StretchProperty, Stretch.UniformToFill)));
             image.AppendChild(AttachmentProgress());
-            var hover = Element(typeof(Grid), (Panel.BackgroundProperty, new SolidColorBrush(Color.FromArgb(0x33, 0, 0, 0))), (VisibilityProperty, Visibility.Collapsed),
+            var shade = new SolidColorBrush(Color.FromArgb(0x33, 0, 0, 0));
+            shade.Freeze();
+            var hover = Element(typeof(Grid), (Panel.BackgroundProperty, shade), (VisibilityProperty, Visibility.Collapsed),
                 (CursorProperty, Cursors.Hand), (TagProperty, new Binding("id")));
             hover.AddHandler(MouseLeftButtonUpEvent, new MouseButtonEventHandler(attachmentImageHoverGrid_MouseLeftButtonUp));
             hover.AddHandler(MouseLeftButtonDownEvent, new MouseButtonEventHandler(attachment_MouseLeftButtonDown));
