@@ -1,5 +1,6 @@
 using System;
 using gartaVia.Models;
+using gartaVia.Util;
 using gartaVia.Util.Provider;
 using gartaVia.ViewModels;
 
