@@ -10,7 +10,6 @@ using gartaVia.Properties;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using gartaVia.Converter;
@@ -181,10 +180,9 @@ namespace gartaVia.Views
         [EventSubscriber]
         public void HandleEvent(MultipleSelectedEvent multipleSelectedEvent) {
 
-            Utils.RunOnUIThread(Dispatcher, async () => {
+            Utils.RunOnUIThread(Dispatcher, () => {
                 if (multipleSelectedEvent.taskList.Count > 1) {
-                    var tasks = await TaskDao.GetTasksInTaskIds(multipleSelectedEvent.taskList.Select(p => p.TaskId).ToList());
-                    UpdateMultipleSelectedView(new ObservableCollection<TaskViewModel>(tasks.Select(p => new TaskViewModel(p))));
+                    UpdateMultipleSelectedView(multipleSelectedEvent.taskList);
                 }
             });
         }
