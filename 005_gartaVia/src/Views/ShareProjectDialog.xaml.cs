@@ -24,7 +24,7 @@ namespace gartaVia.Views
         {
             var project = await ProjectDao.QueryProjectListDbByIdAsync(_projectId);
             ProjectNameText.Text = project?.name;
-            List<ShareUserMode> members = await Utils.GetShareUserList(_projectId);
+            var members = await Utils.GetShareUserList(_projectId);
             MemberList.ItemsSource = members;
         }
     }
