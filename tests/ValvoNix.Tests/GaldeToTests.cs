@@ -25,6 +25,7 @@ public sealed class LogDirs : IDisposable
 }
 
 /// <summary>LogUtils keeps one static stream, so every log test lives in this class and runs in turn.</summary>
+[Collection("AppPaths")]
 public class GaldeToLogTests : IClassFixture<LogDirs>
 {
     static readonly string NL = Environment.NewLine;

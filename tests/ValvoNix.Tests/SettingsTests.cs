@@ -1,0 +1,28 @@
+using System.IO;
+using GaldeTo;
+using gartaVia.Resource;
+using Newtonsoft.Json;
+using Xunit;
+
+namespace ValvoNix.Tests
+{
+    /// <summary>
+    /// The machine's settings are saved under AppPaths.DataDir and read back from there.
+    /// </summary>
+    [Collection("AppPaths")]
+    public class SettingsTests
+    {
+        [Fact]
+        public void LocalSettings_SavedUnderTheDataFolder_ReadBackWithTheirValues()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()) + Path.DirectorySeparatorChar;
+            AppPaths.Init(dir, dir);
+            var settings = new LocalSettings { WeekStartFrom = "Monday", EnableLunar = true, PosOfOverdue = 2, NotificationOptions = "DONE;DELETE" };
+            settings.Save();
+            var read = JsonConvert.DeserializeObject<LocalSettings>(File.ReadAllText(dir + "LocalSettings.json"));
+            Assert.Equal(("Monday", true, 2, "DONE;DELETE", true),
+                (read.WeekStartFrom, read.EnableLunar, read.PosOfOverdue, read.NotificationOptions, read.DateParsing));
+            Directory.Delete(dir, true);
+        }
+    }
+}
