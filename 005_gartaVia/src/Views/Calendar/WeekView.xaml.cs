@@ -300,6 +300,8 @@ namespace gartaVia.Views.Calendar
 
             AllDaySection.LoadTasks(pivotDate, _models);
             LoadPointTasks(_models, startDate);
+            // The settings for checklist items and completed tasks apply to what was just loaded.
+            ReloadData();
         }
         /// <summary>
         /// 需要加载有重复设置的任务
