@@ -175,6 +175,8 @@ namespace gartaVia.Views.Calendar
                     cell.SelectEnd += OnSelectEnd;
                     cell.GetSelectStart += GetSelectStart;
                     cell.SelectFinished += OnSelectFinished;
+                    // The press that opened a cell's load-more list also started a selection.
+                    cell.LoadMoreClose += OnSelectFinished;
                     Grid.SetRow(cell, row);
                     Grid.SetColumn(cell, column);
                     CellGrid.Children.Add(cell);
