@@ -6,7 +6,9 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using EventBus;
 using gartaVia.Dal;
+using gartaVia.Event;
 using gartaVia.Models;
 using gartaVia.Properties;
 using gartaVia.Resource;
@@ -87,6 +89,11 @@ namespace gartaVia.Views.TaskList
         /// </summary>
         public async void Load(ProjectIdentity project, bool foreceRefresh = false, string selectId = "", bool loadMore = true,
             bool scrollToTop = true, bool keepSelection = false)
+        {
+            await LoadRows(project, foreceRefresh, selectId, loadMore, scrollToTop, keepSelection);
+        }
+
+        private async Task LoadRows(ProjectIdentity project, bool foreceRefresh, string selectId, bool loadMore, bool scrollToTop, bool keepSelection)
         {
             if (project == null) return;
             var count = ++_loadCount;
@@ -280,6 +287,15 @@ namespace gartaVia.Views.TaskList
         {
             if (_project != null) Load(_project, false, "", false, false, true);
             TaskChanged?.Invoke(this, taskId);
+            NotifyMenu();
+        }
+
+        /// <summary>
+        /// Tells the lists menu that task counts changed.
+        /// </summary>
+        private static void NotifyMenu()
+        {
+            SimpleEventBus.GetDefaultEventBus().Post(new UpdateMenuEvent { SelectProject = false }, TimeSpan.Zero);
         }
 
         /// <summary>
@@ -289,6 +305,7 @@ namespace gartaVia.Views.TaskList
         {
             if (deleted) BatchDeleted?.Invoke(this, taskIds);
             else BatchChanged?.Invoke(this, taskIds);
+            NotifyMenu();
             if (_project != null) Load(_project, false, "", false, false, !deleted);
         }
 
@@ -300,17 +317,8 @@ namespace gartaVia.Views.TaskList
         public void SelectTask(string id, TaskSelectType type)
         {
             var model = Find(id);
-            if (model == null) return;
-            if (Keyboard.Modifiers.HasFlag(ModifierKeys.Shift))
-            {
-                BatchShiftSelected(model.TaskId);
-                return;
-            }
-            if (Keyboard.Modifiers.HasFlag(ModifierKeys.Control))
-            {
-                BatchCtrlSelected(model.TaskId);
-                return;
-            }
+            // A click with Ctrl or Shift chooses rows together; the list view has chosen them already.
+            if (model == null || (Keyboard.Modifiers & (ModifierKeys.Control | ModifierKeys.Shift)) != 0) return;
             _anchorId = model.Id;
             if (!(TaskListView.SelectedItems.Count == 1 && TaskListView.SelectedItem == model)) TaskListView.SelectedItem = model;
             ItemSelect?.Invoke(model.TaskId, "", type);
@@ -487,7 +495,7 @@ namespace gartaVia.Views.TaskList
             task.isAllDay = current.isAllDay;
             task.priority = current.priority;
             await SaveNewTask(task);
-            Load(_project, false, task.id, false, false);
+            await LoadRows(_project, false, task.id, false, false, false);
             await Task.Delay(1);
             FocusNext(id, 1);
         }
@@ -531,6 +539,7 @@ namespace gartaVia.Views.TaskList
             FocusNext(id, -1);
             _rows.Remove(model);
             TaskDelete?.Invoke(this, model.TaskId);
+            NotifyMenu();
         }
 
         /// <summary>
@@ -570,6 +579,7 @@ namespace gartaVia.Views.TaskList
         {
             await TaskHelper.AddTask(task);
             TaskChanged?.Invoke(this, task.id);
+            NotifyMenu();
         }
 
         #endregion
