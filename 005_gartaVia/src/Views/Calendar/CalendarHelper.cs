@@ -1,8 +1,13 @@
+using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Input;
 using gartaVia.Dal;
 using gartaVia.Models;
 using gartaVia.Util;
 using gartaVia.ViewModels;
+using gartaVia.Views.Detail;
 
 namespace gartaVia.Views.Calendar
 {
@@ -179,6 +184,74 @@ namespace gartaVia.Views.Calendar
         {
             GetArrangeTaskPanel()?.DelayReload();
         }
+        #endregion
+
+        /// <summary>
+        /// Opens a task of the calendar in the detail popup beside element. A deleted task goes from
+        /// the calendar at once; once the popup goes, the calendars and the arrange panel load
+        /// again, so that what was changed there shows.
+        /// </summary>
+        public static TaskDetailWindow ShowTaskDetail(string taskId, string itemId, MouseEventArgs e, FrameworkElement element)
+        {
+            var margin = Utils.GetPopupMargin(e, element, false, 0d);
+            var window = new TaskDetailWindow();
+            window.Detail.TaskChanged += (id, item, type) =>
+            {
+                if (type == Views.TaskModifyType.TaskDelete) NotifyTaskDeleted(id);
+            };
+            window.Disappear += (sender, args) =>
+            {
+                Reload();
+                GetGridWidget()?.Reload();
+                NotifyReloadArrangeTasks();
+            };
+            window.Show(taskId, itemId, margin.Left, margin.Right);
+            return window;
+        }
+
+        #region 布局
+
+        /// <summary>
+        /// Gives a row of day cells the bars of models: first the tasks over several days, each in
+        /// the first row below everything its days already hold, so that its bars line up (Stuff
+        /// fills the gaps), longer ones first; then the tasks of one day, all-day ones before timed
+        /// ones by time.
+        /// </summary>
+        public static void FillDayCells(IReadOnlyList<IDayCell> cells, IEnumerable<CalendarDisplayModel> models)
+        {
+            foreach (var cell in cells)
+            {
+                cell.ClearModels();
+            }
+            if (cells.Count == 0) return;
+            var rowStart = cells[0].Date().Date;
+            var rowEnd = cells[cells.Count - 1].Date().Date;
+            var inRow = models.Where(m => m.startDate.HasValue && m.startDate.Value.Date <= rowEnd
+                                          && CalendarDisplayViewModel.GetLastDay(m) >= rowStart).ToList();
+            var spans = inRow.Where(m => CalendarDisplayViewModel.GetLastDay(m) > m.startDate.Value.Date)
+                .OrderBy(m => m.startDate.Value.Date)
+                .ThenByDescending(CalendarDisplayViewModel.GetLastDay)
+                .ThenBy(m => m.title)
+                .ToList();
+            foreach (var model in spans)
+            {
+                var last = CalendarDisplayViewModel.GetLastDay(model);
+                var days = cells.Where(c => c.Date().Date >= model.startDate.Value.Date && c.Date().Date <= last).ToList();
+                if (days.Count == 0) continue;
+                var index = days.Max(c => c.ModelCount());
+                foreach (var cell in days)
+                {
+                    cell.AddSpanModel(CalendarDisplayViewModel.Build(model, cell.Date(), rowStart), index);
+                }
+            }
+            foreach (var model in inRow.Except(spans).OrderBy(m => m.isAllDay == true ? 0 : 1)
+                         .ThenBy(m => m.startDate).ThenBy(m => m.title))
+            {
+                var cell = cells.FirstOrDefault(c => c.Date().Date == model.startDate.Value.Date);
+                cell?.AddPointModel(CalendarDisplayViewModel.Build(model, cell.Date(), rowStart));
+            }
+        }
+
         #endregion
 
         #region 拖动
