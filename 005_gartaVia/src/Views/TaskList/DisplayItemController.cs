@@ -466,7 +466,7 @@ namespace gartaVia.Views.TaskList
             if (sender is ListTagItem item && item.DataContext is TagViewModel tag && !tag.IsMore)
             {
                 e.Handled = true;
-                App.SelectTagProject("#" + tag.Tag);
+                App.SelectTagProject(tag.Tag);
             }
         }
 
