@@ -141,6 +141,11 @@ namespace gartaVia
                     result.RemoteTasksChanged = true;
                     result.RemoteDataChanged = true;
                 }
+                if (bean.checkPoint > checkPoint)
+                {
+                    Settings.Default.CheckPoint = bean.checkPoint;
+                    Settings.Default.Save();
+                }
                 return result;
             }
         }

@@ -244,6 +244,7 @@ namespace LocalServer
                 var changed = account.Tasks.Values.Where(t => t.Modified > checkPoint).ToList();
                 return Ok(new JsonObject
                 {
+                    ["checkPoint"] = _checkPoint,
                     ["syncTaskBean"] = new JsonObject
                     {
                         ["Add"] = List(changed.Where(t => t.Created > checkPoint)),

@@ -110,6 +110,7 @@ namespace ValvoNix.Tests
             var check = await Communicator.BatchCheck(0);
             Assert.Contains(check.syncTaskBean.Add, t => t.id == task.id);
             Assert.Empty(check.syncTaskBean.Update);
+            Assert.Empty((await Communicator.BatchCheck(check.checkPoint)).syncTaskBean.Add);
         }
 
         [Fact]

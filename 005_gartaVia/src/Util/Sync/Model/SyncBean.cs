@@ -4,10 +4,13 @@ using gartaVia.Models;
 namespace gartaVia.Util.Sync.Model
 {
     /// <summary>
-    /// The server's answer to a batch check: the tasks added and updated since the check point.
+    /// The server's answer to a batch check: the tasks added and updated since the check point, and
+    /// the check point to ask from next time.
     /// </summary>
     public class SyncBean
     {
+        public long checkPoint { get; set; }
+
         public SyncTaskBean syncTaskBean { get; set; }
     }
 
