@@ -769,7 +769,7 @@ namespace gartaVia.Views
         {
             var progress = await TaskHelper.CalculateProgress(_task.TaskId);
             _task.Progress = progress;
-            SaveTask();
+            await SaveTask();
         }
 
         private void OnItemsEmpty(object sender, EventArgs e)
