@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
@@ -6,6 +7,7 @@ using System.Windows;
 using System.Windows.Threading;
 using gartaVia.Dal;
 using gartaVia.Models;
+using gartaVia.Notifier;
 using gartaVia.Properties;
 using gartaVia.Util;
 using ObdaNo;
@@ -267,6 +269,7 @@ namespace gartaVia.Views.Pomo
             };
             var spans = await save.GetPomoTaskModels();
             await CalleBex.BaseDao<FocusDataSaveModel>.InsertAsync(save);
+            var taskIds = new List<string>();
             foreach (var task in spans.Where(s => !string.IsNullOrEmpty(s.TaskId) && s.TaskId != PomoHelper.StartPause).GroupBy(s => s.TaskId))
             {
                 var summary = await PomoSummaryDao.GetPomoByTaskId(task.Key)
@@ -274,7 +277,10 @@ namespace gartaVia.Views.Pomo
                 summary.duration += (long)task.Sum(s => (s.EndTime - s.StartTime).TotalMinutes);
                 summary.count += save.type == 0 ? 1 : 0;
                 await PomoSummaryDao.UpdateOrInsertModelListDbAsync(summary);
+                taskIds.Add(task.Key);
+                DataChangedNotifier.NotifyPomoChanged(task.Key);
             }
+            TaskChangeNotifier.NotifyPomoAdded(taskIds);
             await FocusSync.Push();
         }
 
