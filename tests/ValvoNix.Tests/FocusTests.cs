@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using CalleBex;
 using GaldeTo;
@@ -13,7 +12,6 @@ using gartaVia.Properties;
 using gartaVia.Util;
 using gartaVia.Views.Habit;
 using gartaVia.Views.Pomo;
-using LocalServer;
 using Newtonsoft.Json.Linq;
 using ObdaNo;
 using SQLite;
@@ -160,20 +158,14 @@ namespace ValvoNix.Tests
     {
         private readonly string _path = Path.Combine(Path.GetTempPath(), "vn-" + Guid.NewGuid().ToString("N") + ".db");
         private string _serverUrl;
-        private ApiServer _server;
+        private LocalServerFixture _server;
 
         public async Task InitializeAsync()
         {
             Connection.DbConnection = new SQLiteAsyncConnection(_path);
             await Connection.DbConnection.CreateTablesAsync(CreateFlags.None, typeof(FocusOptionModel), typeof(TimerStatisticsModel));
             _serverUrl = Settings.Default.ServerUrl;
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            _server = new ApiServer(port);
-            _server.Start();
-            Settings.Default.ServerUrl = "http://127.0.0.1:" + port;
+            _server = new LocalServerFixture();
             var user = await NetWork.GetHttpWebRequest("/api/v2/user/signon/third", "{\"mode\":\"login_QQ\",\"openId\":\"focus\"}", null, null, "POST", false, false);
             Settings.Default.LoginUserAuth = (string)JObject.Parse(user)["token"];
         }
