@@ -41,7 +41,6 @@ namespace gartaVia
             {
                 return;
             }
-            Connection.CreateTableAsync<FocusDataSaveModel>().Wait();
             _ = FocusSync.Push();
             OpenWidgets();
             _reminderCheckTime = DateTime.Now;

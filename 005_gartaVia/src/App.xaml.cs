@@ -73,7 +73,8 @@ namespace gartaVia
                 typeof(Models.TaskSortOrderInDateModel), typeof(Models.SectionStatusModel), typeof(Models.UserModel),
                 typeof(Models.UserPublicProfilesModel), typeof(Models.ColumnModel), typeof(Models.TagModel),
                 typeof(Models.TeamModel), typeof(Models.HabitModel), typeof(Models.PomodoroSummaryModel),
-                typeof(Models.WidgetSettingModel), typeof(Models.TaskDefaultModel)).Wait();
+                typeof(Models.WidgetSettingModel), typeof(Models.TaskDefaultModel),
+                typeof(Views.Pomo.FocusDataSaveModel)).Wait();
 
             Window = new MainWindow();
             MainWindow = Window;
