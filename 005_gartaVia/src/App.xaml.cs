@@ -60,7 +60,7 @@ namespace gartaVia
             AppPaths.Init(dataDir + Path.DirectorySeparatorChar, AppDomain.CurrentDomain.BaseDirectory);
             Directory.CreateDirectory(AppPaths.DataDir);
             ConfigImporter.Import();
-            GlobalSettings.UserId = gartaVia.Properties.Settings.Default.LoginUserId;
+            GlobalSettings.UserId = gartaVia.Properties.Settings.Default.LoginUserId ?? "";
 
             Connection = new SQLiteAsyncConnection(AppPaths.ValvoNixDbPath);
             CalleBex.Connection.DbConnection = Connection;
