@@ -25,11 +25,10 @@ namespace gartaVia.Views.Calendar
             DependencyProperty.Register(nameof(WidgetMode), typeof(bool), typeof(MonthView), new PropertyMetadata(false));
 
         private readonly List<MonthDayCell> _cells = new List<MonthDayCell>();
+        private readonly DayCellSelection _selection;
         private List<CalendarDisplayModel> _models = new List<CalendarDisplayModel>();
         private DateTime _pivotDate = DateTime.Today;
         private DateTime _startDate;
-        private DateTime? _selectStart;
-        private DateTime _lastSelected = DateTime.Today;
         private LoadMoreWindow _loadMoreWindow;
         private TaskCell _addCell;
         private CalendarDisplayViewModel _dragModel;
@@ -43,6 +42,7 @@ namespace gartaVia.Views.Calendar
         public MonthView()
         {
             InitializeComponent();
+            _selection = new DayCellSelection(() => _cells.Select(cell => (DayCellViewModel)cell.DataContext), () => CellDragPopup.IsOpen);
         }
 
         public bool WidgetMode
@@ -171,12 +171,12 @@ namespace gartaVia.Views.Calendar
                     // The days of the months before and after are dimmed.
                     cell.DayText.Opacity = date.Month == pivotDate.Month ? 1 : 0.4;
                     cell.TaskBarAdd += RegisterTask;
-                    cell.SelectStart += OnSelectStart;
-                    cell.SelectEnd += OnSelectEnd;
-                    cell.GetSelectStart += GetSelectStart;
-                    cell.SelectFinished += OnSelectFinished;
+                    cell.SelectStart += _selection.OnSelectStart;
+                    cell.SelectEnd += _selection.OnSelectEnd;
+                    cell.GetSelectStart += _selection.GetSelectStart;
+                    cell.SelectFinished += _selection.OnSelectFinished;
                     // The press that opened a cell's load-more list also started a selection.
-                    cell.LoadMoreClose += OnSelectFinished;
+                    cell.LoadMoreClose += _selection.OnSelectFinished;
                     Grid.SetRow(cell, row);
                     Grid.SetColumn(cell, column);
                     CellGrid.Children.Add(cell);
@@ -215,53 +215,6 @@ namespace gartaVia.Views.Calendar
         private DateTime GetEndDate()
         {
             return _startDate.AddDays(GeoHelper.MonthDays);
-        }
-
-        #endregion
-
-        #region select
-
-        private void OnSelectStart(object sender, DateTime date)
-        {
-            if (CellDragPopup.IsOpen) return;
-            _selectStart = date;
-            MarkSelection(date);
-        }
-
-        /// <summary>
-        /// A press that began outside the days starts the selection at the first day it reaches.
-        /// </summary>
-        private void OnSelectEnd(object sender, DateTime date)
-        {
-            if (CellDragPopup.IsOpen) return;
-            _selectStart ??= date;
-            MarkSelection(date);
-        }
-
-        private void MarkSelection(DateTime end)
-        {
-            _lastSelected = end;
-            var from = _selectStart.Value < end ? _selectStart.Value : end;
-            var to = _selectStart.Value < end ? end : _selectStart.Value;
-            foreach (var cell in _cells)
-            {
-                ((DayCellViewModel)cell.DataContext).State =
-                    cell.Date >= from && cell.Date <= to ? MonthCellState.Selected : MonthCellState.Normal;
-            }
-        }
-
-        private DateTime GetSelectStart()
-        {
-            return _selectStart ?? _lastSelected;
-        }
-
-        private void OnSelectFinished(object sender, EventArgs e)
-        {
-            _selectStart = null;
-            foreach (var cell in _cells)
-            {
-                cell.ClearSelection();
-            }
         }
 
         #endregion

@@ -19,9 +19,8 @@ namespace gartaVia.Views.Calendar
     public partial class WeekAllDaySection : UserControl
     {
         private readonly List<WeekAllDayCell> _cells = new List<WeekAllDayCell>();
+        private readonly DayCellSelection _selection;
         private readonly List<FrameworkElement> _titles = new List<FrameworkElement>();
-        private DateTime? _selectStart;
-        private DateTime _lastSelected = DateTime.Today;
 
         public event EventHandler<TaskBar> TaskAdded;
 
@@ -33,6 +32,7 @@ namespace gartaVia.Views.Calendar
         public WeekAllDaySection()
         {
             InitializeComponent();
+            _selection = new DayCellSelection(() => _cells.Select(cell => (DayCellViewModel)cell.DataContext), () => IsDragging?.Invoke() ?? false);
         }
 
         public void LoadTasks(DateTime pivotDate, List<CalendarDisplayModel> models)
@@ -54,10 +54,10 @@ namespace gartaVia.Views.Calendar
 
                 var cell = new WeekAllDayCell(new DayCellViewModel { Date = date, PivotDate = pivotDate });
                 cell.TaskBarAdd += OnTaskBarAdd;
-                cell.SelectStart += OnSelectStart;
-                cell.SelectEnd += OnSelectEnd;
-                cell.GetSelectStart += GetSelectStart;
-                cell.SelectFinished += OnSelectFinished;
+                cell.SelectStart += _selection.OnSelectStart;
+                cell.SelectEnd += _selection.OnSelectEnd;
+                cell.GetSelectStart += _selection.GetSelectStart;
+                cell.SelectFinished += _selection.OnSelectFinished;
                 Grid.SetRow(cell, 1);
                 Grid.SetColumn(cell, i + 1);
                 SectionGrid.Children.Add(cell);
@@ -118,49 +118,6 @@ namespace gartaVia.Views.Calendar
         private void OnTaskBarAdd(object sender, TaskBar taskBar)
         {
             TaskAdded?.Invoke(this, taskBar);
-        }
-
-        private void OnSelectStart(object sender, DateTime date)
-        {
-            if (IsDragging?.Invoke() ?? false) return;
-            _selectStart = date;
-            MarkSelection(date);
-        }
-
-        /// <summary>
-        /// A press that began outside the days starts the selection at the first day it reaches.
-        /// </summary>
-        private void OnSelectEnd(object sender, DateTime date)
-        {
-            if (IsDragging?.Invoke() ?? false) return;
-            _selectStart ??= date;
-            MarkSelection(date);
-        }
-
-        private void MarkSelection(DateTime end)
-        {
-            _lastSelected = end;
-            var from = _selectStart.Value < end ? _selectStart.Value : end;
-            var to = _selectStart.Value < end ? end : _selectStart.Value;
-            foreach (var cell in _cells)
-            {
-                ((DayCellViewModel)cell.DataContext).State =
-                    cell.Date >= from && cell.Date <= to ? MonthCellState.Selected : MonthCellState.Normal;
-            }
-        }
-
-        private DateTime GetSelectStart()
-        {
-            return _selectStart ?? _lastSelected;
-        }
-
-        private void OnSelectFinished(object sender, EventArgs e)
-        {
-            _selectStart = null;
-            foreach (var cell in _cells)
-            {
-                cell.ClearSelection();
-            }
         }
     }
 }
