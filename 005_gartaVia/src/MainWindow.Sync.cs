@@ -73,16 +73,7 @@ namespace gartaVia
             /// </summary>
             private static async Task Push()
             {
-                var pending = new Dictionary<string, List<int>>();
-                foreach (var kind in PendingKinds)
-                {
-                    foreach (var id in await SyncStatusDao.GetEntityIdsByType(kind))
-                    {
-                        if (!pending.TryGetValue(id, out var kinds)) pending[id] = kinds = new List<int>();
-                        kinds.Add(kind);
-                    }
-                }
-                foreach (var entry in pending)
+                foreach (var entry in await GetPending())
                 {
                     var task = await TaskDao.GetFullTaskById(entry.Key);
                     if (task != null && !await Communicator.UpdatePUTTask(task))
@@ -95,6 +86,23 @@ namespace gartaVia
                         await SyncStatusDao.DeleteSyncStatus(entry.Key, kind);
                     }
                 }
+            }
+
+            /// <summary>
+            /// The ids of the tasks with pending changes, each with its kinds of change.
+            /// </summary>
+            private static async Task<Dictionary<string, List<int>>> GetPending()
+            {
+                var pending = new Dictionary<string, List<int>>();
+                foreach (var kind in PendingKinds)
+                {
+                    foreach (var id in await SyncStatusDao.GetEntityIdsByType(kind))
+                    {
+                        if (!pending.TryGetValue(id, out var kinds)) pending[id] = kinds = new List<int>();
+                        kinds.Add(kind);
+                    }
+                }
+                return pending;
             }
 
             /// <summary>
@@ -112,13 +120,9 @@ namespace gartaVia
                     UtilLog.Warn("Sync: no answer to the batch check");
                     return result;
                 }
-                var pending = new HashSet<string>();
-                foreach (var kind in PendingKinds)
-                {
-                    pending.UnionWith(await SyncStatusDao.GetEntityIdsByType(kind));
-                }
+                var pending = await GetPending();
                 var remote = (bean.syncTaskBean.Add ?? new List<TaskModel>()).Concat(bean.syncTaskBean.Update ?? new List<TaskModel>());
-                foreach (var task in remote.Where(t => !string.IsNullOrEmpty(t?.id) && !pending.Contains(t.id)))
+                foreach (var task in remote.Where(t => !string.IsNullOrEmpty(t?.id) && !pending.ContainsKey(t.id)))
                 {
                     var stored = await TaskDao.GetThinTaskById(task.id);
                     if (stored != null && stored.etag == task.etag)
