@@ -4,17 +4,20 @@ using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using gartaVia.Views.MarkDown;
 
 namespace gartaVia.Views
 {
     /// <summary>
-    /// A wrapping text box for a task's title, content or description. Ctrl+click on a web address
-    /// opens it; ApplyStyle wraps the selection in a markdown mark. TextChanged tells each edit
-    /// made by the user, not text set by the program.
+    /// A markdown editor for a task's title, content or description, its tables edited as tables.
+    /// Ctrl+click on a web address opens it; ApplyStyle wraps the selection in a markdown mark.
+    /// TextChanged tells each edit made by the user, in the text or in a table, not text set by
+    /// the program.
     /// </summary>
     public class LinkTextBox : UserControl
     {
         private static readonly Regex Url = new Regex(@"(https?://|www\.)\S+", RegexOptions.IgnoreCase);
+        private readonly MarkDownEditor _editor = new MarkDownEditor();
         private readonly TextBox _textBox;
         private bool _settingText;
 
@@ -22,14 +25,8 @@ namespace gartaVia.Views
 
         public LinkTextBox()
         {
-            _textBox = new TextBox
-            {
-                TextWrapping = TextWrapping.Wrap,
-                AcceptsReturn = true,
-                BorderThickness = new Thickness(0),
-                Background = System.Windows.Media.Brushes.Transparent,
-                AllowDrop = true
-            };
+            _textBox = _editor.EditBox;
+            _textBox.AllowDrop = true;
             _textBox.TextChanged += (sender, e) =>
             {
                 if (!_settingText)
@@ -38,7 +35,7 @@ namespace gartaVia.Views
                 }
             };
             _textBox.PreviewMouseLeftButtonUp += OnPreviewMouseLeftButtonUp;
-            Content = _textBox;
+            Content = _editor;
         }
 
         public string Text
@@ -47,14 +44,14 @@ namespace gartaVia.Views
             set
             {
                 _settingText = true;
-                _textBox.Text = value ?? string.Empty;
+                _editor.Content = value;
                 _settingText = false;
             }
         }
 
         public void SetMaxLength(int length)
         {
-            _textBox.MaxLength = length;
+            _editor.MaxLength = length;
         }
 
         public void FocusText()
@@ -69,23 +66,7 @@ namespace gartaVia.Views
         /// </summary>
         public void ApplyStyle(string action)
         {
-            string open, close;
-            switch (action)
-            {
-                case "Bold": open = close = "**"; break;
-                case "Italic": open = close = "*"; break;
-                case "UnderLine": open = "<u>"; close = "</u>"; break;
-                case "StrikeThrough": open = close = "~~"; break;
-                case "Code": open = close = "`"; break;
-                case "HighLight": open = close = "=="; break;
-                case "Link": open = "["; close = "]()"; break;
-                default: return;
-            }
-            var start = _textBox.SelectionStart;
-            var selected = _textBox.SelectedText;
-            _textBox.SelectedText = open + selected + close;
-            _textBox.Select(start + open.Length, selected.Length);
-            _textBox.Focus();
+            _editor.ApplyEditorAction(action);
         }
 
         private void OnPreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)

@@ -291,7 +291,7 @@ namespace gartaVia.Views.MarkDown
             // Any change in a listed brush as mapped through mdv, the font family, size, line
             // spacing, dark theme, foreground and its opacity, weight, style, stretch or DPI
             // yields a new signature.
-            var style = string.Join("|", brushKeys.Select(mdv)) + "|" +
+            var style = string.Join("|", brushKeys.Select(DescribeBrushResource)) + "|" +
                 (_owner?.EditBox?.FontFamily ?? FontFamily) + "|" + GetBodyFontSize() + "|" +
                 GetBodyLineSpacing() + "|" + ThemeUtil.IsDark() + "|" +
                 _owner?.EditBox?.Foreground + ":" + _owner?.EditBox?.Foreground?.Opacity + "|" +
