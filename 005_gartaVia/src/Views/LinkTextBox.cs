@@ -16,7 +16,7 @@ namespace gartaVia.Views
     /// </summary>
     public class LinkTextBox : UserControl
     {
-        private static readonly Regex Url = new Regex(@"(https?://|www\.)\S+", RegexOptions.IgnoreCase);
+        private static readonly Regex Url = new Regex(@"(https?://|www\.)[^\s)\]>]+", RegexOptions.IgnoreCase);
         private readonly MarkDownEditor _editor = new MarkDownEditor();
         private readonly TextBox _textBox;
         private bool _settingText;

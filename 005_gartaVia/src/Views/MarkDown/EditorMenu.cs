@@ -19,7 +19,8 @@ namespace gartaVia.Views.MarkDown
             var panel = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Top };
             foreach (var action in Actions)
             {
-                var button = new Button { Content = Utils.GetString("Editor_" + action), Margin = new Thickness(2), Padding = new Thickness(8, 2, 8, 2) };
+                // Not focusable, so that the text or table cell being edited keeps the focus.
+                var button = new Button { Content = Utils.GetString("Editor_" + action), Margin = new Thickness(2), Padding = new Thickness(8, 2, 8, 2), Focusable = false };
                 button.Click += (sender, e) => EditorAction?.Invoke(this, action);
                 panel.Children.Add(button);
             }

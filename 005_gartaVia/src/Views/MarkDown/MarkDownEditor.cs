@@ -35,6 +35,12 @@ namespace gartaVia.Views.MarkDown
         private static readonly Regex ColoredMark = new Regex("<mark(?: color=\"([^\"]*)\")?>", RegexOptions.Compiled);
         private readonly StackPanel _attachments = new StackPanel { Margin = new Thickness(16, 0, 0, 0) };
         private MarkdownSemanticDocument _document = new MarkdownSemanticDocument();
+        /// <summary>
+        /// The lines of the text each table stands on, so that an edited table replaces only its
+        /// own lines.
+        /// </summary>
+        private readonly Dictionary<MarkdownBlockNode, (int FirstLine, int LineCount)> _tableLines =
+            new Dictionary<MarkdownBlockNode, (int FirstLine, int LineCount)>();
         private bool _updatingFromTable;
         private double _lineSpacing;
         private ToolTip _linkToolTip;
@@ -141,24 +147,36 @@ namespace gartaVia.Views.MarkDown
         }
 
         /// <summary>
-        /// Writes the edited table back into the text; the table editors stay as they are.
+        /// Writes the edited table over its own lines of the text (in the text's line ends); the
+        /// rest of the text and the table editors stay as they are.
         /// </summary>
         internal void NotifyTableAttachmentChanged(MarkdownBlockNode block, int rowIndex, int columnIndex,
             int caretOffset, int selectionStart, int selectionLength, bool stampPreviousFocus)
         {
-            if (!_document.Blocks.Contains(block))
+            if (!_tableLines.TryGetValue(block, out var span))
             {
                 return;
             }
+            var lines = EditBox.Text.Split('\n').ToList();
+            if (span.FirstLine + span.LineCount > lines.Count)
+            {
+                return;
+            }
+            var lineEnd = lines[span.FirstLine].EndsWith("\r", StringComparison.Ordinal) ? "\r" : string.Empty;
+            var lastLineEnd = lines[span.FirstLine + span.LineCount - 1].EndsWith("\r", StringComparison.Ordinal) ? lineEnd : string.Empty;
+            var table = SerializeTable(block).Split('\n');
+            lines.RemoveRange(span.FirstLine, span.LineCount);
+            lines.InsertRange(span.FirstLine, table.Select((line, index) => line + (index < table.Length - 1 ? lineEnd : lastLineEnd)));
             _updatingFromTable = true;
             try
             {
-                EditBox.Text = MarkdownSemanticConverter.Serialize(_document, MarkdownSerializeMode.Standard);
+                EditBox.Text = string.Join("\n", lines);
             }
             finally
             {
                 _updatingFromTable = false;
             }
+            ReadTableLines();
             ReadLinks();
         }
 
@@ -313,13 +331,21 @@ namespace gartaVia.Views.MarkDown
         }
 
         /// <summary>
-        /// Table actions go to the table being edited; a mark action wraps the selection in its
-        /// markdown. An unknown action changes nothing.
+        /// Table actions go to the table being edited, a mark action to the table cell being
+        /// edited; otherwise a mark action wraps the selection in its markdown. An unknown action
+        /// changes nothing.
         /// </summary>
         public void ApplyEditorAction(string action)
         {
-            if (ActiveTable?.TryHandleFloatingMenuAction(action) == true)
+            var table = ActiveTable;
+            if (table?.TryHandleFloatingMenuAction(action) == true)
             {
+                return;
+            }
+            if (table != null && (Keyboard.FocusedElement as FrameworkElement)?.Parent is StackPanel panel &&
+                panel.Parent is MarkDownEditor cellEditor && !ReferenceEquals(cellEditor, this))
+            {
+                cellEditor.ApplyEditorAction(action);
                 return;
             }
             var mark = ActionMarks.FirstOrDefault(item => item.Action == action);
@@ -372,7 +398,27 @@ namespace gartaVia.Views.MarkDown
                 }
             }
             _document = document;
+            ReadTableLines();
             ReadLinks();
+        }
+
+        /// <summary>
+        /// A paragraph stands on as many lines as its text has, a table on its rows and its
+        /// delimiter row.
+        /// </summary>
+        private void ReadTableLines()
+        {
+            _tableLines.Clear();
+            var line = 0;
+            foreach (var block in _document.Blocks)
+            {
+                var count = block.Kind == MarkdownBlockKind.Table ? block.TableRows.Count + 1 : block.Text.Split('\n').Length;
+                if (block.Kind == MarkdownBlockKind.Table)
+                {
+                    _tableLines[block] = (line, count);
+                }
+                line += count;
+            }
         }
 
         private static string SerializeTable(MarkdownBlockNode table)

@@ -8,7 +8,6 @@
  */
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
 using System.Windows;
@@ -20,6 +19,7 @@ using System.Windows.Threading;
 using ICSharpCode.AvalonEdit.Rendering;
 using gartaVia.Framework.Markdown;
 using gartaVia.Models;
+using gartaVia.Util;
 using gartaVia.Views.Search;
 
 namespace gartaVia.Views.MarkDown
@@ -685,7 +685,8 @@ namespace gartaVia.Views.MarkDown
             _virtualMetricsSnapshot = null;
             if (IsLoaded)
             {
-                AttachSideChrome();
+                // The presenter takes the new viewport into the tree at its next layout.
+                Dispatcher.BeginInvoke(new Action(AttachSideChrome), DispatcherPriority.Loaded);
             }
             ApplyTableSelectionVisuals();
         }
@@ -1114,6 +1115,8 @@ namespace gartaVia.Views.MarkDown
                     }
                     return area;
                 }
+                // Every font change comes first, so the backgrounds and link areas measured after
+                // them fit the glyphs as they are drawn.
                 var offset = 0;
                 foreach (var inline in inlines.Where(inline => inline.Text.Length > 0))
                 {
@@ -1137,24 +1140,38 @@ namespace gartaVia.Views.MarkDown
                                 break;
                             case MarkdownMarkKind.Code:
                                 formatted.SetFontFamily(new FontFamily("Consolas"), offset, length);
-                                Fill(Resource("InlineCodeBackground"), offset, length);
-                                break;
-                            case MarkdownMarkKind.Highlight:
-                                Fill(GetHighlightBrush(mark.Color), offset, length);
                                 break;
                             case MarkdownMarkKind.Link:
                                 formatted.SetForegroundBrush(Resource("TextAccentColor"), offset, length);
-                                if (captureLinks && formatted.BuildHighlightGeometry(new Point(), offset, length) is Geometry area)
-                                {
-                                    var link = new LinkLineInfoModel { StartIndex = offset, Text = inline.Text, Url = mark.Url, Source = markdown };
-                                    links.Add((area.Bounds, link));
-                                }
                                 break;
                         }
                     }
                     if (decorations.Count > 0)
                     {
                         formatted.SetTextDecorations(decorations, offset, length);
+                    }
+                    offset += length;
+                }
+                offset = 0;
+                foreach (var inline in inlines.Where(inline => inline.Text.Length > 0))
+                {
+                    var length = inline.Text.Length;
+                    foreach (var mark in inline.Marks)
+                    {
+                        if (mark.Kind == MarkdownMarkKind.Code)
+                        {
+                            Fill(Resource("InlineCodeBackground"), offset, length);
+                        }
+                        else if (mark.Kind == MarkdownMarkKind.Highlight)
+                        {
+                            Fill(GetHighlightBrush(mark.Color), offset, length);
+                        }
+                        else if (mark.Kind == MarkdownMarkKind.Link && captureLinks &&
+                                 formatted.BuildHighlightGeometry(new Point(), offset, length) is Geometry area)
+                        {
+                            var link = new LinkLineInfoModel { StartIndex = offset, Text = inline.Text, Url = mark.Url, Source = markdown };
+                            links.Add((area.Bounds, link));
+                        }
                     }
                     offset += length;
                 }
@@ -1243,7 +1260,12 @@ namespace gartaVia.Views.MarkDown
                 ReferenceEquals(GetInactiveCellLink(visual, args.GetPosition(visual.Display)).Item2?.Url, request.Link.Url) &&
                 !string.IsNullOrEmpty(request.Link.Url))
             {
-                Process.Start(new ProcessStartInfo(request.Link.Url) { UseShellExecute = true });
+                // Only web and mail addresses open; a link to a local program or file does not.
+                if (Uri.TryCreate(request.Link.Url, UriKind.Absolute, out var uri) &&
+                    (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps || uri.Scheme == Uri.UriSchemeMailto))
+                {
+                    Utils.TryProcessStartUrl(uri.AbsoluteUri);
+                }
                 args.Handled = true;
             }
         }
@@ -1384,7 +1406,10 @@ namespace gartaVia.Views.MarkDown
             }
             else if (e.Key == Key.C && (Keyboard.Modifiers & ModifierKeys.Control) != 0)
             {
-                Clipboard.SetText(GetActiveCellRelatedText());
+                // A row or column has no active cell: its cells' texts are copied as a range's are.
+                Clipboard.SetText(HasCellRangeSelection || _isTableSelected || !TryGetSelectedFormattingCells(out var cells)
+                    ? GetActiveCellRelatedText()
+                    : string.Join(Environment.NewLine, cells.Select(GetCellText)));
                 e.Handled = true;
             }
             else if ((e.Key == Key.Delete || e.Key == Key.Back) && _owner?.ReadOnly != true)
