@@ -288,7 +288,6 @@ namespace gartaVia.Views.MarkDown
             _sharedInlineEditor = new MarkDownEditor();
             _sharedInlineAlignment = new TableCellAlignmentTransformer();
             _sharedInlineSearchRenderer = CreateCellSearchRenderer(_sharedInlineEditor);
-            ConfigureCellDisplayEditor(_sharedInlineEditor);
             _sharedInlineEditor.EditBox.TextChanged += (sender, args) =>
             {
                 if (_synchronizing || _synchronizingSharedCellEditor)
@@ -1426,7 +1425,6 @@ namespace gartaVia.Views.MarkDown
                 {
                     cells.ForEach(cell => cell.Inlines.Clear());
                     CommitTableStructureChange(-1, -1, false, false, true, false);
-                    ApplyTableSelectionVisuals();
                 }
                 e.Handled = true;
             }
