@@ -4,7 +4,9 @@ using System.Globalization;
 using System.IO;
 using System.Windows;
 using CalleBex;
+using EventBus;
 using GaldeTo;
+using gartaVia.Event;
 using gartaVia.Resource;
 using ObdaNo;
 using SQLite;
@@ -76,9 +78,35 @@ namespace gartaVia
                 typeof(Models.WidgetSettingModel), typeof(Models.TaskDefaultModel),
                 typeof(Views.Pomo.FocusDataSaveModel)).Wait();
 
+            // Nobody signed in: the sign-in window comes first, and a sign-in makes the main window.
+            if (string.IsNullOrEmpty(gartaVia.Properties.Settings.Default.LoginUserId))
+            {
+                SimpleEventBus.GetDefaultEventBus().Register(this);
+                new Views.LoginWindow().Show();
+                return;
+            }
             Window = new MainWindow();
-            MainWindow = Window;
+            OnMainWindowMade();
             Window.Show();
+        }
+
+        /// <summary>
+        /// The main window that a sign-in made (ThirdLoginChromeWebview) before the sign-in window goes.
+        /// </summary>
+        [EventSubscriber]
+        public void HandleEvent(LoginSuccessEvent loginSuccessEvent)
+        {
+            OnMainWindowMade();
+        }
+
+        /// <summary>
+        /// App.Window becomes the window whose closing ends the program (ShutdownMode), and asks
+        /// for a sync, so that the account's tasks show without waiting for an edit.
+        /// </summary>
+        private void OnMainWindowMade()
+        {
+            MainWindow = Window;
+            SimpleEventBus.GetDefaultEventBus().Post(new SyncEvent());
         }
     }
 }

@@ -19,16 +19,12 @@ namespace gartaVia
         private const int FocusCommand = 0xE110;
         private const int WidgetCommand = 0xE120;
         private const int ListWidgetCommand = 0xE130;
-        private const int SignInCommand = 0xE200;
-
-        private static readonly string[] SignInModes =
-            { "login_Goole", "login_Facebook", "login_Twitter", "login_Weibo", "login_QQ", "login_Wechat" };
 
         private KeyBinding _pomoBinding;
 
         /// <summary>
         /// The focus part of App's start (reminders, widgets), the focus timer's shortcut, the
-        /// window's system menu (settings, the focus timer, the desktop widgets and sign-in), and the
+        /// window's system menu (settings, the focus timer and the desktop widgets), and the
         /// guide to folders when one is made by dragging a list onto another.
         /// </summary>
         partial void InitFocus()
@@ -87,17 +83,11 @@ namespace gartaVia
         {
             var handle = new WindowInteropHelper(this).Handle;
             var menu = NativeUtils.GetSystemMenu(handle, false);
-            var signIn = NativeUtils.CreatePopupMenu();
-            for (var i = 0; i < SignInModes.Length; i++)
-            {
-                NativeUtils.AppendMenu(signIn, NativeUtils.MF_STRING, new IntPtr(SignInCommand + i * 0x10), (string)FindResource(SignInModes[i]));
-            }
             NativeUtils.AppendMenu(menu, NativeUtils.MF_SEPARATOR, IntPtr.Zero, null);
             NativeUtils.AppendMenu(menu, NativeUtils.MF_STRING, new IntPtr(SettingsCommand), (string)FindResource("Settings"));
             NativeUtils.AppendMenu(menu, NativeUtils.MF_STRING, new IntPtr(FocusCommand), (string)FindResource("Focus"));
             NativeUtils.AppendMenu(menu, NativeUtils.MF_STRING, new IntPtr(WidgetCommand), (string)FindResource("DesktopCalendar"));
             NativeUtils.AppendMenu(menu, NativeUtils.MF_STRING, new IntPtr(ListWidgetCommand), (string)FindResource("DesktopList"));
-            NativeUtils.AppendMenu(menu, NativeUtils.MF_POPUP, signIn, (string)FindResource("SignIn"));
             HwndSource.FromHwnd(handle)?.AddHook(OnSystemMenuCommand);
         }
 
@@ -124,11 +114,6 @@ namespace gartaVia
             else if (command == ListWidgetCommand)
             {
                 open = App.ToggleProjectWidget;
-            }
-            else if (command >= SignInCommand && command < SignInCommand + SignInModes.Length * 0x10)
-            {
-                var mode = SignInModes[(command - SignInCommand) / 0x10];
-                open = () => new ThirdLoginChromeWebview(mode).Show();
             }
             else
             {

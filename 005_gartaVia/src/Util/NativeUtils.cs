@@ -9,7 +9,6 @@ namespace gartaVia.Util
     public static class NativeUtils
     {
         public const int MF_STRING = 0x0;
-        public const int MF_POPUP = 0x10;
         public const int MF_SEPARATOR = 0x800;
         public const int WM_SYSCOMMAND = 0x112;
 
@@ -27,9 +26,6 @@ namespace gartaVia.Util
 
         [DllImport("user32.dll")]
         public static extern IntPtr GetSystemMenu(IntPtr hWnd, bool bRevert);
-
-        [DllImport("user32.dll")]
-        public static extern IntPtr CreatePopupMenu();
 
         [DllImport("user32.dll", CharSet = CharSet.Unicode)]
         public static extern bool AppendMenu(IntPtr hMenu, int uFlags, IntPtr uIDNewItem, string lpNewItem);
