@@ -1,5 +1,6 @@
 using System.IO;
 using GaldeTo;
+using gartaVia.Properties;
 using gartaVia.Resource;
 using Newtonsoft.Json;
 using Xunit;
@@ -23,6 +24,14 @@ namespace ValvoNix.Tests
             Assert.Equal(("Monday", true, 2, "DONE;DELETE", true),
                 (read.WeekStartFrom, read.EnableLunar, read.PosOfOverdue, read.NotificationOptions, read.DateParsing));
             Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public void SettingsThatTheProgramReadsWithoutANullCheck_StartNonNull()
+        {
+            var settings = new Settings();
+            Assert.Equal(("", "", "", "", "en-US", ""), (settings.LoginUserId, settings.LoginUserName, settings.LoginUserAuth,
+                settings.InServerBoxId, settings.CultureInfoSetting, new LocalSettings().NotificationOptions));
         }
     }
 }

@@ -11,18 +11,18 @@ namespace gartaVia.Properties
         public static Settings Default { get; } = (Settings)Synchronized(new Settings());
 
         [UserScopedSetting, DefaultSettingValue("false")] public bool isPro { get => (bool)this["isPro"]; set => this["isPro"] = value; }
-        [UserScopedSetting] public string LoginUserId { get => (string)this["LoginUserId"]; set => this["LoginUserId"] = value; }
-        [UserScopedSetting] public string LoginUserName { get => (string)this["LoginUserName"]; set => this["LoginUserName"] = value; }
-        [UserScopedSetting] public string LoginUserAuth { get => (string)this["LoginUserAuth"]; set => this["LoginUserAuth"] = value; }
+        [UserScopedSetting, DefaultSettingValue("")] public string LoginUserId { get => (string)this["LoginUserId"]; set => this["LoginUserId"] = value; }
+        [UserScopedSetting, DefaultSettingValue("")] public string LoginUserName { get => (string)this["LoginUserName"]; set => this["LoginUserName"] = value; }
+        [UserScopedSetting, DefaultSettingValue("")] public string LoginUserAuth { get => (string)this["LoginUserAuth"]; set => this["LoginUserAuth"] = value; }
         /// <summary>
         /// The server that Communicator talks to; by default the local replacement in stubs/server.
         /// </summary>
         [UserScopedSetting, DefaultSettingValue("http://127.0.0.1:8086")] public string ServerUrl { get => (string)this["ServerUrl"]; set => this["ServerUrl"] = value; }
         [UserScopedSetting] public string LoginAvatarUrl { get => (string)this["LoginAvatarUrl"]; set => this["LoginAvatarUrl"] = value; }
         [UserScopedSetting, DefaultSettingValue("0")] public int InBoxId { get => (int)this["InBoxId"]; set => this["InBoxId"] = value; }
-        [UserScopedSetting] public string InServerBoxId { get => (string)this["InServerBoxId"]; set => this["InServerBoxId"] = value; }
+        [UserScopedSetting, DefaultSettingValue("")] public string InServerBoxId { get => (string)this["InServerBoxId"]; set => this["InServerBoxId"] = value; }
         [UserScopedSetting] public string UserChooseLanguage { get => (string)this["UserChooseLanguage"]; set => this["UserChooseLanguage"] = value; }
-        [UserScopedSetting] public string CultureInfoSetting { get => (string)this["CultureInfoSetting"]; set => this["CultureInfoSetting"] = value; }
+        [UserScopedSetting, DefaultSettingValue("en-US")] public string CultureInfoSetting { get => (string)this["CultureInfoSetting"]; set => this["CultureInfoSetting"] = value; }
         [UserScopedSetting, DefaultSettingValue("0")] public long CheckPoint { get => (long)this["CheckPoint"]; set => this["CheckPoint"] = value; }
         [UserScopedSetting, DefaultSettingValue("1100")] public double MainWindowWidth { get => (double)this["MainWindowWidth"]; set => this["MainWindowWidth"] = value; }
         [UserScopedSetting, DefaultSettingValue("720")] public double MainWindowHeight { get => (double)this["MainWindowHeight"]; set => this["MainWindowHeight"] = value; }

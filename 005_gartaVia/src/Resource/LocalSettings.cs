@@ -36,7 +36,7 @@ namespace gartaVia.Resource
         public int PosOfOverdue { get; set; }
         public string ClosedSectionStatus { get; set; }
         public bool ExpandPersonalSection { get; set; } = true;
-        public string NotificationOptions { get; set; }
+        public string NotificationOptions { get; set; } = "";
         public int SortOrderOfCalendar { get; set; }
         public bool ShowCountDown { get; set; } = true;
         public bool EnableCountDown { get; set; } = true;

@@ -172,7 +172,7 @@ namespace gartaVia.Util
 
         public static ProjectIdentity CreateInboxProject()
         {
-            // The inbox Id is per logged-in user; this throws if LoginUserId is not set.
+            // The inbox Id is per logged-in user (LoginUserId, "" while nobody is signed in).
             var result = new ProjectIdentity("inbox" + Settings.Default["LoginUserId"].ToString()) { SortType = LoadSortType("sortTypeOfInbox") };
             return result;
         }
