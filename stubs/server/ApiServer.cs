@@ -34,6 +34,7 @@ namespace LocalServer
         private readonly Dictionary<string, string> _signOnTokens = new Dictionary<string, string>();
         private readonly Dictionary<string, JsonObject> _invitations = new Dictionary<string, JsonObject>();
         private long _checkPoint;
+        private long _lastUserId;
 
         public ApiServer(int port)
         {
@@ -279,8 +280,8 @@ namespace LocalServer
         }
 
         /// <summary>
-        /// One account per third-party identity (the open id, else the access token, else the code).
-        /// Each sign-in gives a new token.
+        /// One account per third-party identity (the open id, else the access token, else the code),
+        /// with a numeric user id, as the program keeps them. Each sign-in gives a new token.
         /// </summary>
         private Reply ThirdSignon(JsonNode body)
         {
@@ -292,7 +293,7 @@ namespace LocalServer
             }
             if (!_thirdIdentities.TryGetValue(mode + ":" + identity, out var userId))
             {
-                userId = NewId();
+                userId = (++_lastUserId).ToString();
                 _thirdIdentities[mode + ":" + identity] = userId;
                 _accounts[userId] = new Account();
             }

@@ -72,11 +72,13 @@ namespace ValvoNix.Tests
         }
 
         [Fact]
-        public async Task ASignInFindsTheSameAccountAgainWithANewToken()
+        public async Task ASignInFindsTheSameAccountAgainWithANewTokenAndANumericId()
         {
             var first = await SignIn("same-code");
             var second = await SignIn("same-code");
             Assert.Equal(first.userId, second.userId);
+            // The program parses the id (a new folder's userId).
+            Assert.NotEqual(int.Parse(first.userId), int.Parse((await SignIn("other-code")).userId));
             Assert.NotEqual(first.token, second.token);
             Assert.False(string.IsNullOrEmpty(await Communicator.GetSignOnToken()));
         }

@@ -61,6 +61,7 @@ namespace gartaVia.Views
                     open = true,
                     userId = int.Parse(Settings.Default.LoginUserId),
                     sortOrder = Math.Min(sortOrder, await ProjectDao.GetMinProjectSortOrder()) - 5000L,
+                    sortType = Constants.SortType.project.ToString(),
                     sync_status = Constants.SyncStatus.SYNC_NEW.ToString()
                 };
                 _group.name = name;

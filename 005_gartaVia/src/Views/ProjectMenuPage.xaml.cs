@@ -1717,7 +1717,8 @@ namespace gartaVia.Views
                                    open = true,
                                    sync_status = Constants.SyncStatus.SYNC_NEW.ToString(),
                                    userId = int.Parse(Properties.Settings.Default.LoginUserId),
-                                   sortOrder = sortOrder
+                                   sortOrder = sortOrder,
+                                   sortType = Constants.SortType.project.ToString()
                                };
             await ProjectGroupDao.UpdateOrInsertProjectGroupByIdListDbAsync(projectGroup, false);
             return projectGroup;
