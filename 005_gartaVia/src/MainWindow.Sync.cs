@@ -11,6 +11,7 @@ using gartaVia.Event;
 using gartaVia.Models;
 using gartaVia.Properties;
 using gartaVia.Util;
+using gartaVia.Util.Sync;
 using gartaVia.Util.Sync.Model;
 
 namespace gartaVia
@@ -24,8 +25,9 @@ namespace gartaVia
 
         /// <summary>
         /// One sync at a time; a SyncEvent that comes while one runs is skipped. A sync sends the
-        /// tasks with pending changes (SyncStatusDao), stores the tasks the server changed, and
-        /// tells the menu what changed. Nothing runs while no user is signed in.
+        /// lists (ProjectSync) and the tasks with pending changes (SyncStatusDao), stores the lists
+        /// and tasks the server changed, and tells the menu what changed. Nothing runs while no user
+        /// is signed in.
         /// </summary>
         private class SyncRunner
         {
@@ -67,12 +69,13 @@ namespace gartaVia
             }
 
             /// <summary>
-            /// Sends each task with a pending change once, as stored (a trashed task with its
+            /// Sends the marked lists, then each task with a pending change once, as stored (a trashed task with its
             /// deleted flag); its statuses go when the server accepts it. A task no longer stored
             /// can't be sent, and its statuses go too.
             /// </summary>
             private static async Task Push()
             {
+                await ProjectSync.Push();
                 foreach (var entry in await GetPending())
                 {
                     var task = await TaskDao.GetFullTaskById(entry.Key);
@@ -120,6 +123,8 @@ namespace gartaVia
                     UtilLog.Warn("Sync: no answer to the batch check");
                     return result;
                 }
+                result.UpdatedProjects = await ProjectSync.Pull(bean.projects);
+                result.RemoteProjectsChanged = result.RemoteDataChanged = result.UpdatedProjects.Count > 0;
                 var pending = await GetPending();
                 var remote = (bean.syncTaskBean.Add ?? new List<TaskModel>()).Concat(bean.syncTaskBean.Update ?? new List<TaskModel>());
                 foreach (var task in remote.Where(t => !string.IsNullOrEmpty(t?.id) && !pending.ContainsKey(t.id)))

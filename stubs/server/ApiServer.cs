@@ -250,7 +250,8 @@ namespace LocalServer
                     {
                         ["Add"] = List(changed.Where(t => t.Created > checkPoint)),
                         ["Update"] = List(changed.Where(t => t.Created <= checkPoint))
-                    }
+                    },
+                    ["projects"] = List(account.Projects.Values.Where(p => p.Modified > checkPoint))
                 });
             }
             if (Is(method, path, "POST api/v2/column/batch", out _)) return Ok(ColumnBatch(account, body));

@@ -7,6 +7,9 @@ namespace gartaVia
     internal static class App
     {
         public static CultureInfo Ci => CultureInfo.InvariantCulture;
+
+        // The lists' sync (issue 16) runs the program's list DAO on the connection a test gives it.
+        public static SQLite.SQLiteAsyncConnection Connection { get; set; }
     }
 }
 

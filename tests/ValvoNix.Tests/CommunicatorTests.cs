@@ -1,15 +1,20 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
+using gartaVia.Dal;
 using gartaVia.Models;
 using gartaVia.Properties;
+using gartaVia.Resource;
 using gartaVia.Util;
+using gartaVia.Util.Sync;
 using gartaVia.Util.Sync.Model;
 using LocalServer;
 using Newtonsoft.Json.Linq;
+using SQLite;
 using Xunit;
 
 namespace ValvoNix.Tests
@@ -167,6 +172,28 @@ namespace ValvoNix.Tests
             Assert.Equal(inviter.userId, (string)answer["inviterId"]);
             Assert.Null(await Communicator.EchoInvitation(invitationId, "maybe"));
             Assert.Null(await Communicator.OpenInvitation("missing"));
+        }
+
+        [Fact]
+        public async Task AListMarkedOnOneComputerIsSentAndStoredOnTheOther()
+        {
+            await SignIn("lists");
+            var files = new[] { Path.GetTempFileName(), Path.GetTempFileName() };
+            var computers = files.Select(f => new SQLiteAsyncConnection(f)).ToArray();
+            foreach (var db in computers) await db.CreateTableAsync<ProjectModel>();
+            gartaVia.App.Connection = computers[0];
+            await ProjectDao.UpdateOrInsertProjectListDbAsync(new ProjectModel { id = "l1", name = "Garden", sync_status = Constants.SyncStatus.SYNC_NEW.ToString() });
+            await ProjectSync.Push();
+            Assert.Empty(await ProjectDao.GetNeedPostProjects());
+
+            gartaVia.App.Connection = computers[1];
+            var projects = (await Communicator.BatchCheck(0)).projects;
+            Assert.Equal(new[] { "l1" }, (await ProjectSync.Pull(projects)).Select(p => p.id));
+            var stored = await ProjectDao.GetProjectById("l1");
+            Assert.Equal(("Garden", Constants.SyncStatus.SYNC_DONE.ToString()), (stored.name, stored.sync_status));
+            Assert.Empty(await ProjectSync.Pull(projects));
+            foreach (var db in computers) await db.CloseAsync();
+            foreach (var file in files) File.Delete(file);
         }
     }
 }

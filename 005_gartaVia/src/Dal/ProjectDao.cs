@@ -3,6 +3,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using gartaVia.Models;
+using gartaVia.Resource;
 
 namespace gartaVia.Dal
 {
@@ -108,6 +109,16 @@ namespace gartaVia.Dal
             return (await GetProjects(true, true))
                 .Where(p => (ids != null && ids.Contains(p.id)) || (groupIds != null && groupIds.Contains(p.groupId)))
                 .ToList();
+        }
+
+        /// <summary>
+        /// The lists with a change not yet sent to the server (SYNC_NEW or SYNC_UPDATE), deleted ones too.
+        /// </summary>
+        public static Task<List<ProjectModel>> GetNeedPostProjects()
+        {
+            var added = Constants.SyncStatus.SYNC_NEW.ToString();
+            var updated = Constants.SyncStatus.SYNC_UPDATE.ToString();
+            return App.Connection.Table<ProjectModel>().Where(p => p.sync_status == added || p.sync_status == updated).ToListAsync();
         }
 
         /// <summary>

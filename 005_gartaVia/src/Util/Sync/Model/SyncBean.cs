@@ -4,14 +4,16 @@ using gartaVia.Models;
 namespace gartaVia.Util.Sync.Model
 {
     /// <summary>
-    /// The server's answer to a batch check: the tasks added and updated since the check point, and
-    /// the check point to ask from next time.
+    /// The server's answer to a batch check: the tasks added and updated since the check point, the
+    /// lists changed since then, and the check point to ask from next time.
     /// </summary>
     public class SyncBean
     {
         public long checkPoint { get; set; }
 
         public SyncTaskBean syncTaskBean { get; set; }
+
+        public List<ProjectModel> projects { get; set; } = new List<ProjectModel>();
     }
 
     public class SyncTaskBean
