@@ -148,12 +148,13 @@ namespace gartaVia.ViewModels
         }
 
         /// <summary>
-        /// The tags table is first filled from the tasks' text when it is empty. Each tag counts its
-        /// open tasks.
+        /// The tags table is first filled from the tasks' text when it is empty; the tags that tasks
+        /// carry and the table lacks are added each time. Each tag counts its open tasks.
         /// </summary>
         private static async Task<List<ListItemViewModel>> BuildTags(List<TaskModel> tasks)
         {
             await ImportHelper.ImportLocalTags();
+            await TagDao.BatchAddTags(tasks.SelectMany(t => TagSerializer.FromJsonContent(t.tag)).ToList());
             App.TagList = await TaskDao.GetTagListAsync();
             var counts = new Dictionary<string, int>();
             foreach (var task in tasks.Where(SmartProjectRules.IsOpen))
