@@ -448,6 +448,8 @@ namespace gartaVia.Views.Calendar
         {
             _handleDragging = false;
             OnTaskChanged(model);
+            // The new due time is saved (WeekDayCell): it goes to the server as a drag's does.
+            CalendarHelper.NotifySync();
         }
 
         /// <summary>
