@@ -159,7 +159,7 @@ namespace ValvoNix.Tests
         public void TheHolidaysOfChinaAndJapanFollowTheirRules()
         {
             var year = DateTime.Today.Year;
-            var holidays = HolidayManager.GetCacheHolidays();
+            var holidays = HolidayManager.GetCacheHolidays(new DateTime(year, 1, 1), new DateTime(year, 12, 31));
             List<DateTime> Days(HolidayRegion region, string name) =>
                 holidays.Where(h => h.region == region && h.name == name).Select(h => h.date).ToList();
 
@@ -245,6 +245,20 @@ namespace ValvoNix.Tests
             var ended = Task("RRULE:FREQ=DAILY;UNTIL=20251001T000000Z", new DateTime(2025, 9, 29), null, true);
             Assert.Equal(new[] { new DateTime(2025, 9, 30), new DateTime(2025, 10, 1) },
                 Starts(gartaVia.Dal.TaskDao.GetDerivativeTasks(range.from, range.to, new List<RepeatTaskModel> { ended }, null)));
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task AYearBeyondNextHasItsHolidaysToSkip()
+        {
+            // As the month and week views ask: the holidays of the range, then the occurrences.
+            var october = new DateTime(DateTime.Today.Year + 3, 10, 1);
+            var holidays = await HolidayManager.GetRecentHolidays(october, october.AddDays(7));
+            var daily = Task("RRULE:FREQ=DAILY;INTERVAL=1;TT_SKIP=HOLIDAY", october.AddDays(-1), null, true);
+            var starts = Starts(gartaVia.Dal.TaskDao.GetDerivativeTasks(october, october.AddDays(7), new List<RepeatTaskModel> { daily }, holidays));
+
+            Assert.DoesNotContain(starts, day => day.Day <= 3);
+            // The 4th to the 7th, less the mid-autumn day if it falls among them.
+            Assert.InRange(starts.Count, 3, 4);
         }
     }
 }

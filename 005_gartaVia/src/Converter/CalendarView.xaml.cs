@@ -97,7 +97,7 @@ namespace gartaVia.Converter
                     // holidays are enabled, take the place of the week number.
                     if (Utils.IsJp())
                     {
-                        var holidayModel = HolidayManager.GetCacheHolidays().Find(item => item.date.Date.Equals(dateTime.Date));
+                        var holidayModel = HolidayManager.GetCacheHolidays(dateTime, dateTime).Find(item => item.date.Date.Equals(dateTime.Date));
                         if (holidayModel != null && holidayModel.region == HolidayRegion.jp && LocalSettings.Settings.EnableHoliday)
                         {
                             return holidayModel.name;

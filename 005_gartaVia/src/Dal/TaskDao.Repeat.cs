@@ -19,7 +19,7 @@ namespace gartaVia.Dal
 
         public static List<CalendarDisplayModel> GetDerivativeTasks(DateTime startDate, DateTime endDate, RepeatTaskModel task)
         {
-            return GetDerivativeTasks(startDate, endDate, new List<RepeatTaskModel> { task }, HolidayManager.GetCacheHolidays());
+            return GetDerivativeTasks(startDate, endDate, new List<RepeatTaskModel> { task }, HolidayManager.GetCacheHolidays(startDate, endDate));
         }
 
         /// <summary>

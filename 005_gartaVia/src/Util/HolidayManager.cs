@@ -23,36 +23,38 @@ namespace gartaVia.Util
     }
 
     /// <summary>
-    /// The public holidays of China and Japan from last year to next year, worked out by their
-    /// rules when first asked for and kept. The days that China moves to make a longer holiday are
-    /// announced each year and follow no rule, so they are not among them.
+    /// The public holidays of China and Japan, each year worked out by their rules the first time it
+    /// is asked for and kept. The days that China moves to make a longer holiday are announced each
+    /// year and follow no rule, so they are not among them.
     /// </summary>
     public static class HolidayManager
     {
         private static readonly object Lock = new object();
-        private static List<HolidayModel> _holidays;
+        private static readonly Dictionary<int, List<HolidayModel>> Years = new Dictionary<int, List<HolidayModel>>();
 
-        public static List<HolidayModel> GetCacheHolidays()
+        /// <summary>
+        /// The holidays of the years from start's to end's.
+        /// </summary>
+        public static List<HolidayModel> GetCacheHolidays(DateTime start, DateTime end)
         {
             lock (Lock)
             {
-                if (_holidays == null)
+                var holidays = new List<HolidayModel>();
+                for (var year = start.Year; year <= end.Year; year++)
                 {
-                    var year = DateTime.Today.Year;
-                    _holidays = new List<HolidayModel>();
-                    for (var y = year - 1; y <= year + 1; y++)
+                    if (!Years.TryGetValue(year, out var ofYear))
                     {
-                        _holidays.AddRange(GetChinaHolidays(y));
-                        _holidays.AddRange(GetJapanHolidays(y));
+                        Years[year] = ofYear = GetChinaHolidays(year).Concat(GetJapanHolidays(year)).ToList();
                     }
+                    holidays.AddRange(ofYear);
                 }
-                return _holidays;
+                return holidays;
             }
         }
 
-        public static Task<List<HolidayModel>> GetRecentHolidays()
+        public static Task<List<HolidayModel>> GetRecentHolidays(DateTime start, DateTime end)
         {
-            return Task.Run(GetCacheHolidays);
+            return Task.Run(() => GetCacheHolidays(start, end));
         }
 
         private static List<HolidayModel> GetChinaHolidays(int year)

@@ -110,7 +110,7 @@ namespace gartaVia.Views.Calendar
             if (Settings.Default.ShowRepeatCircles)
             {
                 var repeatTasks = await TaskDao.GetValidRepeatTasks(endDate);
-                var holidays = await HolidayManager.GetRecentHolidays();
+                var holidays = await HolidayManager.GetRecentHolidays(startDate, endDate);
                 models.AddRange(TaskDao.GetDerivativeTasks(startDate, endDate, repeatTasks, holidays));
             }
             // A later navigation has already asked for other dates.
@@ -137,7 +137,7 @@ namespace gartaVia.Views.Calendar
             WeekTitleGrid.ColumnDefinitions.Clear();
             var region = Utils.IsJp() ? HolidayRegion.jp : HolidayRegion.cn;
             var restDays = LocalSettings.Settings.EnableHoliday
-                ? new HashSet<DateTime>(HolidayManager.GetCacheHolidays().Where(h => h.region == region).Select(h => h.date.Date))
+                ? new HashSet<DateTime>(HolidayManager.GetCacheHolidays(startDate, startDate.AddDays(GeoHelper.MonthDays)).Where(h => h.region == region).Select(h => h.date.Date))
                 : new HashSet<DateTime>();
             for (var column = 0; column < 7; column++)
             {

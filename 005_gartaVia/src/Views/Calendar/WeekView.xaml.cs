@@ -311,7 +311,7 @@ namespace gartaVia.Views.Calendar
             if (Settings.Default.ShowRepeatCircles)
             {
                 var repeatTasks = await TaskDao.GetValidRepeatTasks(endDate);
-                var holidays = await HolidayManager.GetRecentHolidays();
+                var holidays = await HolidayManager.GetRecentHolidays(startDate, endDate);
                 var repeatTaskModels = TaskDao.GetDerivativeTasks(startDate, endDate, repeatTasks, holidays);
 
                 if (repeatTaskModels.Count > 0)
