@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using gartaVia.Cache;
 using gartaVia.Dal;
+using gartaVia.Models;
 using gartaVia.Util;
 using gartaVia.ViewModels;
 
@@ -47,19 +48,23 @@ namespace gartaVia.Views.Calendar
         /// </summary>
         public async void LoadTask()
         {
-            var projects = CacheManager.GetProjects().Where(p => p.id != null && p.closed != true && !p.delete_status)
+            var projects = CacheManager.GetProjects().Where(p => p.id != null && !p.delete_status)
                 .GroupBy(p => p.id).ToDictionary(g => g.Key, g => g.First());
+            // A list with no stored row (the inbox before a sign-in stores it) is open, as in TaskDao's
+            // calendar queries; its tasks go with the inbox.
+            var inbox = projects.Values.FirstOrDefault(p => p.Isinbox) ?? new ProjectModel { Isinbox = true };
+            ProjectModel ListOf(TaskModel task) => task.projectId != null && projects.TryGetValue(task.projectId, out var project) ? project : inbox;
             var tasks = (await TaskDao.GetAllUncompletedTasks())
-                .Where(t => t.startDate == null && t.kind != "NOTE" && t.projectId != null && projects.ContainsKey(t.projectId))
-                .OrderBy(t => projects[t.projectId].Isinbox ? 0 : 1)
-                .ThenBy(t => projects[t.projectId].sortOrder)
+                .Where(t => t.startDate == null && t.kind != "NOTE" && ListOf(t).closed != true)
+                .OrderBy(t => ListOf(t).Isinbox ? 0 : 1)
+                .ThenBy(t => ListOf(t).sortOrder)
                 .ThenBy(t => t.sortOrder)
                 .ToList();
             TaskPanel.Children.Clear();
             EmptyText.Visibility = tasks.Count == 0 ? Visibility.Visible : Visibility.Collapsed;
-            foreach (var group in tasks.GroupBy(t => t.projectId))
+            foreach (var group in tasks.GroupBy(ListOf))
             {
-                var project = projects[group.Key];
+                var project = group.Key;
                 var title = new TextBlock
                 {
                     Text = project.Isinbox ? Utils.GetString("Inbox") : project.name,
