@@ -262,3 +262,78 @@ namespace ValvoNix.Tests
         }
     }
 }
+
+namespace ValvoNix.Tests
+{
+    [Collection("Db")]
+    public class CalendarSubscriptionTests : IAsyncLifetime
+    {
+        private readonly string _path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "vn-" + Guid.NewGuid().ToString("N") + ".db");
+
+        private const string Feed = "BEGIN:VCALENDAR\r\nVERSION:2.0\r\n"
+            + "BEGIN:VEVENT\r\nUID:a\r\nSUMMARY:Holiday\\, all \r\n day\r\nDTSTART;VALUE=DATE:20250310\r\nDTEND;VALUE=DATE:20250312\r\nEND:VEVENT\r\n"
+            + "BEGIN:VEVENT\r\nSUMMARY:Call\r\nDTSTART;TZID=Asia/Tokyo:20250311T180000\r\nDTEND:20250311T100000Z\r\nEND:VEVENT\r\n"
+            + "BEGIN:VEVENT\r\nSUMMARY:Broken\r\nDTSTART:2025-03-11 nine\r\nEND:VEVENT\r\nEND:VCALENDAR\r\n";
+
+        public async System.Threading.Tasks.Task InitializeAsync()
+        {
+            CalleBex.Connection.DbConnection = new SQLite.SQLiteAsyncConnection(_path);
+            await CalleBex.Connection.DbConnection.CreateTableAsync<ObdaNo.CalendarConnectInfo>();
+            GaldeTo.GlobalSettings.UserId = "me";
+        }
+
+        public async System.Threading.Tasks.Task DisposeAsync()
+        {
+            await CalleBex.Connection.DbConnection.CloseAsync();
+            System.IO.File.Delete(_path);
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task TheEventsOfEachAddressShowReadOnlyAndGoWithIt()
+        {
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            var address = "http://127.0.0.1:" + ((System.Net.IPEndPoint)probe.LocalEndpoint).Port + "/";
+            probe.Stop();
+            var listener = new System.Net.HttpListener();
+            listener.Prefixes.Add(address);
+            listener.Start();
+            _ = System.Threading.Tasks.Task.Run(async () =>
+            {
+                // The feed, and nothing at any other path; the five requests that the test makes.
+                for (var i = 0; i < 5; i++)
+                {
+                    var context = await listener.GetContextAsync();
+                    var found = context.Request.Url.AbsolutePath == "/feed.ics";
+                    context.Response.StatusCode = found ? 200 : 404;
+                    var body = System.Text.Encoding.UTF8.GetBytes(found ? Feed : "");
+                    await context.Response.OutputStream.WriteAsync(body);
+                    context.Response.Close();
+                }
+            });
+            try
+            {
+                var feed = new ObdaNo.CalendarConnectInfo { id = "feed", account = address + "feed.ics", userId = "me" };
+                await CalleBex.Connection.DbConnection.InsertAllAsync(new[] { feed, new ObdaNo.CalendarConnectInfo { id = "gone", account = address + "gone.ics", userId = "me" } });
+                var march = new DateTime(2025, 3, 1);
+
+                // The address that can't be fetched gives nothing, and the broken event is left out.
+                var events = (await SubscribedCalendars.GetEvents(march, march.AddMonths(1))).OrderBy(e => e.startDate).ToList();
+                Assert.Equal(new[] { "Holiday, all day", "Call" }, events.Select(e => e.title));
+                Assert.Equal((new DateTime(2025, 3, 10), new DateTime(2025, 3, 12), true), (events[0].startDate.Value, events[0].dueDate.Value, events[0].isAllDay.Value));
+                var nineUtc = new DateTime(2025, 3, 11, 9, 0, 0, DateTimeKind.Utc).ToLocalTime();
+                Assert.Equal((nineUtc, nineUtc.AddHours(1), false), (events[1].startDate.Value, events[1].dueDate.Value, events[1].isAllDay.Value));
+                // Drawn only: no task to open, and like a repeat's occurrence it neither moves nor resizes.
+                Assert.All(events.Select(e => CalendarDisplayViewModel.Build(e, e.startDate.Value, march)), bar => Assert.True(bar.IsDerivative && bar.TaskId == null));
+                Assert.Empty(await SubscribedCalendars.GetEvents(march.AddMonths(1), march.AddMonths(2)));
+
+                await CalleBex.CalendarConnectInfoDao.DeleteConnectsAsync(new List<ObdaNo.CalendarConnectInfo> { feed });
+                Assert.Empty(await SubscribedCalendars.GetEvents(march, march.AddMonths(1)));
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+    }
+}

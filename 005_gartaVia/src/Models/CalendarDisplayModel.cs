@@ -4,8 +4,9 @@ namespace gartaVia.Models
 {
     /// <summary>
     /// One thing the calendar shows on its dates: a task (type 0, id and taskId are the task's id)
-    /// or a checklist item (type 1, id is the item's, taskId its task's). A derivative model is a
-    /// later occurrence of a repeating task, built for the view and never stored.
+    /// or a checklist item (type 1, id is the item's, taskId its task's). A derivative model is built
+    /// for the view and never stored, and is only drawn: a later occurrence of a repeating task, or an
+    /// event of a subscribed calendar (with no id or taskId).
     /// </summary>
     public partial class CalendarDisplayModel
     {

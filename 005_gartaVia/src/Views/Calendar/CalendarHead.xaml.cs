@@ -167,6 +167,9 @@ namespace gartaVia.Views.Calendar
         private static void ShowSubscribe()
         {
             new SubscribeCalendarWindow { Owner = App.Window }.ShowDialog();
+            // The calendars load again: an added address's events show, a removed one's go.
+            CalendarHelper.Reload();
+            CalendarHelper.GetGridWidget()?.Reload();
         }
 
         /// <summary>

@@ -119,6 +119,11 @@ namespace gartaVia.Views.Calendar
             BuildCells(startDate, pivotDate);
             _models = models;
             ReloadData();
+            // The events of subscribed calendars follow, so that a slow address holds up no task.
+            var events = await SubscribedCalendars.GetEvents(startDate, endDate);
+            if (_models != models || events.Count == 0) return;
+            models.AddRange(events);
+            ReloadData();
         }
 
         /// <summary>

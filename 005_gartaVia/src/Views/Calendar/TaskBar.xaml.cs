@@ -91,7 +91,8 @@ namespace gartaVia.Views.Calendar
             if (!_pressed) return;
             _pressed = false;
             e.Handled = true;
-            if (PopupStateManager.IsSelecting() || CalendarHelper.IsCellDragging()) return;
+            // An event of a subscribed calendar has no task to open.
+            if (string.IsNullOrEmpty(Model.TaskId) || PopupStateManager.IsSelecting() || CalendarHelper.IsCellDragging()) return;
             ShowDetail(e);
         }
 

@@ -302,6 +302,12 @@ namespace gartaVia.Views.Calendar
             LoadPointTasks(_models, startDate);
             // The settings for checklist items and completed tasks apply to what was just loaded.
             ReloadData();
+            // The events of subscribed calendars follow, so that a slow address holds up no task.
+            var models = _models;
+            var events = await SubscribedCalendars.GetEvents(startDate, endDate);
+            if (_models != models || events.Count == 0) return;
+            models.AddRange(events);
+            ReloadData();
         }
         /// <summary>
         /// 需要加载有重复设置的任务
