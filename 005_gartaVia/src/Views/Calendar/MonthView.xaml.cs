@@ -110,7 +110,7 @@ namespace gartaVia.Views.Calendar
             if (Settings.Default.ShowRepeatCircles)
             {
                 var repeatTasks = await TaskDao.GetValidRepeatTasks(endDate);
-                var holidays = await HolidayManager.GetRecentHolidays();
+                var holidays = await HolidayManager.GetRecentHolidays(startDate, endDate);
                 models.AddRange(TaskDao.GetDerivativeTasks(startDate, endDate, repeatTasks, holidays));
             }
             // A later navigation has already asked for other dates.
@@ -118,6 +118,11 @@ namespace gartaVia.Views.Calendar
             // Built anew each time, so that changed settings (holidays, weekends) show.
             BuildCells(startDate, pivotDate);
             _models = models;
+            ReloadData();
+            // The events of subscribed calendars follow, so that a slow address holds up no task.
+            var events = await SubscribedCalendars.GetEvents(startDate, endDate);
+            if (_models != models || events.Count == 0) return;
+            models.AddRange(events);
             ReloadData();
         }
 
@@ -137,7 +142,7 @@ namespace gartaVia.Views.Calendar
             WeekTitleGrid.ColumnDefinitions.Clear();
             var region = Utils.IsJp() ? HolidayRegion.jp : HolidayRegion.cn;
             var restDays = LocalSettings.Settings.EnableHoliday
-                ? new HashSet<DateTime>(HolidayManager.GetCacheHolidays().Where(h => h.region == region).Select(h => h.date.Date))
+                ? new HashSet<DateTime>(HolidayManager.GetCacheHolidays(startDate, startDate.AddDays(GeoHelper.MonthDays)).Where(h => h.region == region).Select(h => h.date.Date))
                 : new HashSet<DateTime>();
             for (var column = 0; column < 7; column++)
             {

@@ -302,6 +302,12 @@ namespace gartaVia.Views.Calendar
             LoadPointTasks(_models, startDate);
             // The settings for checklist items and completed tasks apply to what was just loaded.
             ReloadData();
+            // The events of subscribed calendars follow, so that a slow address holds up no task.
+            var models = _models;
+            var events = await SubscribedCalendars.GetEvents(startDate, endDate);
+            if (_models != models || events.Count == 0) return;
+            models.AddRange(events);
+            ReloadData();
         }
         /// <summary>
         /// 需要加载有重复设置的任务
@@ -311,7 +317,7 @@ namespace gartaVia.Views.Calendar
             if (Settings.Default.ShowRepeatCircles)
             {
                 var repeatTasks = await TaskDao.GetValidRepeatTasks(endDate);
-                var holidays = await HolidayManager.GetRecentHolidays();
+                var holidays = await HolidayManager.GetRecentHolidays(startDate, endDate);
                 var repeatTaskModels = TaskDao.GetDerivativeTasks(startDate, endDate, repeatTasks, holidays);
 
                 if (repeatTaskModels.Count > 0)
@@ -448,6 +454,8 @@ namespace gartaVia.Views.Calendar
         {
             _handleDragging = false;
             OnTaskChanged(model);
+            // The new due time is saved (WeekDayCell): it goes to the server as a drag's does.
+            CalendarHelper.NotifySync();
         }
 
         /// <summary>
