@@ -10,6 +10,7 @@ using gartaVia.Dal;
 using gartaVia.Event;
 using gartaVia.Models;
 using gartaVia.Properties;
+using gartaVia.Resource;
 using gartaVia.Util;
 using gartaVia.Util.Sync.Model;
 
@@ -129,6 +130,7 @@ namespace gartaVia
                     {
                         continue;
                     }
+                    await NotifyTeamChange(stored, task);
                     await TaskDao.UpdateOrInsertTaskByIdListDbAsync(task);
                     await TaskDetailItemDao.DeleteTaskDetailItemListDbByTaskIdAsync(task.id);
                     foreach (var item in task.items ?? new TaskDetailItemModel[0])
@@ -151,6 +153,28 @@ namespace gartaVia
                     Settings.Default.Save();
                 }
                 return result;
+            }
+
+            /// <summary>
+            /// Tells of a change that another member made to a shared list's task, when the
+            /// notification choices (LocalSettings.NotificationOptions, NotificationConfig) name its kind.
+            /// </summary>
+            private static async Task NotifyTeamChange(TaskModel stored, TaskModel task)
+            {
+                var kind = task.deleted != 0 ? (stored != null && stored.deleted == 0 ? "DELETE" : null)
+                    : stored == null ? "CREATE"
+                    : stored.projectId != task.projectId ? "MOVE_OUT"
+                    : stored.status != task.status ? (task.status == 0 ? "UNDONE" : "DONE") : null;
+                if (kind == null || !LocalSettings.Settings.NotificationOptions.Split(';').Contains(kind))
+                {
+                    return;
+                }
+                var project = await ProjectDao.GetProjectById(stored?.projectId ?? task.projectId);
+                if (project?.userCount > 1)
+                {
+                    var key = kind == "CREATE" ? "NotifyCreate" : kind.EndsWith("DONE") ? "NotifyDoneOrUndone" : "NotifyDeleteOrMoveOut";
+                    Application.Current?.Dispatcher.InvokeAsync(() => Utils.Toast(project.name + ": " + Utils.GetString(key) + " - " + task.title));
+                }
             }
         }
     }
