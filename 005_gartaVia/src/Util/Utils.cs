@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Media;
@@ -355,6 +356,26 @@ namespace gartaVia.Util
         private static string Language => string.IsNullOrEmpty(LocalSettings.Settings.UserChooseLanguage)
             ? App.Ci.Name
             : LocalSettings.Settings.UserChooseLanguage;
+
+        /// <summary>
+        /// At the start: the strings of the chosen language (Resource/Strings.zh-CN.xaml or
+        /// Strings.zh-TW.xaml) over the English ones, and its culture; with no choice, English strings
+        /// in the program's culture.
+        /// </summary>
+        public static void ApplyLanguage(ResourceDictionary resources)
+        {
+            var language = LocalSettings.Settings.UserChooseLanguage;
+            if (language == "zh-CN" || language == "zh-TW")
+            {
+                resources.MergedDictionaries.Add(new ResourceDictionary { Source = new Uri("pack://application:,,,/src/Resource/Strings." + language + ".xaml") });
+            }
+            if (language == "zh-CN" || language == "zh-TW" || language == "en-US")
+            {
+                GlobalSettings.Ci = CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture =
+                    CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo(language);
+                Properties.Settings.Default.CultureInfoSetting = language;
+            }
+        }
 
         public static bool IsCn()
         {
