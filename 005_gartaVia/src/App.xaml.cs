@@ -60,6 +60,8 @@ namespace gartaVia
             AppPaths.Init(dataDir + Path.DirectorySeparatorChar, AppDomain.CurrentDomain.BaseDirectory);
             Directory.CreateDirectory(AppPaths.DataDir);
             ConfigImporter.Import();
+            Util.Utils.ApplyLanguage(Resources);
+            Util.ThemeUtil.ApplyTheme(LocalSettings.Settings.ThemeId);
             GlobalSettings.UserId = gartaVia.Properties.Settings.Default.LoginUserId ?? "";
 
             Connection = new SQLiteAsyncConnection(AppPaths.ValvoNixDbPath);

@@ -13,10 +13,34 @@ namespace gartaVia.Util
     public static class ThemeUtil
     {
         /// <summary>
-        /// 1 for a dark theme, 0 for a light one (-1 would follow the system); the Dark theme is the
-        /// one dark theme (LocalSettings.ThemeId).
+        /// 1 for a dark theme, 0 for a light one (-1 would follow the system); Dark and Black are the
+        /// dark themes (LocalSettings.ThemeId).
         /// </summary>
-        public static int CurrentDarkMode => LocalSettings.Settings.ThemeId == "Dark" ? 1 : 0;
+        public static int CurrentDarkMode => LocalSettings.Settings.ThemeId is "Dark" or "Black" ? 1 : 0;
+
+        /// <summary>
+        /// The colour themes that change colours, each a dictionary (Resource/Themes) of the keys it
+        /// overrides; White and Blue keep Colors.xaml, and a paid theme has no art here.
+        /// </summary>
+        private static readonly string[] ColorThemes = { "Pink", "Black", "Green", "Gray", "Yellow", "Dark" };
+
+        private static ResourceDictionary _theme;
+
+        /// <summary>
+        /// Merges the theme's dictionary in place of the one merged before (at the start, and when a
+        /// theme is chosen in ThemeConfigControl).
+        /// </summary>
+        public static void ApplyTheme(string themeId)
+        {
+            var dictionaries = Application.Current.Resources.MergedDictionaries;
+            dictionaries.Remove(_theme);
+            _theme = Array.IndexOf(ColorThemes, themeId) < 0 ? null
+                : new ResourceDictionary { Source = new Uri("pack://application:,,,/src/Resource/Themes/" + themeId + ".xaml") };
+            if (_theme != null)
+            {
+                dictionaries.Add(_theme);
+            }
+        }
 
         public static bool IsDark()
         {

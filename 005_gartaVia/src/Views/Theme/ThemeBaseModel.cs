@@ -52,6 +52,7 @@ namespace gartaVia.Views.Theme
             Selected = true;
             LocalSettings.Settings.ThemeId = Key;
             LocalSettings.Settings.Save();
+            Util.ThemeUtil.ApplyTheme(Key);
         }
     }
 
