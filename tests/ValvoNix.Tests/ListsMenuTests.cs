@@ -91,6 +91,15 @@ namespace ValvoNix.Tests
         }
 
         [Fact]
+        public void QuickAddTakesTagsOutOfTheTitleWhileTheTaskStillCarriesThem()
+        {
+            const string title = "#work call mom #home ＃ｆｕｌｌ x#no";
+
+            Assert.Equal("call mom x#no", TagParser.RemoveTags(title));
+            Assert.Equal(new[] { "work", "home", "ｆｕｌｌ" }, TagParser.ParseTags(title));
+        }
+
+        [Fact]
         public void FilterRuleNarrowsByListFolderAndTag()
         {
             var rule = FilterRule.Parse(new FilterRule { projectIds = { "p1" }, groupIds = { "g1" }, tags = { "work" } }.ToJson());

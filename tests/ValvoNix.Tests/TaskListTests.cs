@@ -41,6 +41,16 @@ namespace ValvoNix.Tests
             Assert.DoesNotContain(TaskSorter.Group(tasks, SortType.dueDate, Now, false), g => g.Completed);
         }
 
+        [Fact]
+        public void OverdueAtTheBottomComesAfterTheOtherDateHeadingsAndBeforeCompleted()
+        {
+            var tasks = new List<TaskModel> { Task("none"), Task("today", Now.Date), Task("old", Now.AddDays(-2)), Task("done", Now, status: 2) };
+
+            var groups = TaskSorter.Group(tasks, SortType.dueDate, Now, true, overdueAtBottom: true);
+
+            Assert.Equal(new[] { "today", "none", "old", "done" }, groups.Select(g => g.Tasks.Single().id));
+        }
+
         [Theory]
         [InlineData(-1, TaskSorter.Outdated)]
         [InlineData(0, TaskSorter.Today)]

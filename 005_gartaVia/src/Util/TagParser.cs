@@ -18,5 +18,14 @@ namespace gartaVia.Util
             if (string.IsNullOrEmpty(content)) return new List<string>();
             return TagPattern.Matches(content).Select(m => m.Groups[1].Value).Distinct().ToList();
         }
+
+        /// <summary>
+        /// The text without its tags and the spaces before them (quick add, when tags are not kept in
+        /// the text: LocalSettings.KeepTagsInText).
+        /// </summary>
+        public static string RemoveTags(string content)
+        {
+            return Regex.Replace(content ?? "", @"(^|\s+)[#＃][^\s#＃]+", "").Trim();
+        }
     }
 }

@@ -528,6 +528,7 @@ namespace gartaVia.Views
                 Utils.RunOnUIThread(Dispatcher, () =>
                 {
                     this.UpdateAllListTagHighLight();
+                    LoadData();
                 });
             }
         }

@@ -343,11 +343,17 @@ namespace gartaVia.Views
                 title = RemoveTimeText(title);
             }
             title = RemoveTemplate(title);
+            var tags = TagParser.ParseTags(title);
+            if (!Resource.LocalSettings.Settings.KeepTagsInText)
+            {
+                title = TagParser.RemoveTags(title);
+            }
             var task = new TaskModel
             {
                 id = Utils.GetGuid(),
                 kind = "TEXT",
                 title = title,
+                tag = TagSerializer.ToJsonContent(tags),
                 priority = _model.Priority,
                 projectId = _model.ProjectId
             };

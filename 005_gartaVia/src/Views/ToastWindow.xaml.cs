@@ -44,6 +44,10 @@ namespace gartaVia.Views
             this.Left = SystemParameters.WorkArea.Width - this.Width;
             this.Top = SystemParameters.WorkArea.Height - 130 - 100;
             LogUtils.AddToastLog(task);
+            if (Resource.LocalSettings.Settings.EnableRingtone)
+            {
+                System.Media.SystemSounds.Exclamation.Play();
+            }
 
             this.chooseRemindLaterComboBox.ItemsSource = chooseRemindLaterComboBoxItemList;
 

@@ -211,7 +211,8 @@ namespace gartaVia.Util.Provider
                 var ds = new DuedateSection();
                 Groups = TaskSorter.Group(Tasks, sortType, DateTime.Now, ShowCompleted || IsCompleted,
                     Projects.Select(p => p.id).ToList(),
-                    (task, ordinal) => OrderInDate.TryGetValue(Utils.DateToSortOrderDate(DateSection(ds, ordinal).SectionDate) + "/" + task.id, out var order) ? order : (long?)null);
+                    (task, ordinal) => OrderInDate.TryGetValue(Utils.DateToSortOrderDate(DateSection(ds, ordinal).SectionDate) + "/" + task.id, out var order) ? order : (long?)null,
+                    Resource.LocalSettings.Settings.PosOfOverdue == 1);
                 DrainOff = TaskSorter.LimitCompleted(Groups, CompletedLimit);
                 var rows = new List<TaskViewModel>();
                 var sections = new List<Section>();

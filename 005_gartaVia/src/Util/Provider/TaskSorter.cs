@@ -53,17 +53,18 @@ namespace gartaVia.Util.Provider
         /// <summary>
         /// Groups and orders <paramref name="tasks"/>. projectOrder gives the lists in their menu
         /// order (project sort); orderInSection gives a task's own place under a date heading when
-        /// one was set by dragging (date sort), tasks without one follow by time.
+        /// one was set by dragging (date sort), tasks without one follow by time. overdueAtBottom
+        /// (LocalSettings.PosOfOverdue 1) puts the overdue heading after the other date headings.
         /// </summary>
         public static List<TaskGroup> Group(IEnumerable<TaskModel> tasks, SortType sortType, DateTime now, bool showCompleted,
-            IList<string> projectOrder = null, Func<TaskModel, int, long?> orderInSection = null)
+            IList<string> projectOrder = null, Func<TaskModel, int, long?> orderInSection = null, bool overdueAtBottom = false)
         {
             var open = tasks.Where(t => t.status == 0).ToList();
             var groups = new List<TaskGroup>();
             switch (sortType)
             {
                 case SortType.dueDate:
-                    foreach (var g in open.GroupBy(t => DueDateOrdinal(t.startDate, now)).OrderByDescending(g => g.Key))
+                    foreach (var g in open.GroupBy(t => DueDateOrdinal(t.startDate, now)).OrderByDescending(g => overdueAtBottom && g.Key == Outdated ? -1 : g.Key))
                     {
                         var ordinal = g.Key;
                         groups.Add(Make("", ordinal, g.OrderBy(t => orderInSection?.Invoke(t, ordinal) ?? long.MaxValue)

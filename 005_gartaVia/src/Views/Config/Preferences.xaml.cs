@@ -389,6 +389,10 @@ namespace gartaVia.Views.Config
             // The box is bound one-way, so the setting decides what it shows. The click is
             // swallowed so the box does not toggle on its own.
             LocalSettings.Settings.EnableRingtone = !LocalSettings.Settings.EnableRingtone;
+            if (sender is CheckBox box)
+            {
+                box.IsChecked = LocalSettings.Settings.EnableRingtone;
+            }
         }
         
         private void DateParsingClick(object sender, MouseButtonEventArgs e)
