@@ -1,3 +1,5 @@
+using System;
+using System.Windows.Interop;
 using gartaVia.Properties;
 using gartaVia.Views.Widget;
 
@@ -36,12 +38,14 @@ namespace gartaVia
             {
                 GridWidget = new GridWidget();
                 GridWidget.Closed += (sender, e) => GridWidget = null;
+                ClearOnOwnClose(GridWidget, () => Settings.Default.ShowGridWidget = false);
                 GridWidget.Show();
             }
             else
             {
                 ProjectWidget = new ProjectWidget();
                 ProjectWidget.Closed += (sender, e) => ProjectWidget = null;
+                ClearOnOwnClose(ProjectWidget, () => Settings.Default.ShowProjectWidget = false);
                 ProjectWidget.Show();
             }
             if (grid)
@@ -53,6 +57,26 @@ namespace gartaVia
                 Settings.Default.ShowProjectWidget = ProjectWidget != null;
             }
             Settings.Default.Save();
+        }
+
+        /// <summary>
+        /// A widget closed by its own title bar (the system close command: its close button or
+        /// Alt+F4) clears its Show…Widget setting as the menu's toggle does; one that closes with
+        /// the program keeps it, to come back at the next start.
+        /// </summary>
+        private static void ClearOnOwnClose(System.Windows.Window widget, Action clear)
+        {
+            widget.SourceInitialized += (sender, e) => HwndSource.FromHwnd(new WindowInteropHelper(widget).Handle)?.AddHook(
+                (IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled) =>
+                {
+                    // WM_SYSCOMMAND with SC_CLOSE
+                    if (msg == 0x0112 && ((int)wParam & 0xFFF0) == 0xF060)
+                    {
+                        clear();
+                        Settings.Default.Save();
+                    }
+                    return IntPtr.Zero;
+                });
         }
     }
 }
