@@ -130,7 +130,10 @@ namespace gartaVia
                     {
                         continue;
                     }
-                    await NotifyTeamChange(stored, task);
+                    if (checkPoint > 0)
+                    {
+                        await NotifyTeamChange(stored, task);
+                    }
                     await TaskDao.UpdateOrInsertTaskByIdListDbAsync(task);
                     await TaskDetailItemDao.DeleteTaskDetailItemListDbByTaskIdAsync(task.id);
                     foreach (var item in task.items ?? new TaskDetailItemModel[0])
@@ -157,7 +160,8 @@ namespace gartaVia
 
             /// <summary>
             /// Tells of a change that another member made to a shared list's task, when the
-            /// notification choices (LocalSettings.NotificationOptions, NotificationConfig) name its kind.
+            /// notification choices (LocalSettings.NotificationOptions, NotificationConfig) name its kind;
+            /// the first pull (no check point yet) brings every task and tells of none.
             /// </summary>
             private static async Task NotifyTeamChange(TaskModel stored, TaskModel task)
             {
