@@ -465,7 +465,7 @@ namespace gartaVia.Views
             switch (_projectData)
             {
                 case TagListData tagListData:
-                    data.Tag = tagListData.GetTitle();
+                    data.Tag = "#" + tagListData.GetTitle();
                     break;
 
                 case FilterListData filterListData:
