@@ -191,6 +191,7 @@ namespace gartaVia.Views
             _manualSelectedDate = false;
             AddTaskRichTextBox.Document.Blocks.Clear();
             AddTaskRichTextBox.Focus();
+            TaskTextGotFocus(this, null); // the box keeps the focus: the list's tag is written again
             RefreshHint();
         }
 
@@ -409,19 +410,28 @@ namespace gartaVia.Views
             return _hithIndexList.Aggregate(title, (current, model) => current.Replace(model.text, string.Empty));
         }
 
-        private async Task<bool> CheckTaskLimit()
+        private Task<bool> CheckTaskLimit()
+        {
+            return CheckTaskLimit(_model.ProjectId, this);
+        }
+
+        /// <summary>
+        /// True, after the limit's dialogs (owned by owner's window), when the list holds as many
+        /// open tasks as the account may have; every way of adding tasks to a list asks it first.
+        /// </summary>
+        internal static async Task<bool> CheckTaskLimit(string projectId, DependencyObject owner)
         {
             var limit = (int)await Utils.GetUserLimit(LimitKind.ProjectTaskNumber);
 
-            var taskLength = (await TaskDao.GetTaskListDbByProjectsIdNotCompleteAsync(_model.ProjectId)).Count;
+            var taskLength = (await TaskDao.GetTaskListDbByProjectsIdNotCompleteAsync(projectId)).Count;
 
-            if (_model.ProjectId == Properties.Settings.Default.InServerBoxId)
+            if (projectId == Properties.Settings.Default.InServerBoxId)
             {
                 if (!Properties.Settings.Default.isPro)
                 {
                     if (taskLength > 999)
                     {
-                        ShowOverLimitDialog();
+                        ShowOverLimitDialog(owner);
                         return true;
                     }
                 }
@@ -430,26 +440,26 @@ namespace gartaVia.Views
             {
                 if (Properties.Settings.Default.isPro)
                 {
-                    ShowProLimit();
+                    ShowProLimit(owner);
                 }
-                ShowOverLimitDialog();
+                ShowOverLimitDialog(owner);
                 return true;
             }
 
             return false;
         }
 
-        private void ShowProLimit()
+        private static void ShowProLimit(DependencyObject owner)
         {
             new CustomerDialog(Utils.GetString("Limit_Tips"), Utils.GetString("Tasks_Limit"), MessageBoxButton.OK)
-                { Owner = Window.GetWindow(this) }.ShowDialog();
+                { Owner = Window.GetWindow(owner) }.ShowDialog();
         }
 
-        private void ShowOverLimitDialog()
+        private static void ShowOverLimitDialog(DependencyObject owner)
         {
             new UpgradeProDialog(Utils.GetString("Manage_Everything_Without_Limit_Title"),
                     Utils.GetString("Manage_Everything_Without_Limit_Content_Task"))
-            { Owner = Window.GetWindow(this) }.ShowDialog();
+            { Owner = Window.GetWindow(owner) }.ShowDialog();
         }
 
         private async void AddTaskTextBoxKeyUp(object sender, KeyEventArgs e)

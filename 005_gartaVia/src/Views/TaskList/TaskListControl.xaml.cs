@@ -543,7 +543,8 @@ namespace gartaVia.Views.TaskList
         }
 
         /// <summary>
-        /// Several lines pasted in a title: each line becomes a task below it.
+        /// Several lines pasted in a title: each line becomes a task below it, while the list's task
+        /// limit allows.
         /// </summary>
         public async void MultipleTextPaste(string text)
         {
@@ -553,6 +554,7 @@ namespace gartaVia.Views.TaskList
             string firstId = null;
             for (var i = 0; i < lines.Count; i++)
             {
+                if (await QuickAddView.CheckTaskLimit(_data.DefaultProjectModel.id, this)) break;
                 var task = NewTask(lines[i], _data.DefaultProjectModel.id, sortOrder - (lines.Count - i) * 65536L);
                 task.startDate = _data.DefaultTaskDate;
                 task.isAllDay = _data.DefaultTaskDate.HasValue ? true : (bool?)null;
