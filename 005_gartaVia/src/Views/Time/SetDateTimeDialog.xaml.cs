@@ -239,11 +239,14 @@ namespace gartaVia.Views.Time
             this.TimePointControl.ToggleReminderPopup();
             this.TimePointControl.FoucusHourText();
 
-            // Going from all-day or unset to timed replaces any reminders with the timed defaults.
+            // Going from all-day or unset to timed replaces any reminders with the timed defaults
+            // and takes the time shown (the next hour) as the start's time.
             if (TimeData.IsAllDay == null || TimeData.IsAllDay == true)
             {
                 TimeData.IsAllDay = false;
                 TimeData.Reminders = TimeData.GetDefaultTimeReminders();
+                var shown = TimePointControl.SelectedTime;
+                TimeData.StartDate = (TimeData.StartDate ?? DateTime.Now).SetHourAndMinuteOnly(shown.Hour, shown.Minute);
             }
 
             if (this.LocalReminderTimeGrid.IsVisible)
