@@ -1,6 +1,6 @@
 // Replacement for the Ical.Net 2.x subset that the program is written against (the served 5.x package
 // lacks that API): RecurrencePattern reads and writes the RRULE parts the program sets and reads
-// (FREQ, INTERVAL, BYDAY with offsets, BYMONTHDAY, WKST, UNTIL), with WeekDay, FrequencyType and the
+// (FREQ of any frequency, INTERVAL, BYDAY with offsets, BYMONTHDAY, WKST, UNTIL), with WeekDay, FrequencyType and the
 // interfaces that Util/iCalDateTime implements.
 using System;
 using System.Collections.Generic;
@@ -17,6 +17,9 @@ namespace Ical.Net
     public enum FrequencyType
     {
         None,
+        Secondly,
+        Minutely,
+        Hourly,
         Daily,
         Weekly,
         Monthly,

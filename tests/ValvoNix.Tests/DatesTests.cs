@@ -118,6 +118,18 @@ namespace ValvoNix.Tests
             Assert.Equal(DateTime.Today, parsed.dueDate);
         }
 
+        // issue 17: a rule from the server or another device may repeat by any RRULE frequency.
+        [Fact]
+        public void RuleOfEveryFrequencyIsReadAndWrittenBack()
+        {
+            foreach (var freq in new[] { "SECONDLY", "MINUTELY", "HOURLY", "DAILY", "WEEKLY", "MONTHLY", "YEARLY" })
+            {
+                var rule = new RecurrencePattern("RRULE:FREQ=" + freq + ";INTERVAL=2");
+                Assert.Equal(2, rule.Interval);
+                Assert.Equal("FREQ=" + freq + ";INTERVAL=2", rule.ToString());
+            }
+        }
+
         [Fact]
         public void WeekdayAndMonthEndRepeatsNameTheirDays()
         {

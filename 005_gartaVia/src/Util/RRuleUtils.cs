@@ -71,12 +71,15 @@ namespace gartaVia.Util
             {
                 return Utils.GetString("Repeat_Weekdays");
             }
-            if (pattern.Interval <= 1)
+            if (pattern.Interval <= 1 && pattern.Frequency >= FrequencyType.Daily)
             {
                 return Utils.GetString("Repeat_" + pattern.Frequency);
             }
             var unit = pattern.Frequency switch
             {
+                FrequencyType.Secondly => "Public_Seconds",
+                FrequencyType.Minutely => "Public_Minutes",
+                FrequencyType.Hourly => "Public_Hours",
                 FrequencyType.Daily => "Public_Days",
                 FrequencyType.Weekly => "Public_Weeks",
                 FrequencyType.Monthly => "Public_Months",
