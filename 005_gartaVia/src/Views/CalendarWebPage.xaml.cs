@@ -190,7 +190,7 @@ namespace gartaVia.Views
             {
                 url = $"https://support.microsoft.com/en-us/help/17621/internet-explorer-downloads";
             }
-            Process.Start(url);
+            Utils.TryProcessStartUrl(url);
         }
 
         private void calendarWebBrowser_LoadingStateChanged(object sender, LoadingStateChangedEventArgs e)

@@ -67,7 +67,7 @@ namespace gartaVia.Views
             {
                 try
                 {
-                    Process.Start(selectAttachment.LocalPath);
+                    Process.Start(new ProcessStartInfo(selectAttachment.LocalPath) { UseShellExecute = true });
                 }
                 catch (Exception ex)
                 {

@@ -24,7 +24,7 @@ namespace gartaVia.Views
 		        downloadUrl = "https://downloads.example/windows/app_win32.exe";
             }
 
-            Process.Start(downloadUrl);
+            Util.Utils.TryProcessStartUrl(downloadUrl);
 			DialogResult = true;
 		}
 

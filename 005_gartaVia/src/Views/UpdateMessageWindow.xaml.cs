@@ -103,7 +103,7 @@ namespace gartaVia.Views
                 var token = await Communicator.GetSignOnToken();
 
 
-                Process.Start(String.Format(UrlTemple, token));
+                Utils.TryProcessStartUrl(String.Format(UrlTemple, token));
                 UpdateNowButton.Visibility = Visibility.Hidden;
                 afterUpdateTextBlock.Visibility = Visibility.Visible;
                 try

@@ -499,7 +499,7 @@ namespace gartaVia.Views.Config
             {
                 // Any failure to open the page is ignored, and the preferences page stays as it
                 // is.
-                System.Diagnostics.Process.Start(url);
+                Utils.TryProcessStartUrl(url);
             }
             catch (Exception)
             {
