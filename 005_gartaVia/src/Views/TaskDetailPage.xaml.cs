@@ -165,7 +165,7 @@ namespace gartaVia.Views
 
             _task.Reminders = (await TaskReminderDao.GetTaskReminderListDbByTaskServerIdAsync(_task.TaskId)).ToArray();
             AddCommentGrid.Visibility = Visibility.Collapsed;
-            SetRepertGridVisibility();
+            ShowDate(vm);
             InitInputViews(vm);
             if (_task.Kind != "TEXT")
             {
@@ -449,9 +449,23 @@ namespace gartaVia.Views
 
         #endregion
          
-        private void SetRepertGridVisibility()
+        /// <summary>
+        /// The header's date (its text and colour: none, past or to come) and repeat mark, from the
+        /// task shown or, in batch mode, from what the selected tasks share.
+        /// </summary>
+        private void ShowDate(TaskDetailViewModel task)
         {
-            if (!string.IsNullOrEmpty(_task.RepeatFlag) && _task.RepeatFlag != "RRULE:FREQ=NONE")
+            var date = task.StartDate;
+            var color = Utils.IsEmptyDate(date) ? "detail_icon_color" : date.Value.Date < DateTime.Now.Date ? "detail_outdate_color" : "detail_future_color";
+            ChooseTimePath.Fill = Utils.FindColorInResource(color);
+            DateTextBlock.Foreground = Utils.FindColorInResource(color);
+            DateTextBlock.Text = Utils.IsEmptyDate(date) ? Utils.GetString("Right_Set_Date") : Utils.GetDueDateString(date.Value, task.IsAllDay);
+            SetRepertGridVisibility(task);
+        }
+
+        private void SetRepertGridVisibility(TaskDetailViewModel task)
+        {
+            if (!string.IsNullOrEmpty(task.RepeatFlag) && task.RepeatFlag != "RRULE:FREQ=NONE")
             {
                 RepeatIndicator.Visibility = Visibility.Visible;
             }
@@ -472,6 +486,7 @@ namespace gartaVia.Views
         {
             if (project != null)
             {
+                TaskDetailMovePath.Data = Utils.GetIconData(project.Isinbox ? "ic_svg_path_inbox_list" : project.userCount > 1 ? "ic_svg_path_share_list" : "ic_svg_path_normal_list");
                 TaskDetailMoveTextBlock.Text = project.Isinbox ? Utils.GetString("Left_Menu_Project_Inbox") : project.name;
             }
         }
@@ -556,6 +571,7 @@ namespace gartaVia.Views
             _task.RepeatFlag = string.Empty;
             _task.RepeatFrom = string.Empty;
             _task.RemindTime = null;
+            ShowDate(_task);
             await TaskHelper.ClearDate(_task.TaskId);
             NotifyTaskChanged();
         }
@@ -568,6 +584,7 @@ namespace gartaVia.Views
             _task.RepeatFlag = model.RepeatFlag;
             _task.RepeatFrom = model.RepeatFrom;
             _task.RemindTime = null;
+            ShowDate(_task);
             await TaskHelper.SetDate(_task.TaskId, model, true);
             NotifyTaskChanged();
         }
@@ -835,6 +852,7 @@ namespace gartaVia.Views
                 _task.StartDate = taskCompleteExtra.OriginalTask.startDate;
                 _task.DueDate = taskCompleteExtra.OriginalTask.dueDate;
                 _task.IsAllDay = taskCompleteExtra.OriginalTask.isAllDay;
+                ShowDate(_task);
             }
 
             SetProgress(_task.Progress ?? 0, true);
@@ -1156,7 +1174,7 @@ namespace gartaVia.Views
             {
                 try
                 {
-                    System.Diagnostics.Process.Start(selectAttachment.LocalPath);
+                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(selectAttachment.LocalPath) { UseShellExecute = true });
                 }
                 catch (Exception ex)
                 {
@@ -1617,6 +1635,7 @@ namespace gartaVia.Views
                         _task.StartDate = taskModel.startDate;
                         _task.DueDate = taskModel.dueDate;
                         _task.IsAllDay = taskModel.isAllDay;
+                        ShowDate(_task);
                     }
                     TaskChanged?.Invoke(this, _task.TaskId);
                 }
@@ -1685,6 +1704,7 @@ namespace gartaVia.Views
                     model.Status = 2;
                 }
                 DataContext = model;
+                ShowDate(model);
                 TaskDetailGrid.Visibility = Visibility.Visible;
                 BatchTaskGrid.Visibility = Visibility.Visible;
                 BatchTaskText.Text = string.Format(Utils.GetString("You_Have_Chosen_Tasks"), selected.Count);
