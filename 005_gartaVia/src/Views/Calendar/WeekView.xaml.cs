@@ -293,7 +293,8 @@ namespace gartaVia.Views.Calendar
             var startDate = GetDisplayStartDate();
             var endDate = startDate.AddDays(7);
 
-            _models = await TaskDao.GetCalendarDisplayModels(startDate, endDate);
+            // This load's list: a later load sets another, and this one's events then stay out of it.
+            var models = _models = await TaskDao.GetCalendarDisplayModels(startDate, endDate);
             // Repeat occurrences are appended to the same list before either section loads, so
             // both sections see them.
             await LoadRepeatTasks(startDate, endDate);
@@ -303,7 +304,6 @@ namespace gartaVia.Views.Calendar
             // The settings for checklist items and completed tasks apply to what was just loaded.
             ReloadData();
             // The events of subscribed calendars follow, so that a slow address holds up no task.
-            var models = _models;
             var events = await SubscribedCalendars.GetEvents(startDate, endDate);
             if (_models != models || events.Count == 0) return;
             models.AddRange(events);
