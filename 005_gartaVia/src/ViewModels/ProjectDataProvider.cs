@@ -154,7 +154,7 @@ namespace gartaVia.ViewModels
         private static async Task<List<ListItemViewModel>> BuildTags(List<TaskModel> tasks)
         {
             await ImportHelper.ImportLocalTags();
-            await TagDao.BatchAddTags(tasks.SelectMany(t => TagSerializer.FromJsonContent(t.tag)).ToList());
+            await TagDao.BatchAddTags(tasks.SelectMany(Util.Provider.ProjectTaskDataProvider.TagsOf).ToList());
             App.TagList = await TaskDao.GetTagListAsync();
             var counts = new Dictionary<string, int>();
             foreach (var task in tasks.Where(SmartProjectRules.IsOpen))

@@ -190,7 +190,7 @@ namespace gartaVia.Util.Provider
         /// <summary>
         /// A task's tags: those kept on it and those written in its title.
         /// </summary>
-        private static IEnumerable<string> TagsOf(TaskModel task)
+        internal static IEnumerable<string> TagsOf(TaskModel task)
         {
             return TagSerializer.FromJsonContent(task.tag).Concat(TagParser.ParseTags(task.title));
         }
