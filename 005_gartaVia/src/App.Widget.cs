@@ -69,8 +69,8 @@ namespace gartaVia
             widget.SourceInitialized += (sender, e) => HwndSource.FromHwnd(new WindowInteropHelper(widget).Handle)?.AddHook(
                 (IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled) =>
                 {
-                    // WM_SYSCOMMAND with SC_CLOSE
-                    if (msg == 0x0112 && ((int)wParam & 0xFFF0) == 0xF060)
+                    // The system command SC_CLOSE
+                    if (msg == Util.NativeUtils.WM_SYSCOMMAND && ((int)wParam & 0xFFF0) == 0xF060)
                     {
                         clear();
                         Settings.Default.Save();

@@ -10,7 +10,9 @@ namespace gartaVia.Util
     /// </summary>
     public static class TagParser
     {
-        private static readonly Regex TagPattern = new Regex(@"(?<=^|\s)[#＃]([^\s#＃]+)");
+        private const string Tag = @"[#＃]([^\s#＃]+)";
+
+        private static readonly Regex TagPattern = new Regex(@"(?<=^|\s)" + Tag);
 
         /// <returns>the tags' names without their "#", each once, in the order they stand</returns>
         public static List<string> ParseTags(string content)
@@ -25,7 +27,7 @@ namespace gartaVia.Util
         /// </summary>
         public static string RemoveTags(string content)
         {
-            return Regex.Replace(content ?? "", @"(^|\s+)[#＃][^\s#＃]+", "").Trim();
+            return Regex.Replace(content ?? "", @"(^|\s+)" + Tag, "").Trim();
         }
     }
 }
