@@ -89,6 +89,19 @@ namespace ValvoNix.Tests
         }
 
         [Fact]
+        public async Task WeChatsAuthorizationAddressIsAnsweredWithACodeThatSignsIn()
+        {
+            // The address ThirdLoginChromeWebview opens for login_Wechat names its client appid.
+            var answer = CefSharp.ThirdPartySignIn.Answer("https://open.weixin.qq.com/connect/qrconnect?appid=wx-app"
+                + "&redirect_uri=https%3A%2F%2Fsignin-cn.example%2Fsign%2Fwechat&response_type=code&scope=snsapi_login");
+            Assert.StartsWith("https://signin-cn.example/sign/wechat?code=", answer);
+            // WeChatLogin reads the code up to the next '&'.
+            var code = answer.Substring(answer.IndexOf("code=") + 5, answer.IndexOf("&") - (answer.IndexOf("code=") + 5));
+            var user = await Communicator.ThirdSignon("login_Wechat", code: code);
+            Assert.True(int.Parse(user.userId) > 0);
+        }
+
+        [Fact]
         public async Task WithoutAValidTokenCallsGiveNothing()
         {
             Settings.Default.LoginUserAuth = "not-a-token";
