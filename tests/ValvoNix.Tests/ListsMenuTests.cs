@@ -1,9 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
+using gartaVia.Dal;
 using gartaVia.Models;
 using gartaVia.Util;
 using gartaVia.ViewModels;
+using SQLite;
 using Xunit;
 
 namespace ValvoNix.Tests
@@ -113,6 +117,27 @@ namespace ValvoNix.Tests
 
             var empty = FilterRule.Parse(null);
             Assert.True(empty.Matches(Task(projectId: "any"), null, new string[0]));
+        }
+    }
+
+    /// <summary>
+    /// The Tags tab's table on a SQLite file; App.Connection is shared with the lists' sync test.
+    /// </summary>
+    [Collection(LocalServerCollection.Name)]
+    public class TagTableTests
+    {
+        [Fact]
+        public async Task ATagIsStoredOnceWhateverTheCaseAsItsListMatchesIt()
+        {
+            var file = Path.GetTempFileName();
+            var db = new SQLiteAsyncConnection(file);
+            await db.CreateTableAsync<TagModel>();
+            gartaVia.App.Connection = db;
+            await TagDao.BatchAddTags(new List<string> { "home" });
+            await TagDao.BatchAddTags(new List<string> { "Home", "idea", "IDEA", "" });
+            Assert.Equal(new[] { "home", "idea" }, (await TagDao.GetAllTags()).Select(t => t.name));
+            await db.CloseAsync();
+            File.Delete(file);
         }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -35,11 +36,11 @@ namespace gartaVia.Dal
         }
 
         /// <summary>
-        /// Adds a tag for each name not stored yet.
+        /// Adds a tag for each name not stored yet, whatever its case (as a tag's list matches it).
         /// </summary>
         public static async Task<int> BatchAddTags(List<string> names)
         {
-            var stored = new HashSet<string>((await GetAllTags()).Select(t => t.name));
+            var stored = new HashSet<string>((await GetAllTags()).Select(t => t.name), StringComparer.OrdinalIgnoreCase);
             var added = names.Where(n => !string.IsNullOrEmpty(n) && stored.Add(n))
                 .Select(n => new TagModel { name = n }).ToList();
             return await App.Connection.InsertAllAsync(added);

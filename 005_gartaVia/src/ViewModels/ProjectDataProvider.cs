@@ -148,18 +148,18 @@ namespace gartaVia.ViewModels
         }
 
         /// <summary>
-        /// The tags table is first filled from the tasks' text when it is empty; the tags that tasks
-        /// carry and the table lacks are added each time. Each tag counts its open tasks.
+        /// The tags that tasks carry and the table lacks are added each time, before the table, when still
+        /// empty, is filled from the tasks' text. Each tag counts the open tasks that its list shows.
         /// </summary>
         private static async Task<List<ListItemViewModel>> BuildTags(List<TaskModel> tasks)
         {
-            await ImportHelper.ImportLocalTags();
             await TagDao.BatchAddTags(tasks.SelectMany(Util.Provider.ProjectTaskDataProvider.TagsOf).ToList());
+            await ImportHelper.ImportLocalTags();
             App.TagList = await TaskDao.GetTagListAsync();
-            var counts = new Dictionary<string, int>();
+            var counts = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
             foreach (var task in tasks.Where(SmartProjectRules.IsOpen))
             {
-                foreach (var tag in TagSerializer.FromJsonContent(task.tag).Distinct())
+                foreach (var tag in Util.Provider.ProjectTaskDataProvider.TagsOf(task).Distinct(StringComparer.OrdinalIgnoreCase))
                 {
                     counts.TryGetValue("#" + tag, out var count);
                     counts["#" + tag] = count + 1;
