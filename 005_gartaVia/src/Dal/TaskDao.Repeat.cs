@@ -31,13 +31,10 @@ namespace gartaVia.Dal
             List<RepeatTaskModel> tasks, List<HolidayModel> holidays)
         {
             var result = new List<CalendarDisplayModel>();
-            var holidayDates = new HashSet<DateTime>((holidays ?? new List<HolidayModel>())
-                .Where(h => h.region == HolidayRegion.cn).Select(h => h.date.Date));
             foreach (var task in tasks ?? new List<RepeatTaskModel>())
             {
                 if (!task.StartDate.HasValue || string.IsNullOrEmpty(task.RepeatFlag)) continue;
                 var parts = task.RepeatFlag.Split(';');
-                var skip = parts.FirstOrDefault(p => p.StartsWith("TT_SKIP=")) ?? string.Empty;
                 // COUNT counts the task's own date too.
                 var count = int.TryParse(parts.FirstOrDefault(p => p.StartsWith("COUNT="))?.Substring(6), out var c)
                     ? c - 1
@@ -49,8 +46,7 @@ namespace gartaVia.Dal
                     var next = Utils.RRule2NextDateTime(task.RepeatFlag, date);
                     if (next <= date || next >= endDate) break;
                     date = next;
-                    if (skip.Contains("HOLIDAY") && holidayDates.Contains(date.Date)) continue;
-                    if (skip.Contains("WEEKEND") && (date.DayOfWeek == DayOfWeek.Saturday || date.DayOfWeek == DayOfWeek.Sunday)) continue;
+                    if (IsSkipped(parts, date, holidays)) continue;
                     var dueDate = date + length;
                     if (dueDate.HasValue ? dueDate.Value <= startDate : date < startDate) continue;
                     result.Add(new CalendarDisplayModel
@@ -70,6 +66,31 @@ namespace gartaVia.Dal
                 }
             }
             return result;
+        }
+
+        /// <summary>
+        /// The repeat's next date after the date, as the calendar shows it: past the days that TT_SKIP
+        /// leaves out. It is where a completed task moves to.
+        /// </summary>
+        public static DateTime GetNextDate(string repeatFlag, DateTime? date)
+        {
+            var next = Utils.RRule2NextDateTime(repeatFlag, date);
+            while (!Utils.IsEmptyDate(next) && IsSkipped(repeatFlag.Split(';'), next, HolidayManager.GetCacheHolidays(next, next)))
+            {
+                next = Utils.RRule2NextDateTime(repeatFlag, next);
+            }
+            return next;
+        }
+
+        /// <summary>
+        /// Whether the rule's TT_SKIP leaves the date out: HOLIDAY a Chinese public holiday, WEEKEND a
+        /// Saturday or Sunday.
+        /// </summary>
+        private static bool IsSkipped(string[] parts, DateTime date, List<HolidayModel> holidays)
+        {
+            var skip = parts.FirstOrDefault(p => p.StartsWith("TT_SKIP=")) ?? string.Empty;
+            return skip.Contains("HOLIDAY") && holidays?.Any(h => h.region == HolidayRegion.cn && h.date.Date == date.Date) == true
+                   || skip.Contains("WEEKEND") && (date.DayOfWeek == DayOfWeek.Saturday || date.DayOfWeek == DayOfWeek.Sunday);
         }
     }
 }

@@ -31,7 +31,7 @@ namespace gartaVia.Util
                 return new TaskCompleteExtra();
             }
             var now = DateTime.Now;
-            var next = Utils.RRule2NextDateTime(task.repeatFlag, GetRepeatBaseDate(task, now));
+            var next = TaskDao.GetNextDate(task.repeatFlag, GetRepeatBaseDate(task, now));
             var extra = ToggleComplete(task, next, Utils.GetGuid(), now);
             var copy = extra.RepeatTask;
             if (copy != null)

@@ -91,9 +91,9 @@ namespace gartaVia.Views
                 }
             }
             bool isRepeatTask = false;
-            if (!string.IsNullOrEmpty(task.repeatFlag) && !Utils.IsEmptyDate(Utils.RRule2NextDateTime(task.repeatFlag, useToRepeatDateTime)))
+            if (!string.IsNullOrEmpty(task.repeatFlag) && !Utils.IsEmptyDate(TaskDao.GetNextDate(task.repeatFlag, useToRepeatDateTime)))
             {
-                if (Utils.RRule2NextDateTime(task.repeatFlag, useToRepeatDateTime).Date != task.startDate.Value.Date)
+                if (TaskDao.GetNextDate(task.repeatFlag, useToRepeatDateTime).Date != task.startDate.Value.Date)
                 {
                     isRepeatTask = true;
                 }
@@ -125,7 +125,7 @@ namespace gartaVia.Views
                 newTask.deleted = task.deleted;
                 newTask.id = Utils.GetGuid();
                 newTask.repeatFlag = "";
-                task.startDate = Utils.RRule2NextDateTime(task.repeatFlag, useToRepeatDateTime);
+                task.startDate = TaskDao.GetNextDate(task.repeatFlag, useToRepeatDateTime);
                 #region copy and insert items 放外面
                 task.remindTime = null;
                 if (Utils.IsEmptyDate(task.startDate))
