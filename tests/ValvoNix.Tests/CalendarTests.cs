@@ -273,7 +273,8 @@ namespace ValvoNix.Tests
         private const string Feed = "BEGIN:VCALENDAR\r\nVERSION:2.0\r\n"
             + "BEGIN:VEVENT\r\nUID:a\r\nSUMMARY:Holiday\\, all \r\n day\r\nDTSTART;VALUE=DATE:20250310\r\nDTEND;VALUE=DATE:20250312\r\nEND:VEVENT\r\n"
             + "BEGIN:VEVENT\r\nSUMMARY:Call\r\nDTSTART;TZID=Asia/Tokyo:20250311T180000\r\nDTEND:20250311T100000Z\r\nEND:VEVENT\r\n"
-            + "BEGIN:VEVENT\r\nSUMMARY:Broken\r\nDTSTART:2025-03-11 nine\r\nEND:VEVENT\r\nEND:VCALENDAR\r\n";
+            + "BEGIN:VEVENT\r\nSUMMARY:Broken\r\nDTSTART:2025-03-11 nine\r\nEND:VEVENT\r\n"
+            + "BEGIN:VEVENT\r\nSUMMARY:Clock change\r\nDTSTART;TZID=Europe/Berlin:20250330T023000\r\nEND:VEVENT\r\nEND:VCALENDAR\r\n";
 
         public async System.Threading.Tasks.Task InitializeAsync()
         {
@@ -319,10 +320,12 @@ namespace ValvoNix.Tests
 
                 // The address that can't be fetched gives nothing, and the broken event is left out.
                 var events = (await SubscribedCalendars.GetEvents(march, march.AddMonths(1))).OrderBy(e => e.startDate).ToList();
-                Assert.Equal(new[] { "Holiday, all day", "Call" }, events.Select(e => e.title));
+                Assert.Equal(new[] { "Holiday, all day", "Call", "Clock change" }, events.Select(e => e.title));
                 Assert.Equal((new DateTime(2025, 3, 10), new DateTime(2025, 3, 12), true), (events[0].startDate.Value, events[0].dueDate.Value, events[0].isAllDay.Value));
                 var nineUtc = new DateTime(2025, 3, 11, 9, 0, 0, DateTimeKind.Utc).ToLocalTime();
                 Assert.Equal((nineUtc, nineUtc.AddHours(1), false), (events[1].startDate.Value, events[1].dueDate.Value, events[1].isAllDay.Value));
+                // Berlin skips 02:00 to 03:00 that day: 02:30 is read at the winter offset, 01:30 UTC.
+                Assert.Equal(new DateTime(2025, 3, 30, 1, 30, 0, DateTimeKind.Utc).ToLocalTime(), events[2].startDate);
                 // Drawn only: no task to open, and like a repeat's occurrence it neither moves nor resizes.
                 Assert.All(events.Select(e => CalendarDisplayViewModel.Build(e, e.startDate.Value, march)), bar => Assert.True(bar.IsDerivative && bar.TaskId == null));
                 Assert.Empty(await SubscribedCalendars.GetEvents(march.AddMonths(1), march.AddMonths(2)));

@@ -104,7 +104,8 @@ namespace gartaVia.Util
 
         /// <summary>
         /// A date (VALUE=DATE) is a whole day; a time ending in Z is UTC, one with a TZID is that
-        /// zone's, and any other is the user's own. Both are given in the user's time.
+        /// zone's, and any other is the user's own. Both are given in the user's time. A zone's time in
+        /// the hour that its spring clock change skips is read with the offset before the change.
         /// </summary>
         private static DateTime? ReadDate((string Parameters, string Value) property, out bool allDay)
         {
@@ -117,7 +118,7 @@ namespace gartaVia.Util
             if (!DateTime.TryParseExact(value.TrimEnd('Z'), "yyyyMMdd'T'HHmmss", CultureInfo.InvariantCulture, DateTimeStyles.None, out var time)) return null;
             if (value.EndsWith("Z")) return DateTime.SpecifyKind(time, DateTimeKind.Utc).ToLocalTime();
             var tzid = property.Parameters.Split(';').FirstOrDefault(p => p.StartsWith("TZID=", StringComparison.OrdinalIgnoreCase))?.Substring(5).Trim('"');
-            return tzid != null && TimeZoneInfo.TryFindSystemTimeZoneById(tzid, out var zone) ? TimeZoneInfo.ConvertTime(time, zone, TimeZoneInfo.Local) : time;
+            return tzid != null && TimeZoneInfo.TryFindSystemTimeZoneById(tzid, out var zone) ? new DateTimeOffset(time, zone.GetUtcOffset(time)).LocalDateTime : time;
         }
     }
 }
