@@ -161,12 +161,12 @@ namespace gartaVia.Views.Calendar
         private void OnMoreClick(object sender, RoutedEventArgs e)
         {
             // The menu opens at the mouse, its right edge there.
-            new CalMorePopup(ShowSubscribe, Print).Show(0, 0);
+            new CalMorePopup(() => ShowSubscribe(App.Window), Print).Show(0, 0);
         }
 
-        private static void ShowSubscribe()
+        internal static void ShowSubscribe(Window owner)
         {
-            new SubscribeCalendarWindow { Owner = App.Window }.ShowDialog();
+            new SubscribeCalendarWindow { Owner = owner }.ShowDialog();
             // The calendars load again: an added address's events show, a removed one's go.
             CalendarHelper.Reload();
             CalendarHelper.GetGridWidget()?.Reload();

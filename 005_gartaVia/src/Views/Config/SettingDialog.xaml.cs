@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using EventBus;
 using gartaVia.Resource;
+using gartaVia.Views.Calendar;
 using gartaVia.Views.Pomo;
 using gartaVia.Views.Theme;
 
@@ -25,7 +26,7 @@ namespace gartaVia.Views.Config
             AddOption(new AppOptionSubItem(), "Focus", null, () => new PomoSettings());
             AddOption(new AppOptionSubItem(), "SubscribeCalendar", null, () =>
             {
-                new SubscribeCalendarWindow { Owner = this }.ShowDialog();
+                CalendarHead.ShowSubscribe(this);
                 return null;
             });
             AddOption(new AppOptionItem(), "Theme", "IcTheme", () => new ThemeConfigControl());
