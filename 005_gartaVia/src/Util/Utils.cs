@@ -359,12 +359,14 @@ namespace gartaVia.Util
 
         /// <summary>
         /// At the start: the strings of the chosen language (Resource/Strings.zh-CN.xaml or
-        /// Strings.zh-TW.xaml) over the English ones, and its culture; with no choice, English strings
-        /// in the program's culture.
+        /// Strings.zh-TW.xaml) over the English ones, and its culture; with no choice, the language
+        /// that Preferences shows: simplified Chinese where the program runs in Chinese, else English
+        /// strings in the program's culture.
         /// </summary>
         public static void ApplyLanguage(ResourceDictionary resources)
         {
-            var language = LocalSettings.Settings.UserChooseLanguage;
+            var chosen = LocalSettings.Settings.UserChooseLanguage;
+            var language = chosen != "zh-TW" && IsVelmerix() ? "zh-CN" : chosen;
             if (language == "zh-CN" || language == "zh-TW")
             {
                 resources.MergedDictionaries.Add(new ResourceDictionary { Source = new Uri("pack://application:,,,/src/Resource/Strings." + language + ".xaml") });
