@@ -528,7 +528,6 @@ namespace gartaVia.Views
                 Utils.RunOnUIThread(Dispatcher, () =>
                 {
                     this.UpdateAllListTagHighLight();
-                    LoadData();
                 });
             }
         }

@@ -135,8 +135,8 @@ namespace gartaVia.Views
         }
 
         /// <summary>
-        /// Only "Logout" and "QuickAddTask" are acted on; other strings are ignored. Logout only
-        /// resets the title and shows the empty hint.
+        /// Only "Logout", "QuickAddTask" and "Setting" are acted on; other strings are ignored. Logout
+        /// only resets the title and shows the empty hint; the others load the shown list again.
         /// </summary>
         [EventSubscriber]
         public void HandleEvent(string str)
@@ -149,7 +149,7 @@ namespace gartaVia.Views
                     NoTaskGrid.Visibility = Visibility.Visible;
                 });
             }
-            else if(str == "QuickAddTask")
+            else if(str == "QuickAddTask" || str == "Setting")
             {
                 Utils.RunOnUiThread(Dispatcher, () =>
                 {
