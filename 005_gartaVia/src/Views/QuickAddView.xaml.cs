@@ -337,8 +337,6 @@ namespace gartaVia.Views
         {
             _notNeedRecognizeStrings.Clear();
             var title = GetTitle();
-            if (string.IsNullOrEmpty(title))
-                return null;
             if (Properties.Settings.Default.DateParsing && Properties.Settings.Default.RemoveTimeText)
             {
                 title = RemoveTimeText(title);
@@ -349,6 +347,8 @@ namespace gartaVia.Views
             {
                 title = TagParser.RemoveTags(title);
             }
+            if (string.IsNullOrWhiteSpace(title))
+                return null;
             var task = new TaskModel
             {
                 id = Utils.GetGuid(),
