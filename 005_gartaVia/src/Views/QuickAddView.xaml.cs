@@ -222,7 +222,7 @@ namespace gartaVia.Views
             {
                 case PopupType.Tag:
                     var start = GetTagPreviousLength();
-                    if (start > 0 && start < name.Length)
+                    if (start > 0 && start <= name.Length)
                     {
                         tag = name.Substring(start);
                     }
