@@ -1,16 +1,21 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using gartaVia.Dal;
 using gartaVia.Models;
 using gartaVia.Util;
+using SQLite;
 using Xunit;
 
 namespace ValvoNix.Tests
 {
     /// <summary>
     /// TaskHelper's rules on the models (TaskHelper.Rules.cs): completing, repeating, dates and
-    /// progress. The parts that load and save through the DAOs need App.Connection, which the WPF
-    /// App holds, and are not run here.
+    /// progress; adding a task through the DAOs on a SQLite file, as App.Connection (which the sync
+    /// tests set too, so these run in their collection).
     /// </summary>
+    [Collection(LocalServerCollection.Name)]
     public class TaskHelperTests
     {
         private static readonly DateTime Now = new DateTime(2024, 5, 20, 18, 30, 0);
@@ -138,6 +143,23 @@ namespace ValvoNix.Tests
             Assert.Equal(new DateTime(2024, 6, 3), undated.startDate);
             Assert.Null(undated.dueDate);
             Assert.True(undated.isAllDay);
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task AddingKeepsTheCallersSortOrderAndQuickAddsOrderGoesOnTop()
+        {
+            var path = Path.GetTempFileName();
+            gartaVia.App.Connection = new SQLiteAsyncConnection(path);
+            await gartaVia.App.Connection.CreateTablesAsync(CreateFlags.None, typeof(TaskModel), typeof(SyncStatusModel));
+            await TaskHelper.AddTask(new TaskModel { id = "row", projectId = "p", sortOrder = 0 });
+            await TaskHelper.AddTask(new TaskModel { id = "below", projectId = "p", sortOrder = 65536 });
+            await TaskHelper.AddTask(new TaskModel { id = "quick", projectId = "p", sortOrder = await TaskDao.GetNewTaskSortOrderInProject("p") });
+
+            var stored = await gartaVia.App.Connection.Table<TaskModel>().OrderBy(t => t.sortOrder).ToListAsync();
+            Assert.Equal(new[] { "quick", "row", "below" }, stored.Select(t => t.id));
+            Assert.Equal(3, (await gartaVia.App.Connection.Table<SyncStatusModel>().Where(s => s.Type == 4).ToListAsync()).Count);
+            await gartaVia.App.Connection.CloseAsync();
+            File.Delete(path);
         }
     }
 }

@@ -69,11 +69,10 @@ namespace gartaVia.Util
         }
 
         /// <summary>
-        /// Stores a new task at the top of its list; its reminders are stored by the caller.
+        /// Stores a new task at the sortOrder that the caller gives; its reminders are stored by the caller.
         /// </summary>
         public static async Task AddTask(TaskModel task)
         {
-            task.sortOrder = await TaskDao.GetNewTaskSortOrderInProject(task.projectId);
             task.modifiedTime = DateTime.Now;
             await TaskDao.InsertTask(task);
             await SyncStatusDao.AddSyncStatus(task.id, UpdateKind.TaskAdded);

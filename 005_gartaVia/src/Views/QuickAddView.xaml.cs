@@ -356,7 +356,8 @@ namespace gartaVia.Views
                 title = title,
                 tag = TagSerializer.ToJsonContent(tags),
                 priority = _model.Priority,
-                projectId = _model.ProjectId
+                projectId = _model.ProjectId,
+                sortOrder = await TaskDao.GetNewTaskSortOrderInProject(_model.ProjectId)
             };
             if (_model.TimeData != null)
             {
