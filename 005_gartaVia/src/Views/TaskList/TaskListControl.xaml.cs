@@ -474,13 +474,14 @@ namespace gartaVia.Views.TaskList
         }
 
         /// <summary>
-        /// Adds a task below the row <paramref name="id"/>, titled <paramref name="back"/>; the row
-        /// keeps <paramref name="front"/> when given.
+        /// Adds a task below the row <paramref name="id"/>, titled <paramref name="back"/>, when the
+        /// list's task limit allows; the row keeps <paramref name="front"/> when given.
         /// </summary>
         public async void SplitTask(string id, string front, string back)
         {
             var current = await TaskDao.GetThinTaskById(id);
             if (current == null || _data == null || string.IsNullOrEmpty(_data.AddTaskHint)) return;
+            if (await QuickAddView.CheckTaskLimit(current.projectId, this)) return;
             if (front != null && current.title != front)
             {
                 _editedTitles.Remove(id);
