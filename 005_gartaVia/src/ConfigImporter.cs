@@ -226,12 +226,12 @@ namespace gartaVia
                         }
                     case "DateParsing":
                         {
-                            settings.DateParsing = bool.Parse(value);
+                            LocalSettings.Settings.DateParsing = bool.Parse(value);
                             break;
                         }
                     case "RemoveTimeText":
                         {
-                            settings.RemoveTimeText = bool.Parse(value);
+                            LocalSettings.Settings.RemoveTimeText = bool.Parse(value);
                             break;
                         }
                     case "GridWidgetHeight":

@@ -44,8 +44,6 @@ namespace gartaVia.Properties
         [UserScopedSetting, DefaultSettingValue("400")] public double GridWidgetHeight { get => (double)this["GridWidgetHeight"]; set => this["GridWidgetHeight"] = value; }
         [UserScopedSetting, DefaultSettingValue("100")] public double GridWidgetLeft { get => (double)this["GridWidgetLeft"]; set => this["GridWidgetLeft"] = value; }
         [UserScopedSetting, DefaultSettingValue("100")] public double GridWidgetTop { get => (double)this["GridWidgetTop"]; set => this["GridWidgetTop"] = value; }
-        [UserScopedSetting, DefaultSettingValue("true")] public bool DateParsing { get => (bool)this["DateParsing"]; set => this["DateParsing"] = value; }
-        [UserScopedSetting, DefaultSettingValue("true")] public bool RemoveTimeText { get => (bool)this["RemoveTimeText"]; set => this["RemoveTimeText"] = value; }
         [UserScopedSetting, DefaultSettingValue("false")] public bool KeepTagsInText { get => (bool)this["KeepTagsInText"]; set => this["KeepTagsInText"] = value; }
         [UserScopedSetting, DefaultSettingValue("true")] public bool ShowReminder { get => (bool)this["ShowReminder"]; set => this["ShowReminder"] = value; }
         [UserScopedSetting, DefaultSettingValue("false")] public bool EnableLunar { get => (bool)this["EnableLunar"]; set => this["EnableLunar"] = value; }

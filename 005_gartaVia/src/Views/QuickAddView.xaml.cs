@@ -337,7 +337,7 @@ namespace gartaVia.Views
         {
             _notNeedRecognizeStrings.Clear();
             var title = GetTitle();
-            if (Properties.Settings.Default.DateParsing && Properties.Settings.Default.RemoveTimeText)
+            if (Resource.LocalSettings.Settings.DateParsing && Resource.LocalSettings.Settings.RemoveTimeText)
             {
                 title = RemoveTimeText(title);
             }
@@ -565,7 +565,7 @@ namespace gartaVia.Views
                 else
                 {
                     TagPopup.IsOpen = false;
-                    if (Properties.Settings.Default.DateParsing && _titleParse && !_manualSelectedDate)
+                    if (Resource.LocalSettings.Settings.DateParsing && _titleParse && !_manualSelectedDate)
                     {
                         AddTaskRichTextBox.TextChanged -= TaskTextChanged;
                         await TryParseTitle();
