@@ -222,7 +222,7 @@ namespace gartaVia.Views
             {
                 case PopupType.Tag:
                     var start = GetTagPreviousLength();
-                    if (start > 0 && start < name.Length)
+                    if (start > 0 && start <= name.Length)
                     {
                         tag = name.Substring(start);
                     }
@@ -337,9 +337,7 @@ namespace gartaVia.Views
         {
             _notNeedRecognizeStrings.Clear();
             var title = GetTitle();
-            if (string.IsNullOrEmpty(title))
-                return null;
-            if (Properties.Settings.Default.DateParsing && Properties.Settings.Default.RemoveTimeText)
+            if (Resource.LocalSettings.Settings.DateParsing && Resource.LocalSettings.Settings.RemoveTimeText)
             {
                 title = RemoveTimeText(title);
             }
@@ -349,6 +347,8 @@ namespace gartaVia.Views
             {
                 title = TagParser.RemoveTags(title);
             }
+            if (string.IsNullOrWhiteSpace(title))
+                return null;
             var task = new TaskModel
             {
                 id = Utils.GetGuid(),
@@ -356,7 +356,8 @@ namespace gartaVia.Views
                 title = title,
                 tag = TagSerializer.ToJsonContent(tags),
                 priority = _model.Priority,
-                projectId = _model.ProjectId
+                projectId = _model.ProjectId,
+                sortOrder = await TaskDao.GetNewTaskSortOrderInProject(_model.ProjectId)
             };
             if (_model.TimeData != null)
             {
@@ -564,7 +565,7 @@ namespace gartaVia.Views
                 else
                 {
                     TagPopup.IsOpen = false;
-                    if (Properties.Settings.Default.DateParsing && _titleParse && !_manualSelectedDate)
+                    if (Resource.LocalSettings.Settings.DateParsing && _titleParse && !_manualSelectedDate)
                     {
                         AddTaskRichTextBox.TextChanged -= TaskTextChanged;
                         await TryParseTitle();
