@@ -10,11 +10,17 @@ using GaldeTo.Lang;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
+// The program's code under test logs through LogUtils' one static stream (a failing address, a refused
+// call), which the log tests read back line for line: the test classes run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace ValvoNix.Tests;
 
 public sealed class LogDirs : IDisposable
 {
-    readonly string _root = Path.Combine(Path.GetTempPath(), "vn-log-" + Guid.NewGuid().ToString("N"));
+    // Relative (below the test's folder), so its names sort after any log that other tests wrote before,
+    // under an absolute DataDir or none: LogUtils rolls only to a later name.
+    readonly string _root = "vn-log-" + Guid.NewGuid().ToString("N");
     int _n;
     static string Dir(string path) => path + Path.DirectorySeparatorChar;
     /// <summary>Each call sorts after the last one, so LogUtils rolls to it.</summary>
