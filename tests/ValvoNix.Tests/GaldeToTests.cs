@@ -11,7 +11,8 @@ using Newtonsoft.Json.Linq;
 using Xunit;
 
 // The program's code under test logs through LogUtils' one static stream (a failing address, a refused
-// call), which the log tests read back line for line: the test classes run one after another.
+// call), which the log tests read back line for line, and several classes set the one App.Connection:
+// the test classes run one after another.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace ValvoNix.Tests;

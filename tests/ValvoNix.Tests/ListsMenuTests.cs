@@ -121,9 +121,8 @@ namespace ValvoNix.Tests
     }
 
     /// <summary>
-    /// The Tags tab's table on a SQLite file; App.Connection is shared with the lists' sync test.
+    /// The Tags tab's table on a SQLite file, as App.Connection.
     /// </summary>
-    [Collection(LocalServerCollection.Name)]
     public class TagTableTests
     {
         [Fact]

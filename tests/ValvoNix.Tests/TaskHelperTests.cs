@@ -12,10 +12,8 @@ namespace ValvoNix.Tests
 {
     /// <summary>
     /// TaskHelper's rules on the models (TaskHelper.Rules.cs): completing, repeating, dates and
-    /// progress; adding a task through the DAOs on a SQLite file, as App.Connection (which the sync
-    /// tests set too, so these run in their collection).
+    /// progress; adding a task through the DAOs on a SQLite file, as App.Connection.
     /// </summary>
-    [Collection(LocalServerCollection.Name)]
     public class TaskHelperTests
     {
         private static readonly DateTime Now = new DateTime(2024, 5, 20, 18, 30, 0);
