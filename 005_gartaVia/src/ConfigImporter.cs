@@ -70,7 +70,7 @@ namespace gartaVia
                 {
                     case "UserChooseLanguage":
                         {
-                            settings.UserChooseLanguage = value;
+                            LocalSettings.Settings.UserChooseLanguage = value;
                             break;
                         }
                     case "MainWindowHeight":
@@ -216,7 +216,7 @@ namespace gartaVia
                         }
                     case "TimeFormat":
                         {
-                            settings.TimeFormat = value;
+                            LocalSettings.Settings.TimeFormat = value;
                             break;
                         }
                     case "WindowTop":
@@ -316,7 +316,7 @@ namespace gartaVia
                         }
                     case "WeekStartFrom":
                         {
-                            settings.WeekStartFrom = value;
+                            LocalSettings.Settings.WeekStartFrom = value;
                             break;
                         }
                     case "SortOrderOfAll":
@@ -341,7 +341,7 @@ namespace gartaVia
                         }
                     case "SortOrderOfCalendar":
                         {
-                            settings.SortOrderOfCalendar = Int32.Parse(value);
+                            LocalSettings.Settings.SortOrderOfCalendar = Int32.Parse(value);
                             break;
                         }
                     case "SortOrderOfAssign":
@@ -356,7 +356,7 @@ namespace gartaVia
                         }
                     case "ThemeId":
                         {
-                            settings.ThemeId = value;
+                            LocalSettings.Settings.ThemeId = value;
                             break;
                         }
                     case "ProxyType":
@@ -401,12 +401,12 @@ namespace gartaVia
                         }
                     case "KeepTagsInText":
                         {
-                            settings.KeepTagsInText = bool.Parse(value);
+                            LocalSettings.Settings.KeepTagsInText = bool.Parse(value);
                             break;
                         }
                     case "ShowReminder":
                         {
-                            settings.ShowReminder = bool.Parse(value);
+                            LocalSettings.Settings.ShowReminder = bool.Parse(value);
                             break;
                         }
                     case "RecentProjects":
@@ -426,12 +426,12 @@ namespace gartaVia
                         }
                     case "EnableLunar":
                         {
-                            settings.EnableLunar = bool.Parse(value);
+                            LocalSettings.Settings.EnableLunar = bool.Parse(value);
                             break;
                         }
                     case "EnableHoliday":
                         {
-                            settings.EnableHoliday = bool.Parse(value);
+                            LocalSettings.Settings.EnableHoliday = bool.Parse(value);
                             break;
                         }
                     case "ShowSubtasks":
@@ -446,12 +446,12 @@ namespace gartaVia
                         }
                     case "CompletionSound":
                         {
-                            settings.CompletionSound = value;
+                            LocalSettings.Settings.CompletionSound = value;
                             break;
                         }
                     case "EnableRingtone":
                         {
-                            settings.EnableRingtone = bool.Parse(value);
+                            LocalSettings.Settings.EnableRingtone = bool.Parse(value);
                             break;
                         }
                     case "CalendarHourHeight":

@@ -138,5 +138,21 @@ namespace ValvoNix.Tests
             await db.CloseAsync();
             File.Delete(file);
         }
+
+        [Fact]
+        public async Task ATagOnlyInATasksContentIsWrittenIntoItsTagsForTheFirstCount()
+        {
+            var file = Path.GetTempFileName();
+            var db = new SQLiteAsyncConnection(file);
+            await db.CreateTableAsync<TagModel>();
+            await db.CreateTableAsync<TaskModel>();
+            gartaVia.App.Connection = db;
+            await db.InsertAsync(new TaskModel { id = "t1", title = "Shelf", content = "sand it #diy" });
+            await gartaVia.Views.Tag.ImportHelper.ImportLocalTags();
+            Assert.Equal(new[] { "#diy" }, await TaskDao.GetTagListAsync());
+            Assert.Equal(new[] { "diy" }, TagSerializer.FromJsonContent((await TaskDao.GetAllTaskWithoutDeleted()).Single().tag));
+            await db.CloseAsync();
+            File.Delete(file);
+        }
     }
 }

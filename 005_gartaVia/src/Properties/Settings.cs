@@ -21,7 +21,6 @@ namespace gartaVia.Properties
         [UserScopedSetting] public string LoginAvatarUrl { get => (string)this["LoginAvatarUrl"]; set => this["LoginAvatarUrl"] = value; }
         [UserScopedSetting, DefaultSettingValue("0")] public int InBoxId { get => (int)this["InBoxId"]; set => this["InBoxId"] = value; }
         [UserScopedSetting, DefaultSettingValue("")] public string InServerBoxId { get => (string)this["InServerBoxId"]; set => this["InServerBoxId"] = value; }
-        [UserScopedSetting] public string UserChooseLanguage { get => (string)this["UserChooseLanguage"]; set => this["UserChooseLanguage"] = value; }
         [UserScopedSetting, DefaultSettingValue("en-US")] public string CultureInfoSetting { get => (string)this["CultureInfoSetting"]; set => this["CultureInfoSetting"] = value; }
         [UserScopedSetting, DefaultSettingValue("0")] public long CheckPoint { get => (long)this["CheckPoint"]; set => this["CheckPoint"] = value; }
         [UserScopedSetting, DefaultSettingValue("1100")] public double MainWindowWidth { get => (double)this["MainWindowWidth"]; set => this["MainWindowWidth"] = value; }
@@ -44,15 +43,6 @@ namespace gartaVia.Properties
         [UserScopedSetting, DefaultSettingValue("400")] public double GridWidgetHeight { get => (double)this["GridWidgetHeight"]; set => this["GridWidgetHeight"] = value; }
         [UserScopedSetting, DefaultSettingValue("100")] public double GridWidgetLeft { get => (double)this["GridWidgetLeft"]; set => this["GridWidgetLeft"] = value; }
         [UserScopedSetting, DefaultSettingValue("100")] public double GridWidgetTop { get => (double)this["GridWidgetTop"]; set => this["GridWidgetTop"] = value; }
-        [UserScopedSetting, DefaultSettingValue("false")] public bool KeepTagsInText { get => (bool)this["KeepTagsInText"]; set => this["KeepTagsInText"] = value; }
-        [UserScopedSetting, DefaultSettingValue("true")] public bool ShowReminder { get => (bool)this["ShowReminder"]; set => this["ShowReminder"] = value; }
-        [UserScopedSetting, DefaultSettingValue("false")] public bool EnableLunar { get => (bool)this["EnableLunar"]; set => this["EnableLunar"] = value; }
-        [UserScopedSetting, DefaultSettingValue("false")] public bool EnableHoliday { get => (bool)this["EnableHoliday"]; set => this["EnableHoliday"] = value; }
-        [UserScopedSetting, DefaultSettingValue("true")] public bool EnableRingtone { get => (bool)this["EnableRingtone"]; set => this["EnableRingtone"] = value; }
-        [UserScopedSetting] public string CompletionSound { get => (string)this["CompletionSound"]; set => this["CompletionSound"] = value; }
-        [UserScopedSetting] public string ThemeId { get => (string)this["ThemeId"]; set => this["ThemeId"] = value; }
-        [UserScopedSetting] public string TimeFormat { get => (string)this["TimeFormat"]; set => this["TimeFormat"] = value; }
-        [UserScopedSetting, DefaultSettingValue("Sunday")] public string WeekStartFrom { get => (string)this["WeekStartFrom"]; set => this["WeekStartFrom"] = value; }
         [UserScopedSetting, DefaultSettingValue("False")] public string closedSectionStatus { get => (string)this["closedSectionStatus"]; set => this["closedSectionStatus"] = value; }
         [UserScopedSetting, DefaultSettingValue("0")] public int CollapsedStart { get => (int)this["CollapsedStart"]; set => this["CollapsedStart"] = value; }
         [UserScopedSetting, DefaultSettingValue("0")] public int CollapsedEnd { get => (int)this["CollapsedEnd"]; set => this["CollapsedEnd"] = value; }
@@ -88,7 +78,6 @@ namespace gartaVia.Properties
         [UserScopedSetting, DefaultSettingValue("0")] public int SmartListTag { get => (int)this["SmartListTag"]; set => this["SmartListTag"] = value; }
         [UserScopedSetting, DefaultSettingValue("0")] public int SortOrderOfAll { get => (int)this["SortOrderOfAll"]; set => this["SortOrderOfAll"] = value; }
         [UserScopedSetting, DefaultSettingValue("0")] public int SortOrderOfAssign { get => (int)this["SortOrderOfAssign"]; set => this["SortOrderOfAssign"] = value; }
-        [UserScopedSetting, DefaultSettingValue("0")] public int SortOrderOfCalendar { get => (int)this["SortOrderOfCalendar"]; set => this["SortOrderOfCalendar"] = value; }
         [UserScopedSetting, DefaultSettingValue("0")] public int SortOrderOfInbox { get => (int)this["SortOrderOfInbox"]; set => this["SortOrderOfInbox"] = value; }
         [UserScopedSetting, DefaultSettingValue("0")] public int SortOrderOfToday { get => (int)this["SortOrderOfToday"]; set => this["SortOrderOfToday"] = value; }
         [UserScopedSetting, DefaultSettingValue("0")] public int SortOrderOfTomorrow { get => (int)this["SortOrderOfTomorrow"]; set => this["SortOrderOfTomorrow"] = value; }

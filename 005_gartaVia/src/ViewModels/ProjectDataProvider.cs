@@ -149,12 +149,14 @@ namespace gartaVia.ViewModels
 
         /// <summary>
         /// The tags that tasks carry and the table lacks are added each time, before the table, when still
-        /// empty, is filled from the tasks' text. Each tag counts the open tasks that its list shows.
+        /// empty, is filled from the tasks' text. Each tag counts the open tasks that its list shows, as
+        /// the import left them.
         /// </summary>
         private static async Task<List<ListItemViewModel>> BuildTags(List<TaskModel> tasks)
         {
             await TagDao.BatchAddTags(tasks.SelectMany(Util.Provider.ProjectTaskDataProvider.TagsOf).ToList());
             await ImportHelper.ImportLocalTags();
+            tasks = await TaskDao.GetAllTaskWithoutDeleted();
             App.TagList = await TaskDao.GetTagListAsync();
             var counts = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
             foreach (var task in tasks.Where(SmartProjectRules.IsOpen))

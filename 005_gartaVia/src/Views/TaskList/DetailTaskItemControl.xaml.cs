@@ -191,6 +191,7 @@ namespace gartaVia.Views.TaskList
 
         private void SplitNewTask(object sender, SplitData e)
         {
+            _controller?.SplitNewTask(e);
         }
 
         private void OnMergeText(object sender, string text)
