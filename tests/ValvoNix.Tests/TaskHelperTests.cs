@@ -70,13 +70,16 @@ namespace ValvoNix.Tests
         }
 
         [Fact]
-        public void ACompletedWorkingDaysRepeatMovesPastTheDaysThatTheCalendarSkips()
+        public void ACompletedRepeatMovesPastTheDaysThatTheCalendarSkipsAndEndsWhereItSkipsThemAll()
         {
             // Done on Friday 2029-09-28: past the weekend and the national days, October 1 to 3.
             var workDays = Task(t => { t.startDate = new DateTime(2029, 9, 28, 9, 0, 0); t.repeatFlag = "RRULE:FREQ=DAILY;INTERVAL=1;TT_SKIP=HOLIDAY,WEEKEND"; });
             Assert.Equal(new DateTime(2029, 10, 4, 9, 0, 0), gartaVia.Dal.TaskDao.GetNextDate(workDays.repeatFlag, TaskHelper.GetRepeatBaseDate(workDays, Now)));
             // Done 2029-02-11: past New Year's Eve and the Spring Festival's three days.
             Assert.Equal(new DateTime(2029, 2, 16), gartaVia.Dal.TaskDao.GetNextDate("RRULE:FREQ=DAILY;TT_SKIP=HOLIDAY", new DateTime(2029, 2, 11)));
+            // A rule whose every date is skipped has no next date, so completing its task ends it.
+            Assert.Equal(DateTime.MinValue, gartaVia.Dal.TaskDao.GetNextDate("RRULE:FREQ=WEEKLY;BYDAY=SA;TT_SKIP=WEEKEND", new DateTime(2026, 12, 19)));
+            Assert.Equal(DateTime.MinValue, gartaVia.Dal.TaskDao.GetNextDate("RRULE:FREQ=YEARLY;BYMONTH=10;BYMONTHDAY=1;TT_SKIP=HOLIDAY", new DateTime(2026, 10, 1)));
         }
 
         [Fact]

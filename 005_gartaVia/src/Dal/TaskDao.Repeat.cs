@@ -69,15 +69,21 @@ namespace gartaVia.Dal
         }
 
         /// <summary>
+        /// The most dates that GetNextDate steps past; a rule that skips more, such as a weekly rule on
+        /// Saturday that skips weekends, has no next date.
+        /// </summary>
+        private const int MaxSkippedDates = 366;
+
+        /// <summary>
         /// The repeat's next date after the date, as the calendar shows it: past the days that TT_SKIP
-        /// leaves out. It is where a completed task moves to.
+        /// leaves out. It is where a completed task moves to; none (DateTime.MinValue) ends the repeat.
         /// </summary>
         public static DateTime GetNextDate(string repeatFlag, DateTime? date)
         {
             var next = Utils.RRule2NextDateTime(repeatFlag, date);
-            while (!Utils.IsEmptyDate(next) && IsSkipped(repeatFlag.Split(';'), next, HolidayManager.GetCacheHolidays(next, next)))
+            for (var skipped = 0; !Utils.IsEmptyDate(next) && IsSkipped(repeatFlag.Split(';'), next, HolidayManager.GetCacheHolidays(next, next)); skipped++)
             {
-                next = Utils.RRule2NextDateTime(repeatFlag, next);
+                next = skipped < MaxSkippedDates ? Utils.RRule2NextDateTime(repeatFlag, next) : DateTime.MinValue;
             }
             return next;
         }

@@ -125,7 +125,12 @@ namespace gartaVia.Views
                 newTask.deleted = task.deleted;
                 newTask.id = Utils.GetGuid();
                 newTask.repeatFlag = "";
-                task.startDate = TaskDao.GetNextDate(task.repeatFlag, useToRepeatDateTime);
+                var next = TaskDao.GetNextDate(task.repeatFlag, useToRepeatDateTime);
+                if (!Utils.IsEmptyDate(task.startDate) && task.dueDate.HasValue)
+                {
+                    task.dueDate = next + (task.dueDate.Value - task.startDate.Value);
+                }
+                task.startDate = next;
                 #region copy and insert items 放外面
                 task.remindTime = null;
                 if (Utils.IsEmptyDate(task.startDate))
