@@ -90,10 +90,11 @@ namespace gartaVia.Views
                     useToRepeatDateTime = DateTime.Now;
                 }
             }
+            var next = TaskDao.GetNextDate(task.repeatFlag, useToRepeatDateTime);
             bool isRepeatTask = false;
-            if (!string.IsNullOrEmpty(task.repeatFlag) && !Utils.IsEmptyDate(TaskDao.GetNextDate(task.repeatFlag, useToRepeatDateTime)))
+            if (!string.IsNullOrEmpty(task.repeatFlag) && !Utils.IsEmptyDate(next))
             {
-                if (TaskDao.GetNextDate(task.repeatFlag, useToRepeatDateTime).Date != task.startDate.Value.Date)
+                if (next.Date != task.startDate.Value.Date)
                 {
                     isRepeatTask = true;
                 }
@@ -125,7 +126,6 @@ namespace gartaVia.Views
                 newTask.deleted = task.deleted;
                 newTask.id = Utils.GetGuid();
                 newTask.repeatFlag = "";
-                var next = TaskDao.GetNextDate(task.repeatFlag, useToRepeatDateTime);
                 if (!Utils.IsEmptyDate(task.startDate) && task.dueDate.HasValue)
                 {
                     task.dueDate = next + (task.dueDate.Value - task.startDate.Value);
