@@ -6,7 +6,7 @@ namespace GaldeTo
     {
         public static bool IsWindows7()
         {
-            if (Environment.OSVersion.Version.Major == 6)
+            if (Environment.OSVersion.Version.Major == 6 && Environment.OSVersion.Version.Minor == 1)
             {
                 return true;
             }
