@@ -168,6 +168,7 @@ namespace GaldeTo.Lang
                     {
                         Console.WriteLine(await response.Content.ReadAsStringAsync());
                         collection.CompleteAdding();
+                        response.Dispose();
                         return;
                     }
                 }
@@ -175,7 +176,8 @@ namespace GaldeTo.Lang
                 {
                     Console.WriteLine(e);
                     collection.CompleteAdding();
-                    return;
+                    response?.Dispose();
+                    throw;
                 }
 
                 // Not awaited: the method returns as soon as reading starts, and lines keep
