@@ -307,6 +307,12 @@ namespace GaldeTo.Lang
 
                         //反馈进度
                         action(args);
+
+                        //任务结束，退出循环
+                        if (done)
+                        {
+                            break;
+                        }
                     }
                     catch (Exception ex)
                     {
