@@ -24,22 +24,20 @@ namespace GaldeTo
         public static async Task WriteLineAsync(string line, bool flush = false)
         {
             var bytes = Encoding.UTF8.GetBytes(line + Environment.NewLine);
-            // The lock covers only choosing or rolling the stream. The write itself runs after
-            // release.
+            // The lock covers choosing or rolling the stream, and also the write and flush.
             await Locker.WaitAsync();
             var fs = default(FileStream);
             try
             {
                 fs = OpenStream();
             }
-            finally
+            catch
             {
                 Locker.Release();
+                throw;
             }
             try
             {
-                // If another caller rolled the file meanwhile, the old stream stays open for
-                // DelayTime, so this write can still finish.
                 await fs.WriteAsync(bytes, 0, bytes.Length);
                 // Flushes when asked, or when more than 3000 ms have passed since the last flush.
                 // FlushWatch is shared by all callers.
@@ -54,6 +52,10 @@ namespace GaldeTo
                 UtilConsole.WriteLine("LogUtils.WriteLineAsync() ex: " + ex);
                 // Errors are not rethrown. The stream is marked so the next call reopens it.
                 _needClose = true;
+            }
+            finally
+            {
+                Locker.Release();
             }
         }
 
