@@ -63,7 +63,9 @@ namespace GaldeTo
 
         private void AddHook()
         {
-            (PresentationSource.FromVisual(_window) as HwndSource)?.AddHook(Hook);
+            var source = PresentationSource.FromVisual(_window) as HwndSource;
+            source?.RemoveHook(Hook);
+            source?.AddHook(Hook);
         }
 
         private IntPtr Hook(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
@@ -100,7 +102,7 @@ namespace GaldeTo
 
         private static int LOWORD(IntPtr ptr)
         {
-            return ((int)ptr.ToInt64() >> 16) % 256;
+            return (short)((int)ptr.ToInt64() >> 16);
         }
     }
 }
