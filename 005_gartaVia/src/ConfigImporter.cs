@@ -1,6 +1,7 @@
 using gartaVia.Resource;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -75,12 +76,12 @@ namespace gartaVia
                         }
                     case "MainWindowHeight":
                         {
-                            settings.MainWindowHeight = Double.Parse(value);
+                            settings.MainWindowHeight = Double.Parse(value, CultureInfo.InvariantCulture);
                             break;
                         }
                     case "MainWindowWidth":
                         {
-                            settings.MainWindowWidth = Double.Parse(value);
+                            settings.MainWindowWidth = Double.Parse(value, CultureInfo.InvariantCulture);
                             break;
                         }
                     case "InBoxId":
@@ -221,7 +222,7 @@ namespace gartaVia
                         }
                     case "WindowTop":
                         {
-                            settings.WindowTop = Double.Parse(value);
+                            settings.WindowTop = Double.Parse(value, CultureInfo.InvariantCulture);
                             break;
                         }
                     case "DateParsing":
@@ -236,32 +237,32 @@ namespace gartaVia
                         }
                     case "GridWidgetHeight":
                         {
-                            settings.GridWidgetHeight = Double.Parse(value);
+                            settings.GridWidgetHeight = Double.Parse(value, CultureInfo.InvariantCulture);
                             break;
                         }
                     case "GridWidgetWidth":
                         {
-                            settings.GridWidgetWidth = Double.Parse(value);
+                            settings.GridWidgetWidth = Double.Parse(value, CultureInfo.InvariantCulture);
                             break;
                         }
                     case "GridWidgetLeft":
                         {
-                            settings.GridWidgetLeft = Double.Parse(value);
+                            settings.GridWidgetLeft = Double.Parse(value, CultureInfo.InvariantCulture);
                             break;
                         }
                     case "GridWidgetTop":
                         {
-                            settings.GridWidgetTop = Double.Parse(value);
+                            settings.GridWidgetTop = Double.Parse(value, CultureInfo.InvariantCulture);
                             break;
                         }
                     case "ProjectPanelWidth":
                         {
-                            settings.ProjectPanelWidth = Double.Parse(value);
+                            settings.ProjectPanelWidth = Double.Parse(value, CultureInfo.InvariantCulture);
                             break;
                         }
                     case "DetailPanelWidth":
                         {
-                            settings.DetailPanelWidth = Double.Parse(value);
+                            settings.DetailPanelWidth = Double.Parse(value, CultureInfo.InvariantCulture);
                             break;
                         }
                     case "PomoTimer":
@@ -456,7 +457,7 @@ namespace gartaVia
                         }
                     case "CalendarHourHeight":
                         {
-                            settings.CalendarHourHeight = Double.Parse(value);
+                            settings.CalendarHourHeight = Double.Parse(value, CultureInfo.InvariantCulture);
                             break;
                         }
                 }
@@ -514,7 +515,7 @@ namespace gartaVia
             foreach (var file in Directory.GetFiles(directory))
             {
                 if (!file.EndsWith("user.config")) continue;
-                var time = File.GetLastAccessTime(file);
+                var time = File.GetLastWriteTime(file);
                 if (file.Contains(version)) continue;
                 Configs.Add(file, time);
             }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -47,7 +48,8 @@ namespace ValvoNix.Tests
             {
                 ["UserChooseLanguage"] = "zh-TW", ["TimeFormat"] = "24Hour", ["WeekStartFrom"] = "Monday", ["ThemeId"] = "Dark",
                 ["CompletionSound"] = "Beep", ["SortOrderOfCalendar"] = "3", ["KeepTagsInText"] = "True", ["ShowReminder"] = "False",
-                ["EnableLunar"] = "True", ["EnableHoliday"] = "True", ["EnableRingtone"] = "False"
+                ["EnableLunar"] = "True", ["EnableHoliday"] = "True", ["EnableRingtone"] = "False",
+                ["MainWindowHeight"] = "812.5"
             };
             new XElement("configuration", new XElement("userSettings", new XElement("gartaVia.Properties.Settings",
                 old.Select(v => new XElement("setting", new XAttribute("name", v.Key), new XElement("value", v.Value))))))
@@ -60,7 +62,11 @@ namespace ValvoNix.Tests
             // The importer also saves Properties.Settings, to the test host's own user.config; it goes after.
             var userConfig = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.PerUserRoamingAndLocal).FilePath;
             var hadUserConfig = File.Exists(userConfig);
+            // Sizes are stored in invariant form, also for a user whose culture writes a decimal comma.
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             ConfigImporter.Import();
+            CultureInfo.CurrentCulture = culture;
             if (!hadUserConfig) File.Delete(userConfig);
 
             var read = JsonConvert.DeserializeObject<LocalSettings>(File.ReadAllText(dir + "LocalSettings.json"));
@@ -68,6 +74,7 @@ namespace ValvoNix.Tests
                 read.TimeFormat, read.WeekStartFrom, read.ThemeId, read.CompletionSound, read.SortOrderOfCalendar));
             Assert.Equal((true, false, true, true, false),
                 (read.KeepTagsInText, read.ShowReminder, read.EnableLunar, read.EnableHoliday, read.EnableRingtone));
+            Assert.Equal(812.5, Settings.Default.MainWindowHeight);
             cached.SetValue(null, null);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHome);
             Directory.Delete(home, true);
