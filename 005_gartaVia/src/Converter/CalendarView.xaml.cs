@@ -178,7 +178,7 @@ namespace gartaVia.Converter
 
         private static string GetShowWeekNum(object[] values)
         {
-            if (values[0] is DateTime dateTime && values[2] is bool direction)
+            if (values[0] is DateTime dateTime && values[2] is bool direction && LocalSettings.Settings.ShowWeek)
             {
                 // The week number shows on the set first weekday, or on Monday when weekends are
                 // hidden.
