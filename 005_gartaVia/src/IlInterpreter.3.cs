@@ -33,7 +33,7 @@ public partial class IlInterpreter
                 case TypeCode.Int64:
                     return fromUnsigned ? (long)(uint)intValue : (long)intValue;
                 case TypeCode.UInt64:
-                    return fromUnsigned ? (uint)intValue : checked((uint)intValue);
+                    return fromUnsigned ? (ulong)(uint)intValue : checked((ulong)intValue);
                 case TypeCode.Double:
                     return fromUnsigned ? (double)(uint)intValue : (double)intValue;
                 default:
@@ -270,7 +270,7 @@ public partial class IlInterpreter
         }
 
         public override void SetValue(object value) {
-            doubleValue = (double)value;
+            doubleValue = Convert.ToDouble(value);
         }
 
         public override bool ToBoolean() {
