@@ -148,7 +148,7 @@ public partial class IlInterpreter
 			{
 				float x = (isUnsigned ? left.Normalize() : left).ToSingle();
 				float y = (isUnsigned ? right.Normalize() : right).ToSingle();
-				return new DoubleValue(x * y);
+				return new SingleValue(x * y);
 			}
 		case TypeCode.Double:
 			{
