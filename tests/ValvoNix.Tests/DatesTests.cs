@@ -41,6 +41,14 @@ namespace ValvoNix.Tests
             Assert.Null(parsed.getRepeatFlag());
             Assert.Null(DateParser.Parse("   "));
             Assert.Null(TitleParser.parse("tomorrow", new List<string> { "tomorrow" }));
+
+            // Every long number is taken out before dates are read, and 每个 with no unit names no repeat.
+            var numbers = DateParser.Parse("Order 12345 67890 12 25");
+            Assert.True(Utils.IsEmptyDate(numbers.DueDate));
+            Assert.Empty(numbers.RecognizeStrings);
+            var everyone = DateParser.Parse("每个人都要来");
+            Assert.Null(everyone.getRepeatFlag());
+            Assert.True(Utils.IsEmptyDate(everyone.DueDate));
         }
 
         [Fact]
@@ -100,6 +108,10 @@ namespace ValvoNix.Tests
             Assert.Equal("CN", parsed.lang);
             Assert.Equal(Tomorrow.AddHours(15), parsed.dueDate);
             Assert.Equal(ValvoNixDuration.ON_TIME, parsed.reminder);
+
+            // A Chinese title whose date is written in English is read in English.
+            var english = DateParser.Parse("开会 tomorrow 3pm");
+            Assert.Equal(("EN", Tomorrow.AddHours(15)), (english.lang, english.dueDate));
         }
 
         [Theory]
@@ -145,6 +157,10 @@ namespace ValvoNix.Tests
             Assert.Equal(new[] { -1 }, new RecurrencePattern(monthEnd.getRepeatFlag()).ByMonthDay);
             Assert.Equal(DateTime.Today.Month, monthEnd.dueDate.Month);
             Assert.NotEqual(DateTime.Today.Month, monthEnd.dueDate.AddDays(1).Month);
+
+            var fifth = DateParser.Parse("Pay rent 5th every month");
+            Assert.Equal(new[] { 5 }, new RecurrencePattern(fifth.getRepeatFlag()).ByMonthDay);
+            Assert.Equal(5, fifth.dueDate.Day);
         }
 
         [Fact]

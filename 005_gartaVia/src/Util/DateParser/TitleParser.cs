@@ -96,12 +96,13 @@ namespace gartaVia.Util.DateParser
         {
             var newContent = content;
             var deleteStringMatch = regex.Match(content);
-            if (deleteStringMatch.Success)
+            while (deleteStringMatch.Success)
             {
                 foreach (var matchStr in deleteStringMatch.Groups)
                 {
                     newContent = newContent.Replace(matchStr.ToString(), "");
                 }
+                deleteStringMatch = deleteStringMatch.NextMatch();
             }
             return newContent;
         }
@@ -129,7 +130,7 @@ namespace gartaVia.Util.DateParser
             repeatPatternMap.Add(@"(?i)\b(every|each) \w{0,6} ?weekend(s)?\b", FrequencyType.Weekly);
             repeatPatternMap.Add(@"(?i)\b(every|each) \w{0,6} ?weekday(s)?\b", FrequencyType.Weekly);
             repeatPatternMap.Add(@"(?i)\b(every|each) \w{0,6} ?(mon|tues|tue|wednes|wed|thurs|thu|fri|satur|sat|sun)(day)?(s)?\b", FrequencyType.Weekly);
-            repeatPatternMap.Add(@"(?i)\b(\d{1,2})?(st|nd|rd|)?(last)? ?(day of)? ?(every|each) \w{0,6} ?months?\b", FrequencyType.Monthly);
+            repeatPatternMap.Add(@"(?i)\b(\d{1,2})?(st|nd|rd|th|)?(last)? ?(day of)? ?(every|each) \w{0,6} ?months?\b", FrequencyType.Monthly);
             repeatPatternMap.Add(@"(?i)\b(every|each) \w{0,6} ?years?\b", FrequencyType.Yearly);
 
             var shortRepeatPatternMap = new Dictionary<string, FrequencyType>();
@@ -193,7 +194,12 @@ namespace gartaVia.Util.DateParser
                         {
                             var monthDay = translateNum(repeatMatcher.Groups[1].Value);
                             recurrencePattern.ByMonthDay = new List<int>(new[] { monthDay });
-                            cal = new DateTime(DateTime.Now.Year, DateTime.Now.Month, monthDay);
+                            cal = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1);
+                            if (monthDay > DateTime.DaysInMonth(cal.Year, cal.Month))
+                            {
+                                cal = cal.AddMonths(1);
+                            }
+                            cal = new DateTime(cal.Year, cal.Month, monthDay);
                             if (cal < DateTime.Now.Date)
                             { // if cal is before today, repeat start adding next month
                                 cal = cal.AddMonths(1);
@@ -915,7 +921,10 @@ namespace gartaVia.Util.DateParser
                     {
                         duration = new ValvoNixDuration(0, 0, num / 7, 0, 0, 0, 0);
                     }
-                    duration = new ValvoNixDuration(0, 0, 0, num, 0, 0, 0);
+                    else
+                    {
+                        duration = new ValvoNixDuration(0, 0, 0, num, 0, 0, 0);
+                    }
                 }
             }
             else if ("周".Equals(timeUnit) || "礼拜".Equals(timeUnit) || "星期".Equals(timeUnit) || "wk".Equals(timeUnit)
@@ -1107,7 +1116,7 @@ namespace gartaVia.Util.DateParser
                     else if (!string.IsNullOrWhiteSpace(matcher.Groups[2].Value))
                     {
                         var day = setDayOfMonth(matcher.Groups[3].Value, cal);
-                        cal = new DateTime(cal.Year, cal.Month, day); // 注意这两行的顺序
+                        cal = new DateTime(cal.Year, cal.Month, 1); // 注意这两行的顺序
                         var month = setMonth(matcher.Groups[2].Value, cal);
                         cal = new DateTime(cal.Year, month, day);
                         var year = setYear(null, cal);
@@ -1120,6 +1129,10 @@ namespace gartaVia.Util.DateParser
                     else if (!string.IsNullOrWhiteSpace(matcher.Groups[3].Value))
                     {
                         var day = setDayOfMonth(matcher.Groups[3].Value, cal);
+                        if (day > DateTime.DaysInMonth(cal.Year, cal.Month))
+                        {
+                            cal = cal.AddMonths(1);
+                        }
                         cal = new DateTime(cal.Year, cal.Month, day); // 必须加，清理后面多余的数据时分秒，否则影响判断是否要+1月
                         var month = setMonth(null, cal);
                         cal = new DateTime(cal.Year, month, day);
@@ -1521,7 +1534,7 @@ namespace gartaVia.Util.DateParser
                 parserDueDate.setDueDate(cal);
             }
 
-            return true;
+            return parserDueDate.getRecognizeStrings().Any(s => !string.IsNullOrWhiteSpace(s)) || repeatCal != null;
         }
 
         private static void handleSpecialAm(DateTime cal, string inputText)
@@ -1625,7 +1638,7 @@ namespace gartaVia.Util.DateParser
                 var everyRepeatPattern = "每(\\d{1,2}|" + getChinaNumPattern(12) + "|两)?(个)?(日|天|礼拜|星期|周|月|年)?(工作日|末)?(最后一天|第)?(\\d{1,2}|天|日|" + getChinaNumPattern(31) + ")?(天)?";
                 var matcher = new Regex(everyRepeatPattern).Match(matchStr);
                 DateTime? result = null;
-                if (matcher.Success && !string.IsNullOrWhiteSpace(matcher.Groups[2].Value) && string.IsNullOrWhiteSpace(matcher.Groups[3].Value))
+                if (matcher.Success && !string.IsNullOrWhiteSpace(matcher.Groups[2].Value) && string.IsNullOrWhiteSpace(matcher.Groups[3].Value) && !string.IsNullOrWhiteSpace(matcher.Groups[4].Value))
                 {
                     //新增每个工作日时间结果计算
                     RecurrencePattern recurrencePattern = new RecurrencePattern();
@@ -1783,7 +1796,12 @@ namespace gartaVia.Util.DateParser
                         else if ("第".Equals(matcher.Groups[5].Value) && !string.IsNullOrWhiteSpace(matcher.Groups[6].Value) && !string.IsNullOrWhiteSpace(matcher.Groups[7].Value))
                         { // 处理 第六天
                             recurrencePattern.ByMonthDay = new List<int>(new[] { translateNum(matcher.Groups[6].Value) });
-                            result = new DateTime(DateTime.Now.Year, DateTime.Now.Month, translateNum(matcher.Groups[6].Value));
+                            result = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1);
+                            if (translateNum(matcher.Groups[6].Value) > DateTime.DaysInMonth(result.Value.Year, result.Value.Month))
+                            {
+                                result = result.Value.AddMonths(1);
+                            }
+                            result = new DateTime(result.Value.Year, result.Value.Month, translateNum(matcher.Groups[6].Value));
                             if (result < DateTime.Now.Date)
                             { // 如果每月6号，而当前时间是7号，则设置下一个月的6号
                                 result = result.Value.AddMonths(1);
@@ -1792,7 +1810,12 @@ namespace gartaVia.Util.DateParser
                         else if (!string.IsNullOrEmpty(matcher.Groups[6].Value))
                         {
                             recurrencePattern.ByMonthDay = new List<int>(new[] { translateNum(matcher.Groups[6].Value) });
-                            result = new DateTime(DateTime.Now.Year, DateTime.Now.Month, translateNum(matcher.Groups[6].Value));
+                            result = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1);
+                            if (translateNum(matcher.Groups[6].Value) > DateTime.DaysInMonth(result.Value.Year, result.Value.Month))
+                            {
+                                result = result.Value.AddMonths(1);
+                            }
+                            result = new DateTime(result.Value.Year, result.Value.Month, translateNum(matcher.Groups[6].Value));
                             if (result < DateTime.Now.Date)
                             {
                                 result = result.Value.AddMonths(1);
