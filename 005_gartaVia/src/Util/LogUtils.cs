@@ -29,8 +29,8 @@ namespace gartaVia.Util
         /// </summary>
         public static async Task WriteLineAsync(string line, bool flush = false)
         {
-            // The text is encoded before taking the lock, so the lock is held only while the
-            // stream is chosen.
+            // The text is encoded before taking the lock, so encoding does not happen while the
+            // lock is held.
             var data = Encoding.UTF8.GetBytes(line + Environment.NewLine);
             await Locker.WaitAsync(); // 并发保护
             FileStream fs;
@@ -38,12 +38,13 @@ namespace gartaVia.Util
             {
                 fs = OpenStream(); // 找到正确的文件
             }
-            finally
+            catch
             {
                 Locker.Release();
+                throw;
             }
-            // The write runs after the lock is released and uses the stream captured above, which
-            // may already be rolled over and due for delayed disposal.
+            // The write runs while the lock is still held, so writes to the shared stream do not
+            // overlap.
             try
             {
                 await fs.WriteAsync(data, 0, data.Length);
@@ -61,6 +62,10 @@ namespace gartaVia.Util
                 // Marks the stream as failed, so the next call replaces it even within the same
                 // day.
                 _needClose = true;
+            }
+            finally
+            {
+                Locker.Release();
             }
         }
 
