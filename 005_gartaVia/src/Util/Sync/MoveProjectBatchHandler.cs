@@ -67,7 +67,7 @@ namespace gartaVia.Util.Sync
             {
                 foreach (var id in types)
                 {
-                    UpdateEtag(result, id);
+                    await UpdateEtag(result, id);
                     if (result?.Id2etag != null && result.Id2etag.Count != 0 && result.Id2etag.Keys.Contains(id))
                     {
                         await SyncStatusDao.DeleteSyncStatus(id, IdMapType.Move);
@@ -77,7 +77,7 @@ namespace gartaVia.Util.Sync
 
         }
 
-        private static async void UpdateEtag(BatchUpdateResult result, string taskSid)
+        private static async Task UpdateEtag(BatchUpdateResult result, string taskSid)
         {
             // No-op when the result is missing or has no etag for this task.
             if (result?.Id2etag != null && result.Id2etag.ContainsKey(taskSid))
