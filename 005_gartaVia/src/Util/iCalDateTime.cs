@@ -39,8 +39,8 @@ namespace gartaVia.Util
         public ICalendar Calendar { get; set; }
 
         /// <summary>
-        /// Date, Value and the component properties from Year down to Millisecond are stored
-        /// independently, so a caller must set every part it later reads.
+        /// The constructor sets Date, Value and the component properties from its date. They are
+        /// stored independently, so a caller that sets one must set every part it later reads.
         /// </summary>
         public DateTime Date { get; set; }
 
@@ -86,6 +86,17 @@ namespace gartaVia.Util
         public iCalDateTime(DateTime dateTime)
         {
             this.dateTime = dateTime;
+            Value = dateTime;
+            Date = dateTime.Date;
+            Year = dateTime.Year;
+            Month = dateTime.Month;
+            Day = dateTime.Day;
+            Hour = dateTime.Hour;
+            Minute = dateTime.Minute;
+            Second = dateTime.Second;
+            Millisecond = dateTime.Millisecond;
+            DayOfWeek = dateTime.DayOfWeek;
+            Ticks = dateTime.Ticks;
         }
 
         /// <summary>
