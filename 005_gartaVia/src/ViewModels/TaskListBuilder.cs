@@ -196,7 +196,7 @@ namespace gartaVia.ViewModels
         public async Task GetAvatarUrl()
         {
             //先用本地的数据赋值给任务
-            AddAvatarInTaskList();
+            await AddAvatarInTaskList();
             //再去请求数据库中是否有最新信息
             if (originalProjectListItemViewModel.id != null &&
                 originalProjectListItemViewModel.id != "" &&
@@ -214,11 +214,11 @@ namespace gartaVia.ViewModels
                         }
                     }
                     //第二次赋值
-                    AddAvatarInTaskList();
+                    await AddAvatarInTaskList();
                 }
             }
         }
-        private async void AddAvatarInTaskList()
+        private async Task AddAvatarInTaskList()
         {
             try
             {
@@ -458,7 +458,7 @@ namespace gartaVia.ViewModels
                 {
                     if (item.startDate.HasValue && item.startDate.Value.Year != 1)
                     {
-                        if ((item.startDate.Value - DateTime.Now).Days < 0)
+                        if ((item.startDate.Value.Date - DateTime.Now.Date).Days < 0)
                         {
                             AddGroupItemInTaskClassifyDictionary((-30006).ToString(), item);
                             continue;
