@@ -188,7 +188,7 @@ namespace gartaVia.ViewModels
         }
         public string DropLineVisibility { get { if (dropLineVisibility == null) { return Collapsed; } else { return dropLineVisibility; } } set { dropLineVisibility = value; OnPropertyChanged("DropLineVisibility"); } }
 
-        public string DropLineVerticalAlignment { get { return dropLineVerticalAlignment; } set { dropLineVerticalAlignment = value; OnPropertyChanged("dropLineVerticalAlignment"); } }
+        public string DropLineVerticalAlignment { get { return dropLineVerticalAlignment; } set { dropLineVerticalAlignment = value; OnPropertyChanged("DropLineVerticalAlignment"); } }
 
         public TaskViewModel()
         {
@@ -368,7 +368,7 @@ namespace gartaVia.ViewModels
             var task = new TaskModel();
             task._Id = _Id;
             task.id = Utils.GetGuid();
-            task.id = id;
+            if (!string.IsNullOrEmpty(id)) task.id = id;
             task.content = Content;
             task.sortOrder = sortOrder;
             task.desc = Desc;
@@ -401,7 +401,7 @@ namespace gartaVia.ViewModels
                 {
                     newTask.id = Utils.GetGuid();
                 }
-                newTask.id = id;
+                else newTask.id = id;
                 newTask.assignee = string.IsNullOrWhiteSpace(Assignee) ? (originalTask != null ? originalTask.assignee : null) : Assignee;
                 newTask.etag = originalTask != null ? originalTask.etag : null;
                 newTask.content = Content;
@@ -463,7 +463,7 @@ namespace gartaVia.ViewModels
                 {
                     newTask.id = Utils.GetGuid();
                 }
-                newTask.id = id;
+                else newTask.id = id;
                 newTask.assignee = originalTask != null ? originalTask.assignee : null;
                 newTask.content = Content;
                 newTask.sortOrder = sortOrder;
