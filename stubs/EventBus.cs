@@ -44,6 +44,14 @@ namespace EventBus
             }
         }
 
+        public void Unregister(object subscriber)
+        {
+            lock (_subscribers)
+            {
+                _subscribers.RemoveAll(s => ReferenceEquals(s.Key, subscriber));
+            }
+        }
+
         public void Post(object eventObject)
         {
             KeyValuePair<object, MethodInfo[]>[] subscribers;

@@ -127,6 +127,12 @@ namespace gartaVia.Views
             base.OnActivated(e);
         }
 
+        protected override void OnClosed(EventArgs e)
+        {
+            eventBus.Unregister(this);
+            base.OnClosed(e);
+        }
+
 
         private async void LoadProjectFolder()
         {
@@ -141,6 +147,8 @@ namespace gartaVia.Views
                 Content = Application.Current.FindResource("Public_None").ToString(),
                 Tag = "NONE"
             });
+
+            folderListComboBox.ItemsSource = gdatas;
 
             if (folders.Count != 0)
             {
@@ -165,8 +173,6 @@ namespace gartaVia.Views
             {
                 folderListComboBox.SelectedIndex = 0;
             }
-
-            folderListComboBox.ItemsSource = gdatas;
         }
 
         private void addCancelButton_Click(object sender, RoutedEventArgs e)
