@@ -12,9 +12,9 @@ namespace gartaVia.Views.Calendar.Month
 
         public static async Task<List<CalendarDisplayModel>> GetCalendarDisplayModels(DateTime startDate, DateTime endDate, bool withCompleted = false)
         {
-            // The cache key is the start day in yyyyMMdd form. endDate is not part of it, and
+            // The cache key is the start and end day in yyyyMMdd form, and
             // entries are never removed.
-            var key = startDate.ToString("yyyyMMdd");
+            var key = startDate.ToString("yyyyMMdd") + "-" + endDate.ToString("yyyyMMdd");
             if (_data.ContainsKey(key)) return _data[key];
             var v = await TaskDao.GetCalendarDisplayModels(startDate, endDate);
             // Checked again after the await because another call may have stored this key
