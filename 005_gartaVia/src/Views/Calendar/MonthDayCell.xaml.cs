@@ -162,7 +162,7 @@ namespace gartaVia.Views.Calendar
             if (avaiCount == 1 && Model.Models.Count >= 1)
             {
                 var singleTask = new TaskBar(Model.Models[0], WidgetMode);
-                TaskPanel.Children.Add(singleTask);
+                AddTaskBar(singleTask);
                 return;
             }
 
@@ -171,7 +171,7 @@ namespace gartaVia.Views.Calendar
 
             showLoadMore = false;
             remainCount = Model.Models.Count - avaiCount;
-            if (remainCount >= 0)
+            if (remainCount > 0)
             {
                 showLoadMore = true;
             }
