@@ -244,6 +244,7 @@ namespace gartaVia.Views.Calendar
         private void StopScrollUp()
         {
             _scrollingUp = false;
+            _startScrollUpTimer.Stop();
             _startScrollUpTimer.Elapsed -= OnStartScrollElapsed;
         }
 
