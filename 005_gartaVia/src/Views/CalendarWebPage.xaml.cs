@@ -164,7 +164,10 @@ namespace gartaVia.Views
 
             if (e.KeyCode == System.Windows.Forms.Keys.Back)
             {
-                key = System.Windows.Forms.Keys.Back;
+                var active = calendarWebBrowser.Document?.ActiveElement;
+                string tag = active?.TagName?.ToUpperInvariant();
+                bool editable = tag == "INPUT" || tag == "TEXTAREA";
+                key = editable ? System.Windows.Forms.Keys.None : System.Windows.Forms.Keys.Back;
             }
         }
 
