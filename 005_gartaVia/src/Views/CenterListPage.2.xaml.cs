@@ -141,7 +141,7 @@ namespace gartaVia.Views
                 {
                     int.Parse(customChooseRepeatUnitTimePopupTextBox.Text);
                 }
-                catch (FormatException)
+                catch (Exception ex) when (ex is FormatException || ex is OverflowException)
                 {
                     customChooseRepeatUnitTimePopupTextBox.Text = "1";
                 }
@@ -352,7 +352,7 @@ namespace gartaVia.Views
                             }
                             else
                             {
-                                repeatUnitTimeDay.Insert(repeatUnitTimeDay.IndexOf(Application.Current.FindResource("Center_Custom_Choose_Repeat_Unit_Month_By_Week_Popup_Grid_ListViewItem_Last").ToString()), Application.Current.FindResource("Public_Day1").ToString());
+                                repeatUnitTimeDay = repeatUnitTimeDay.Insert(repeatUnitTimeDay.IndexOf(Application.Current.FindResource("Center_Custom_Choose_Repeat_Unit_Month_By_Week_Popup_Grid_ListViewItem_Last").ToString()), Application.Current.FindResource("Public_Day1").ToString());
                             }
                         }
                     }
