@@ -159,17 +159,21 @@ namespace gartaVia.Views {
       if (!string.IsNullOrWhiteSpace(parsertask.repeatFlag)) {
         var rRuleUtils = new RRuleUtils(parsertask.repeatFlag, "2", parsertask.startDate);
         var rRuleString = rRuleUtils.RRule2String();
+        var matched = false;
         foreach (var comboBoxItem in chooseRepeatPopupComboBox.Items) {
           if (((ComboBoxItem)comboBoxItem).Content.ToString() == rRuleString) {
             chooseRepeatPopupComboBox.SelectedItem = comboBoxItem;
             chooseRepeatPopupButton.Content = rRuleString;
             customChooseRepeatPopupTextBlock.Visibility = Visibility.Collapsed;
-            return;
+            matched = true;
+            break;
           }
         }
-        chooseRepeatPopupButton.Content = Application.Current.FindResource("Public_Custom").ToString();
-        customChooseRepeatPopupTextBlock.Text = rRuleString;
-        customChooseRepeatPopupTextBlock.Visibility = Visibility.Visible;
+        if (!matched) {
+          chooseRepeatPopupButton.Content = Application.Current.FindResource("Public_Custom").ToString();
+          customChooseRepeatPopupTextBlock.Text = rRuleString;
+          customChooseRepeatPopupTextBlock.Visibility = Visibility.Visible;
+        }
       }
       #endregion
 
@@ -443,6 +447,7 @@ namespace gartaVia.Views {
 
     private void MenuGrid_MouseLeave(object sender, MouseEventArgs e) {
       //鼠标划出菜单时挂上事件，点击页面时收起菜单栏
+      page.PreviewMouseLeftButtonUp -= page_PreviewMouseLeftButtonUp;
       page.PreviewMouseLeftButtonUp += page_PreviewMouseLeftButtonUp;
     }
 
