@@ -264,7 +264,7 @@ namespace gartaVia.Views
                     task.projectId = newDropSection.SectionId;
                     await SyncStatusDao.AddMoveProjectStatus(projectData.DisplayListTask[oldDropIndex2].id, oldProject);
                     await SyncStatusDao.AddSyncStatus(projectData.DisplayListTask[oldDropIndex2].id, SyncStatus.Modify);
-                    TaskListDiffer.Merge(projectData, task, ModifyType.Modify);
+                    await TaskListDiffer.Merge(projectData, task, ModifyType.Modify);
                     await TaskDao.UpdateOrInsertTaskByIdListDBAsync(task);
 
                     NeedSync(needSyncNum);
@@ -334,7 +334,7 @@ namespace gartaVia.Views
                                 nowOrder = projectData.DisplayListTask[newDropIndex].SortOrderInDate - 102400;
                             }
                             else if (
-                                projectData.DisplayListTask[newDropIndex + 1].Section.Name != newDropSection.Name
+                                projectData.DisplayListTask[newDropIndex].Section.Name != newDropSection.Name
                                 )//拖拽到最后一行
                             {
                                 nowOrder = projectData.DisplayListTask[newDropIndex - 1].SortOrderInDate + 102400;
@@ -438,7 +438,7 @@ namespace gartaVia.Views
                     task.status = TaskStatus.Normal;
                 }
                 await SyncStatusDao.AddSyncStatus(projectData.DisplayListTask[oldDropIndex2].id, SyncStatus.Normal);
-                TaskListDiffer.Merge(projectData, task, ModifyType.Modify);
+                await TaskListDiffer.Merge(projectData, task, ModifyType.Modify);
                 await TaskDao.UpdateOrInsertTaskByIdListDBAsync(task);
 
                 NeedSync(needSyncNum);
@@ -461,7 +461,7 @@ namespace gartaVia.Views
                     task.priority = newDropSection.Ordinal;
                 }
                 await SyncStatusDao.AddSyncStatus(projectData.DisplayListTask[oldDropIndex2].id, SyncStatus.Normal);
-                TaskListDiffer.Merge(projectData, task, ModifyType.Modify);
+                await TaskListDiffer.Merge(projectData, task, ModifyType.Modify);
                 await TaskDao.UpdateOrInsertTaskByIdListDBAsync(task);
 
                 NeedSync(needSyncNum);
@@ -484,7 +484,7 @@ namespace gartaVia.Views
                     task.assignee = newDropSection.SectionUserId;
                 }
                 await SyncStatusDao.AddSyncStatus(projectData.DisplayListTask[oldDropIndex2].id, SyncStatus.Normal);
-                TaskListDiffer.Merge(projectData, task, ModifyType.Modify);
+                await TaskListDiffer.Merge(projectData, task, ModifyType.Modify);
                 await TaskDao.UpdateOrInsertTaskByIdListDBAsync(task);
 
                 NeedSync(needSyncNum);
