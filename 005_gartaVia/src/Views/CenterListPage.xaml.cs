@@ -226,7 +226,9 @@ namespace gartaVia.Views
             this.projectIdentity = selectedProject;
 
 
-            this.projectData = await this.taskDataProvider.GetProjectDataWithCompleted(selectedProject);
+            var loadedData = await this.taskDataProvider.GetProjectDataWithCompleted(selectedProject);
+            if (!ReferenceEquals(this.projectIdentity, selectedProject)) return;
+            this.projectData = loadedData;
             this.SetAddTaskDefault(this.projectData);
             if ("_special_id_group_all".Equals(selectedProject.Id))
             {
@@ -239,6 +241,7 @@ namespace gartaVia.Views
             if (this.projectData == null) return;
 
             await this.projectData.Sort(selectedProject.SortType);
+            if (!ReferenceEquals(this.projectIdentity, selectedProject)) return;
 
             var oldSelectTask = new List<object>();
             if (this.taskListView.SelectedItems != null && !isNewProject)
