@@ -248,9 +248,13 @@ namespace gartaVia.Views.Config
                     }
                     var story = (Storyboard) FindResource("ShowHelpText");
                     var hideStory = (Storyboard) FindResource("HideHelpText");
+                    EventHandler onShown = null;
+                    EventHandler onHidden = null;
+                    onShown = (obj, args) => { story.Completed -= onShown; JumpToHelp.BeginStoryboard(hideStory); };
+                    onHidden = (obj, args) => { hideStory.Completed -= onHidden; JumpToHelp.Visibility = Visibility.Collapsed; };
+                    story.Completed += onShown;
+                    hideStory.Completed += onHidden;
                     JumpToHelp.BeginStoryboard(story);
-                    story.Completed += (obj, args) => { JumpToHelp.BeginStoryboard(hideStory); };
-                    hideStory.Completed += (obj, args) => { JumpToHelp.Visibility = Visibility.Collapsed; };
 
                     return;
                 }
