@@ -111,7 +111,7 @@ namespace gartaVia.Views
                 if (!Utils.IsEmptyDate(_pattern.Until))
                 {
                     customChooseRepeatEndModePopupComboBox.SelectedIndex = 1;
-                    customChooseRepeatEndDatePopupDatePicker.SelectedDate = _pattern.Until;
+                    customChooseRepeatEndDatePopupDatePicker.SelectedDate = _pattern.Until.Kind == DateTimeKind.Utc ? _pattern.Until.ToLocalTime() : _pattern.Until;
                 }
             }
 
@@ -279,7 +279,7 @@ namespace gartaVia.Views
                             break;
                     }
                     r.ByDay = dayOfWeekList;
-                    detail += ((ComboBoxItem)customChooseRepeatUnitMonthByWeekNumPopupGridComboBox.SelectedItem).Content + " " + ((ComboBoxItem)customChooseRepeatUnitMonthByWeekDayPopupGridComboBox.SelectedItem).Content;
+                    detail += (customChooseRepeatUnitMonthByWeekNumPopupGridComboBox.SelectedItem != null ? ((ComboBoxItem)customChooseRepeatUnitMonthByWeekNumPopupGridComboBox.SelectedItem).Content + " " : "") + ((ComboBoxItem)customChooseRepeatUnitMonthByWeekDayPopupGridComboBox.SelectedItem).Content;
                 }
             }
 
@@ -302,11 +302,11 @@ namespace gartaVia.Views
                     }
 
                     deadline = Application.Current.FindResource("Center_Until").ToString() +
-                               r.Until.Year +
+                               r.Until.ToLocalTime().Year +
                                Application.Current.FindResource("Public_Year") +
-                               r.Until.Month +
+                               r.Until.ToLocalTime().Month +
                                Application.Current.FindResource("Public_Month") +
-                               r.Until.Day +
+                               r.Until.ToLocalTime().Day +
                                Application.Current.FindResource("Public_Day1");
                 }
             }
@@ -392,6 +392,10 @@ namespace gartaVia.Views
                     int.Parse(customChooseRepeatUnitTimePopupTextBox.Text);
                 }
                 catch (FormatException)
+                {
+                    customChooseRepeatUnitTimePopupTextBox.Text = "1";
+                }
+                catch (OverflowException)
                 {
                     customChooseRepeatUnitTimePopupTextBox.Text = "1";
                 }
