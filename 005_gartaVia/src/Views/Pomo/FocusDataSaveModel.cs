@@ -53,7 +53,7 @@ namespace gartaVia.Views.Pomo
                     var cur = Utils.GetTotalSecond(start, end);
                     total += cur;
                     if (type == 1 && total > 4 * 60 * 60)
-                        end = start.AddSeconds(4 * 60 * 60 + cur - total);
+                        end = start.AddSeconds(Math.Max(0, 4 * 60 * 60 + cur - total));
                     if (piece.IsHabit)
                     {
                         var model = await HabitDao.GetHabitById(piece.Id);
