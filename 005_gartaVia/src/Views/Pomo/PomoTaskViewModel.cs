@@ -78,7 +78,12 @@ namespace gartaVia.Views.Pomo
                 Title = "";
                 return;
             }
-            var task = await Dal.TaskDao.GetThinTaskById(_taskId);
+            var id = _taskId;
+            var task = await Dal.TaskDao.GetThinTaskById(id);
+            if (id != _taskId)
+            {
+                return;
+            }
             Title = task != null ? task.title : "";
         }
 
