@@ -58,6 +58,7 @@ namespace gartaVia.Views.Pomo
             }
             else
             {
+                _originalEstimatedCount = 0;
                 this.DataContext = new Models.PomodoroSummaryModel()
                 {
                     userId = Utils.GetCurrentUserId().ToString(),
@@ -147,12 +148,12 @@ namespace gartaVia.Views.Pomo
             }
         }
 
-        private void OnTextKeyDown(object sender, KeyEventArgs e)
+        private async void OnTextKeyDown(object sender, KeyEventArgs e)
         {
             switch (e.Key)
             { 
                 case Key.Enter:
-                    this.TrySaveAndClose();
+                    await this.TrySaveAndClose();
                     break;
                 case Key.Escape:
                     this.Cancel?.Invoke(this, null);
