@@ -154,6 +154,7 @@ namespace gartaVia.Views
                 if (this._lastDropIndex != -1)
                 {
                     this._projectListData[this._lastDropIndex].DropSelected = Visibility.Hidden.ToString();
+                    this._lastDropIndex = -1;
                 }
             }
         }
@@ -366,7 +367,7 @@ namespace gartaVia.Views
             {
                 result = (await TaskDao.GetAllTaskCount()) > 0;
             }
-            if (result || ShowStatus.Hide == initListId)
+            if (result || ShowStatus.Show == initListId)
             {
                 _selectedProject = ProjectIdentity.CreateAllProject();
             }
@@ -1517,6 +1518,7 @@ namespace gartaVia.Views
                     this.ProjectDragPopup.DataContext = model;
                     this.ProjectDragPopup.Tag = model;
                     _dragId = model.id;
+                    _dropId = model.id;
                     if (model.Type == ListItemType.ProjectGroup && ((ProjectGroupModel)model.Entity).open)
                     {
                         _projectGroupChanged = true;
