@@ -69,7 +69,8 @@ namespace gartaVia.Views
             if (!e.SourceDataObject.GetDataPresent(DataFormats.UnicodeText, true)) return;
 
             string content = e.SourceDataObject.GetData(DataFormats.UnicodeText) as string;
-            AddTaskRichTextBox.AppendText(content);
+            AddTaskRichTextBox.Selection.Text = content ?? string.Empty;
+            AddTaskRichTextBox.CaretPosition = AddTaskRichTextBox.Selection.End;
         }
 
         private void InitAddWindowStyle()
@@ -127,6 +128,7 @@ namespace gartaVia.Views
             if (SetPriorityPopup.IsOpen)
             {
                 SetPriorityPopup.IsOpen = false;
+                AddTaskRichTextBox.LostFocus += TaskTextLostFocus;
                 return;
             }
             var dialog = new SetPriorityDialog(SetPriorityPopup);
@@ -252,6 +254,10 @@ namespace gartaVia.Views
                     var keyIndex = GetKeyIndex(_dateNames, key);
                     if (keyIndex >= 0 && keyIndex < _dateValues.Count)
                     {
+                        if (_model.TimeData == null)
+                        {
+                            _model.TimeData = new TimeData();
+                        }
                         _model.TimeData.StartDate = _dateValues[keyIndex];
                         _model.TimeData.DueDate = null;
                         _model.TimeData.IsAllDay = true;
@@ -523,6 +529,8 @@ namespace gartaVia.Views
 
         private void TaskTextGotFocus(object sender, RoutedEventArgs e)
         {
+            AddTaskRichTextBox.LostFocus -= TaskTextLostFocus;
+            AddTaskRichTextBox.LostFocus += TaskTextLostFocus;
             OperationPanel.Visibility = Visibility.Visible;
             TextBorder.Stroke = (Brush)ThemeUtil.FindColorInResource("color_primary");
             if (string.IsNullOrEmpty(GetTitle()) && !string.IsNullOrEmpty(_model.Tag))
@@ -645,7 +653,7 @@ namespace gartaVia.Views
 
         private void ShowDatePopup()
         {
-            if (_dateNames == null || _dateNames.Count == 0)
+            if (_dateNames == null || _dateNames.Count == 0 || _dateValues == null || _dateValues.Count == 0 || _dateValues[0] != DateTime.Today)
             {
                 InitDateList();
             }
