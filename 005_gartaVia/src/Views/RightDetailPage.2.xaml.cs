@@ -87,6 +87,10 @@ namespace gartaVia.Views
                     }
                     reminderStringList.Add(sb.ToString());
                 }
+                else
+                {
+                    reminderStringList.Add("");
+                }
 
             }
             if (reminderStringList.GroupBy(p => p).ToList().Count() > 1)
