@@ -374,7 +374,7 @@ namespace gartaVia.Views
             TaskDetailMoveContextMenu.Items.Clear();
             try
             {
-                var currentProject = projectSaveList.FirstOrDefault(p => p.id == projectId);
+                var currentProject = projectSaveList.First(p => p.id == projectId);
                 SetProjectDisplayName(currentProject);
             }
             catch (InvalidOperationException)
