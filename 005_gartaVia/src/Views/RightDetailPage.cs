@@ -71,6 +71,7 @@ namespace gartaVia.Views
                 }
                 catch (Exception ex)
                 {
+                    Utils.Toast(ex.Message);
                 }
             }
             else
@@ -97,6 +98,7 @@ namespace gartaVia.Views
                      try {
                         File.Copy(selectAttachment.LocalPath, foldPath, true);
                      }catch (IOException ioExecption) {
+                        Utils.Toast(ioExecption.Message);
                      }
                 }
             }
@@ -110,6 +112,12 @@ namespace gartaVia.Views
                 attachmentProvider.displayAttachmentList.FirstOrDefault(p => p.id == headerId[0]);
             if (selectAttachment != null)
             {
+                if (e.Error != null || e.Cancelled)
+                {
+                    selectAttachment.ProgressBarVisibility = "Collapsed";
+                    selectAttachment.DownloadVisibility = "Visible";
+                    return;
+                }
                 if (selectAttachment.FileType == "IMAGE")
                 {
                     selectAttachment.SaveVisibility = "Visible";
@@ -269,6 +277,7 @@ namespace gartaVia.Views
                 }
                 
             } catch (Exception exc) {
+                Utils.Toast(exc.Message);
             }
         }
 
