@@ -24,8 +24,8 @@ namespace gartaVia.Views.TaskList
         private bool _canEdit = true;
         private DisplayItemController _controller;
         /// <summary>
-        /// Title as bound. IsTitleChanged compares against it, and it is refreshed only when the
-        /// DataContext changes.
+        /// Title as bound. IsTitleChanged compares against it, and it is refreshed when the
+        /// DataContext changes or a title change is saved.
         /// </summary>
         private string _originalTitle;
         protected bool IsTitleInFocus;
@@ -231,6 +231,7 @@ namespace gartaVia.Views.TaskList
             if (IsTitleChanged())
             {
                 TaskService.SaveTaskTitle(GetData()?.Id, TitleTextBox.Text);
+                _originalTitle = TitleTextBox.Text;
             }
         }
         private async void OnCheckBoxClick(object sender, MouseButtonEventArgs e)
