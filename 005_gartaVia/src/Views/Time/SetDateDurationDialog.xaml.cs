@@ -86,6 +86,7 @@ namespace gartaVia.Views.Time
         private void UncheckAllDay()
         {
             TrySetNextHour(_timeData);
+            NotifyChanged();
             _timeData.Reminders = TimeData.GetDefaultTimeReminders();
         }
 
