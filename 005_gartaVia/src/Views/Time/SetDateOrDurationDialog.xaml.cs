@@ -67,7 +67,7 @@ namespace gartaVia.Views.Time
             _popup.Opened += OnPopupShow;
             _popup.Closed += OnPopupClosed;
 
-            if (Math.Abs(hOffset) >= 0 && Math.Abs(vOffset) >= 0)
+            if (Math.Abs(hOffset) > 0 || Math.Abs(vOffset) > 0)
             {
                 _popup.HorizontalOffset = hOffset;
                 _popup.VerticalOffset = vOffset;
