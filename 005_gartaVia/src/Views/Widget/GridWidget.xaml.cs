@@ -105,7 +105,7 @@ namespace gartaVia.Views.Widget
             catch (Exception)
             {
                 // Any failure in the screen lookup discards both saved coordinates.
-                left = DefaultTop;
+                left = DefaultLeft;
                 top = DefaultTop;
             }
             // Assigning Left and Top raises LocationChanged, which saves them straight back, so a
