@@ -228,6 +228,8 @@ namespace gartaVia.Framework.Lang
 
                         // 触发事件
                         action(args);
+
+                        if (done) break;
                     }
                     catch (Exception e)
                     {
