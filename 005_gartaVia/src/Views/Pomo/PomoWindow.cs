@@ -222,14 +222,23 @@ namespace gartaVia.Views.Pomo
                 Title = "";
                 return;
             }
+            var id = _focusId;
             if (IsHabit)
             {
-                var habitModel = await HabitDao.GetHabitById(_focusId);
+                var habitModel = await HabitDao.GetHabitById(id);
+                if (id != _focusId)
+                {
+                    return;
+                }
                 Title = habitModel?.Name ?? "";
             }
             else
             {
-                var taskModel = await TaskDao.GetThinTaskById(_focusId);
+                var taskModel = await TaskDao.GetThinTaskById(id);
+                if (id != _focusId)
+                {
+                    return;
+                }
                 Title = taskModel?.title ?? "";
             }
         }
