@@ -78,6 +78,12 @@ namespace gartaVia.Views
             base.OnActivated(e);
         }
 
+        protected override void OnClosed(EventArgs e)
+        {
+            eventBus.Unregister(this);
+            base.OnClosed(e);
+        }
+
         private void Window_MouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             if (e.LeftButton == System.Windows.Input.MouseButtonState.Pressed)
