@@ -1178,6 +1178,7 @@ namespace gartaVia.Views
                 }
                 catch (Exception ex)
                 {
+                    Utils.Toast(ex.Message);
                 }
             }
             else
@@ -1209,7 +1210,7 @@ namespace gartaVia.Views
                     }
                     catch (IOException ex)
                     {
-
+                        Utils.Toast(ex.Message);
                     }
                 }
             }
@@ -1224,6 +1225,12 @@ namespace gartaVia.Views
                 var selectAttachment = _attachmentProvider.DisplayAttachmentList.FirstOrDefault(p => headerId != null && p.id == headerId[0]);
                 if (selectAttachment == null)
                 {
+                    return;
+                }
+                if (e.Error != null || e.Cancelled)
+                {
+                    selectAttachment.ProgressBarVisibility = "Collapsed";
+                    selectAttachment.DownloadVisibility = "Visible";
                     return;
                 }
                 if (selectAttachment.FileType == "IMAGE")
@@ -1393,7 +1400,7 @@ namespace gartaVia.Views
             }
             catch (Exception ex)
             {
-
+                Utils.Toast(ex.Message);
             }
         }
 
