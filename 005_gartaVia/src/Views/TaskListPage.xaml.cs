@@ -53,6 +53,7 @@ namespace gartaVia.Views
         private SortProjectData _projectData;
 
         private ProjectIdentity _projectIdentity;
+        private ProjectIdentity _loadingIdentity;
         private ProjectIdentity _lastSelectedProject;
         private QuickAddView _quickAddView;
 
@@ -260,7 +261,10 @@ namespace gartaVia.Views
                 leftProjectListVisibility = Visibility.Collapsed
             }, TimeSpan.Zero);
 
-            _projectData = await _taskDataProvider.GetProjectDataWithCompleted(selectedProject);
+            _loadingIdentity = selectedProject;
+            var projectData = await _taskDataProvider.GetProjectDataWithCompleted(selectedProject);
+            if (!ReferenceEquals(_loadingIdentity, selectedProject)) return;
+            _projectData = projectData;
 
             // When _quickAddView is set, _projectIdentity is already non-null, because a quick-add
             // view is only built inside this method just before the identity is stored. That keeps
