@@ -249,7 +249,7 @@ namespace gartaVia.Views {
                     originalTaskModel.completedTime = null;
                 }
 
-                TaskListDiffer.Merge(projectData, originalTaskModel, ModifyType.Modify);
+                await TaskListDiffer.Merge(projectData, originalTaskModel, ModifyType.Modify);
             }
             else
             {
@@ -304,7 +304,7 @@ namespace gartaVia.Views {
                     await SyncStatusDao.AddTrashTaskStatus(originalTaskModel.id);
                 }
 
-                TaskListDiffer.Merge(projectData, originalTaskModel, repeatTask);
+                await TaskListDiffer.Merge(projectData, originalTaskModel, repeatTask);
             }
             
             await new TaskViewModel(originalTaskModel).UpdateOrInsertTask(true, "", "", "", true);
