@@ -56,7 +56,7 @@ namespace gartaVia.Util
             }
             if (pattern.Until != default(DateTime))
             {
-                text += ", " + Utils.GetString("Center_Until") + pattern.Until.ToString("d", GlobalSettings.Ci);
+                text += ", " + Utils.GetString("Center_Until") + (pattern.Until.Kind == DateTimeKind.Utc ? pattern.Until.ToLocalTime() : pattern.Until).ToString("d", GlobalSettings.Ci);
             }
             if (_repeatFrom == "1")
             {
