@@ -11,7 +11,7 @@ namespace gartaVia
     {
         public static CultureInfo Ci => CultureInfo.InvariantCulture;
 
-        // The lists' sync (issue 16) runs the program's list DAO on the connection a test gives it.
+        // The lists' sync runs the program's list DAO on the connection a test gives it.
         public static SQLite.SQLiteAsyncConnection Connection { get; set; }
     }
 }
@@ -22,7 +22,7 @@ namespace gartaVia.Util
     {
         public static string GetString(string key) => key;
 
-        // TaskHelper (issue 23) copies a repeating task's parts through these, in a WPF file; no test completes one.
+        // TaskHelper copies a repeating task's parts through these, in a WPF file; no test completes one.
         public static Task<TaskDetailItemModel[]> CopyCheckListItem(TaskModel task, TaskDetailItemModel[] items) => throw new NotSupportedException();
         public static Task<TaskReminderModel[]> CopyReminderItem(TaskModel task, TaskReminderModel[] reminders) => throw new NotSupportedException();
         public static Task<AttachmentModel[]> CopyAttachmentItem(TaskModel task, string sourceTaskId) => throw new NotSupportedException();

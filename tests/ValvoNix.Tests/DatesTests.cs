@@ -130,7 +130,7 @@ namespace ValvoNix.Tests
             Assert.Equal(DateTime.Today, parsed.dueDate);
         }
 
-        // issue 17: a rule from the server or another device may repeat by any RRULE frequency.
+        // A rule from the server or another device may repeat by any RRULE frequency.
         [Fact]
         public void RuleOfEveryFrequencyIsReadAndWrittenBack()
         {

@@ -7,7 +7,7 @@ using Xunit;
 namespace ValvoNix.Tests
 {
     /// <summary>
-    /// The start merges Strings.zh-CN.xaml or Strings.zh-TW.xaml over the English Strings.xaml (issue 19).
+    /// The start merges Strings.zh-CN.xaml or Strings.zh-TW.xaml over the English Strings.xaml.
     /// </summary>
     public class LanguageFilesTests
     {
