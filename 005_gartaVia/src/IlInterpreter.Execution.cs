@@ -49,7 +49,7 @@ public partial class IlInterpreter
 
     private void UnwindFrame()
     {
-        if (PopValue().ToInt322() != 0)
+        if (PopValue().ToInt32() != 0)
         {
             Scopes.Pop();
             valueStack.Push(new ObjectValue(pendingException));
@@ -62,7 +62,7 @@ public partial class IlInterpreter
 
     private void ConvertArguments()
     {
-        Type targetType = ResolveType(PopValue().ToInt322());
+        Type targetType = ResolveType(PopValue().ToInt32());
         Operand value = PopValue();
         Operand converted = CoerceToType(value, targetType);
         PushValue(new ObjectValue(converted.GetValue()));
@@ -70,14 +70,14 @@ public partial class IlInterpreter
 
     private void CastTopToType()
     {
-        Type targetType = ResolveType(PopValue().ToInt322());
+        Type targetType = ResolveType(PopValue().ToInt32());
         object value = PopValue().GetValue();
         PushValue(CoerceToType(value, targetType));
     }
 
     private void UnboxValue()
     {
-        Type targetType = ResolveType(PopValue().ToInt322());
+        Type targetType = ResolveType(PopValue().ToInt32());
         Operand operand = PopValue();
         object value = operand.GetValue();
         if (value == null)
@@ -145,7 +145,7 @@ public partial class IlInterpreter
 
     private void PushRuntimeHandle()
     {
-        int token = PopValue().ToInt322();
+        int token = PopValue().ToInt32();
         int table = token >> 24;
         switch (table)
         {
@@ -198,7 +198,7 @@ public partial class IlInterpreter
 
     private void CheckCastTop()
     {
-        Type targetType = ResolveType(PopValue().ToInt322());
+        Type targetType = ResolveType(PopValue().ToInt32());
         Operand operand = PopValue();
         if (!IsOfType(operand.GetValue(), targetType))
         {
@@ -209,7 +209,7 @@ public partial class IlInterpreter
 
     private void ReplaceMismatchedWithNull()
     {
-        Type targetType = ResolveType(PopValue().ToInt322());
+        Type targetType = ResolveType(PopValue().ToInt32());
         Operand operand = PopValue();
         if (!IsOfType(operand.GetValue(), targetType))
         {
@@ -299,7 +299,7 @@ public partial class IlInterpreter
             return Convert.ToInt16(GetValue());
         }
 
-        public virtual int ToInt322()
+        public virtual int ToInt32()
         {
             return Convert.ToInt32(GetValue());
         }
@@ -431,7 +431,7 @@ public partial class IlInterpreter
             return (short)intValue;
         }
 
-        public override int ToInt322()
+        public override int ToInt32()
         {
             return intValue;
         }

@@ -90,7 +90,7 @@ public partial class IlInterpreter
             return (short)longValue;
         }
 
-        public override int ToInt322() {
+        public override int ToInt32() {
             return (int)longValue;
         }
 
@@ -198,7 +198,7 @@ public partial class IlInterpreter
             return (short)floatValue;
         }
 
-        public override int ToInt322() {
+        public override int ToInt32() {
             return (int)floatValue;
         }
 
@@ -285,7 +285,7 @@ public partial class IlInterpreter
             return (short)doubleValue;
         }
 
-        public override int ToInt322() {
+        public override int ToInt32() {
             return (int)doubleValue;
         }
 
@@ -378,7 +378,7 @@ public partial class IlInterpreter
         }
 
         public override BoxedValueBase AsTypedValue() {
-            return new Int32Value(ToInt322());
+            return new Int32Value(ToInt32());
         }
 
         public override sbyte ToSByte() {
@@ -397,7 +397,7 @@ public partial class IlInterpreter
             return (ushort)shortValue;
         }
 
-        public override int ToInt322() {
+        public override int ToInt32() {
             return shortValue;
         }
 

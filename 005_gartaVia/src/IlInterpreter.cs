@@ -20,8 +20,8 @@ public partial class IlInterpreter
 				}
 				else
 				{
-					int x = left.ToInt322();
-					int y = right.ToInt322();
+					int x = left.ToInt32();
+					int y = right.ToInt32();
 					result = checkOverflow ? checked(x - y) : unchecked(x - y);
 				}
 				return new Int32Value(result);
@@ -38,8 +38,8 @@ public partial class IlInterpreter
 				}
 				else
 				{
-					int x = left.ToInt322();
-					int y = right.ToInt322();
+					int x = left.ToInt32();
+					int y = right.ToInt32();
 					offset = checkOverflow ? checked(x - y) : unchecked(x - y);
 				}
 				PointerValue pointer = left.GetTypeCode() != typeCode ? (PointerValue)right : (PointerValue)left;
@@ -120,8 +120,8 @@ public partial class IlInterpreter
 				}
 				else
 				{
-					int x = left.ToInt322();
-					int y = right.ToInt322();
+					int x = left.ToInt32();
+					int y = right.ToInt32();
 					result = checkOverflow ? checked(x * y) : unchecked(x * y);
 				}
 				return new Int32Value(result);
@@ -177,8 +177,8 @@ public partial class IlInterpreter
 				}
 				else
 				{
-					int x = left.ToInt322();
-					int y = right.ToInt322();
+					int x = left.ToInt32();
+					int y = right.ToInt32();
 					result = x / y;
 				}
 				return new Int32Value(result);
@@ -231,8 +231,8 @@ public partial class IlInterpreter
 			}
 			else
 			{
-				int x = left.ToInt322();
-				int y = right.ToInt322();
+				int x = left.ToInt32();
+				int y = right.ToInt32();
 				return new Int32Value(x % y);
 			}
 		case TypeCode.Int64:
@@ -260,8 +260,8 @@ public partial class IlInterpreter
 		{
 		case TypeCode.Int32:
 			{
-				int x = left.ToInt322();
-				int y = right.ToInt322();
+				int x = left.ToInt32();
+				int y = right.ToInt32();
 				return new Int32Value(x ^ y);
 			}
 		case TypeCode.Int64:

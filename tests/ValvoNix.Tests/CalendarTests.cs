@@ -35,10 +35,10 @@ namespace ValvoNix.Tests
             const double width = 100;
 
             // x 330 is in the fourth column; the sections hand on its left edge less 2 px.
-            var left = GeoHelper.CalHorizontolOffset(330, width);
+            var left = GeoHelper.CalHorizontalOffset(330, width);
             Assert.Equal(GeoHelper.TimeLineWidth + 200, left);
             Assert.Equal(monday.AddDays(2), GeoHelper.TranslateDate(left - 2, monday, width));
-            Assert.Equal(monday.AddDays(6), GeoHelper.TranslateDate(GeoHelper.CalHorizontolOffset(5000, width) - 2, monday, width));
+            Assert.Equal(monday.AddDays(6), GeoHelper.TranslateDate(GeoHelper.CalHorizontalOffset(5000, width) - 2, monday, width));
             Assert.Null(GeoHelper.TranslateDate(GeoHelper.TimeLineWidth + 700, monday, width));
 
             // 88 px an hour: 10:20 is drawn at 909 px and snaps back to 10:15; the day ends at 23:45.

@@ -25,9 +25,9 @@ public class UtcDateTimeWithMillConverter : DateTimeConverterBase
 	public static string GetConverterValue(DateTime date)
 	{
 		var timeZone = date.ToString("zzz", CultureInfo.InvariantCulture).Replace(":", "");
-		var finnal =
+		var final =
 			$"yyyy'-'MM'-'dd'T'HH':'mm':'ss.fff'{timeZone}'";
-		return finnal;
+		return final;
 	}
 
 	private static IsoDateTimeConverter GetConverter(DateTime date)

@@ -15,7 +15,7 @@ namespace gartaVia.Util
         /// <summary>
         /// False when the shortcut could not be written.
         /// </summary>
-        public static bool CreatShortCut(string dir, string args = "")
+        public static bool CreateShortcut(string dir, string args = "")
         {
             try
             {
@@ -32,7 +32,7 @@ namespace gartaVia.Util
             }
         }
 
-        public static void DeleteShutCut(string dir, string name)
+        public static void DeleteShortcut(string dir, string name)
         {
             try
             {
@@ -51,7 +51,7 @@ namespace gartaVia.Util
         /// <summary>
         /// The arguments the shortcut starts the program with; "" when there is no shortcut.
         /// </summary>
-        public static string GetShutcutArgs(string dir)
+        public static string GetShortcutArgs(string dir)
         {
             var path = PathOf(dir, Name);
             if (!File.Exists(path))

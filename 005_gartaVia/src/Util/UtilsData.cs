@@ -40,7 +40,7 @@ namespace gartaVia.Util
         /// Stores the signed-in user's inbox when it is not stored yet, and keeps its local _Id in
         /// Settings.InBoxId. The server holds every account's inbox, so the list is not sent.
         /// </summary>
-        public static async Task CreatInbox()
+        public static async Task CreateInbox()
         {
             var inbox = await ProjectDao.QueryProjectListDbByIdAsync(GetInboxId()) ?? new ProjectModel
             {

@@ -464,7 +464,7 @@ namespace gartaVia.ViewModels
         private string folderExpandVisibility { get; set; }
 
         private string switchToProjectButtonForeground { get; set; }
-        private string switchToCsltButtonForeground { get; set; }
+        private string switchToCslButtonForeground { get; set; }
 
         private string switchToTagButtonForeground { get; set; }
 
@@ -832,12 +832,12 @@ namespace gartaVia.ViewModels
         {
             get
             {
-                if (!string.IsNullOrWhiteSpace(switchToCsltButtonForeground)) return switchToCsltButtonForeground;
+                if (!string.IsNullOrWhiteSpace(switchToCslButtonForeground)) return switchToCslButtonForeground;
                 return ThemeUtil.FindColorInResource("text_foreground_black_85").ToString();
             }
             set
             {
-                switchToCsltButtonForeground = value;
+                switchToCslButtonForeground = value;
                 OnPropertyChanged("SwitchToCslButtonForeground");
             }
         }

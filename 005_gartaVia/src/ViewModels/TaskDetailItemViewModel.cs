@@ -86,7 +86,7 @@ namespace gartaVia.ViewModels
             return TaskDetailItemDao.UpdateOrInsertTaskDetailItemModelListDBByIDAsync(_model);
         }
 
-        public async Task DeleteTaskDetailtem()
+        public async Task DeleteTaskDetailItem()
         {
             await TaskDetailItemDao.DeleteChecklistItem(_model.id);
         }

@@ -24,7 +24,7 @@ namespace gartaVia.ViewModels
         private bool isLabel;
 
         private TaskModel originalTaskModel { get; set; }
-        private TaskServerModel originalTasServerkModel{get;set;}
+        private TaskServerModel originalTaskServerModel{get;set;}
 
         public int _Id { get; set; }
 

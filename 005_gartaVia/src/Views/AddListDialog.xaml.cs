@@ -312,16 +312,16 @@ namespace gartaVia.Views
                     var projectList =
                         ProjectMoveListViewModel.GetProjectUseToOrderList(
                             await ProjectDao.GetProjectListDBWithoutClosedAsync(), projectGroupList);
-                    int oldProbjectIndex =
+                    int oldProjectIndex =
                         projectList.IndexOf(projectList.FirstOrDefault(p => p.id == oldGroupId));
-                    if (oldProbjectIndex == 0)
+                    if (oldProjectIndex == 0)
                     {
                         projectViewModel.sortOrder = projectList[0].sortOrder - 10000;
                     }
                     else
                     {
-                        projectViewModel.sortOrder = (projectList[oldProbjectIndex].sortOrder +
-                                                 projectList[oldProbjectIndex - 1].sortOrder) / 2;
+                        projectViewModel.sortOrder = (projectList[oldProjectIndex].sortOrder +
+                                                 projectList[oldProjectIndex - 1].sortOrder) / 2;
                     }
                 }
                 else

@@ -36,7 +36,7 @@ namespace gartaVia.Views
          * 根据SortType设置进行分类
          */
         #region Drag's other method
-        private void DrowLineOnMouseItem(int newDropIndex, TaskViewModel temp, Rect bounds, Point mousePos)
+        private void DrawLineOnMouseItem(int newDropIndex, TaskViewModel temp, Rect bounds, Point mousePos)
         {
             var half_height = bounds.Height / 2;
             var item_mouse_pos = mousePos.Y / half_height;

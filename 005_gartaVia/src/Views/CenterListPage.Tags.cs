@@ -441,7 +441,7 @@ namespace gartaVia.Views
 
                     if (newDropIndex!=-1)
                     {
-                        DisPlayDropLine(newDropIndex, e);
+                        DisplayDropLine(newDropIndex, e);
                     }
                 }
 
@@ -456,7 +456,7 @@ namespace gartaVia.Views
             }
         }
 
-        private void DisPlayDropLine(int newDropIndex, MouseEventArgs e)
+        private void DisplayDropLine(int newDropIndex, MouseEventArgs e)
         {
             ListViewItem curItem = ListViewDropManage.GetListViewItem(taskListView, newDropIndex);
             if (newDropIndex < 0 || newDropIndex >= projectData.DisplayListTask.Count)
@@ -477,32 +477,32 @@ namespace gartaVia.Views
             switch (projectData.SortType)
             {
                 case SortType.sortOrder:
-                    DisPlayDropLineOrderByProject(newDropIndex, vm, bounds, mousPos);
+                    DisplayDropLineOrderByProject(newDropIndex, vm, bounds, mousPos);
                     break;
                 case SortType.title:
-                    DisPlayDropLineOrderByTitle(newDropIndex, vm, bounds, mousPos);
+                    DisplayDropLineOrderByTitle(newDropIndex, vm, bounds, mousPos);
                     break;
                 case SortType.dueDate:
-                    DisPlayDropLineOrderByDueDate(newDropIndex, vm, bounds, mousPos);
+                    DisplayDropLineOrderByDueDate(newDropIndex, vm, bounds, mousPos);
                     break;
                 case SortType.project:
                 case SortType.priority:
                 case SortType.assignee:
-                    DisPlayDropLineOrderByPriority(newDropIndex, vm, bounds, mousPos);
+                    DisplayDropLineOrderByPriority(newDropIndex, vm, bounds, mousPos);
                     break; 
                 default:break; 
             }
         }
 
-        private void DisPlayDropLineOrderBySortOrder(int newDropIndex, TaskViewModel lastTask, Rect bounds, Point mousePos)
+        private void DisplayDropLineOrderBySortOrder(int newDropIndex, TaskViewModel lastTask, Rect bounds, Point mousePos)
         {
             if (lastTask.Section.Name == "empty")
             {
-                DrowLineOnMouseItem(newDropIndex, lastTask, bounds, mousePos);
+                DrawLineOnMouseItem(newDropIndex, lastTask, bounds, mousePos);
             }
             else if (oldDropSection.Name == "empty" && lastTask.Section.Name == Utils.GetString("Public_Completed_b"))
             {
-                DrowLineOnSectionHeader(newDropIndex, lastTask.Section); 
+                DrawLineOnSectionHeader(newDropIndex, lastTask.Section); 
             }
             else if (oldDropSection.Name == Utils.GetString("Public_Completed_b") && lastTask.Section.Name == Utils.GetString("Public_Completed_b"))
             {
@@ -510,15 +510,15 @@ namespace gartaVia.Views
             }
         }
 
-        private void DisPlayDropLineOrderByProject(int newDropIndex, TaskViewModel lastTask, Rect bounds, Point mousePos)
+        private void DisplayDropLineOrderByProject(int newDropIndex, TaskViewModel lastTask, Rect bounds, Point mousePos)
         {
             if (lastTask.Section.Name != Utils.GetString("Public_Completed_b"))
             {
-                DrowLineOnMouseItem(newDropIndex, lastTask, bounds, mousePos);
+                DrawLineOnMouseItem(newDropIndex, lastTask, bounds, mousePos);
             }
             else if (oldDropSection.Name != Utils.GetString("Public_Completed_b") && lastTask.Section.Name == Utils.GetString("Public_Completed_b"))
             {
-                DrowLineOnSectionHeader(newDropIndex, lastTask.Section);
+                DrawLineOnSectionHeader(newDropIndex, lastTask.Section);
             }
             else if (oldDropSection.Name == Utils.GetString("Public_Completed_b") && lastTask.Section.Name == Utils.GetString("Public_Completed_b"))
             {
@@ -526,17 +526,17 @@ namespace gartaVia.Views
             }
         }
         //按时间排序
-        private void DisPlayDropLineOrderByDueDate(int newDropIndex, TaskViewModel lastTask, Rect bounds, Point mousePos)
+        private void DisplayDropLineOrderByDueDate(int newDropIndex, TaskViewModel lastTask, Rect bounds, Point mousePos)
         {
             if (lastTask.Section.Name != ds.Outdated.Name && lastTask.Section.Name != ds.Week.Name &&
                 lastTask.Section.Name != ds.Later.Name && lastTask.Section.Name != ds.Nodate.Name &&
                 lastTask.Section.Name != Utils.GetString("Public_Completed_b"))
             {
-                DrowLineOnMouseItem(newDropIndex, lastTask, bounds, mousePos);
+                DrawLineOnMouseItem(newDropIndex, lastTask, bounds, mousePos);
             }
             else if (lastTask.Section.Name != oldDropSection.Name)
             {
-                DrowLineOnSectionHeader(newDropIndex, lastTask.Section);
+                DrawLineOnSectionHeader(newDropIndex, lastTask.Section);
             }
             else if (lastTask.Section.Name == oldDropSection.Name)
             {
@@ -548,15 +548,15 @@ namespace gartaVia.Views
             }
         }
 
-        private void DisPlayDropLineOrderByTitle(int newDropIndex, TaskViewModel lastTask, Rect bounds, Point mousePos)
+        private void DisplayDropLineOrderByTitle(int newDropIndex, TaskViewModel lastTask, Rect bounds, Point mousePos)
         {
             if (oldDropSection.Name != Utils.GetString("Public_Completed_b") && lastTask.Section.Name == Utils.GetString("Public_Completed_b"))
             {
-                DrowLineOnSectionHeader(newDropIndex, lastTask.Section);
+                DrawLineOnSectionHeader(newDropIndex, lastTask.Section);
             }
             else if (oldDropSection.Name == Utils.GetString("Public_Completed_b") && lastTask.Section.Name != Utils.GetString("Public_Completed_b"))
             {
-                DrowLineOnSectionHeader(newDropIndex, lastTask.Section, "Top");
+                DrawLineOnSectionHeader(newDropIndex, lastTask.Section, "Top");
             }
             else if (oldDropSection.Name == lastTask.Section.Name)
             {
@@ -564,11 +564,11 @@ namespace gartaVia.Views
             }
         }
 
-        private void DisPlayDropLineOrderByPriority(int newDropIndex, TaskViewModel lastTask, Rect bounds, Point mousePos)
+        private void DisplayDropLineOrderByPriority(int newDropIndex, TaskViewModel lastTask, Rect bounds, Point mousePos)
         {
             if (lastTask.Section.Name != oldDropSection.Name)
             {
-                DrowLineOnSectionHeader(newDropIndex, lastTask.Section);
+                DrawLineOnSectionHeader(newDropIndex, lastTask.Section);
             }
             else if (lastTask.Section.Name == oldDropSection.Name)
             {
@@ -580,11 +580,11 @@ namespace gartaVia.Views
             }
         }
 
-        private void DisPlayDropLineOrderByAssignee(int newDropIndex, TaskViewModel lastTask, Rect bounds, Point mousePos)
+        private void DisplayDropLineOrderByAssignee(int newDropIndex, TaskViewModel lastTask, Rect bounds, Point mousePos)
         {
         }
 
-        private void DrowLineOnSectionHeader(int newDropIndex, Section tempSection, string alignment = "Bottom")
+        private void DrawLineOnSectionHeader(int newDropIndex, Section tempSection, string alignment = "Bottom")
         {
             var tempTask = projectData.DisplayListTask.FirstOrDefault(p => p.Section.Name == tempSection.Name);
             if (tempTask != null)

@@ -279,7 +279,7 @@ namespace gartaVia.Views {
               newKeywords.Remove(newKeywords[i--]);
             }
           }
-          selecta(richBox, hithIndexList);
+          HighlightHits(richBox, hithIndexList);
           pointer = pointer.GetNextContextPosition(LogicalDirection.Forward);
         }
         try {
@@ -292,7 +292,7 @@ namespace gartaVia.Views {
       addTaskRichTextBox.TextChanged += addTaskRichTextBox_TextChanged;
     }
 
-    private void selecta(RichTextBox richBox, List<HithIndexModel> hithIndexList) {
+    private void HighlightHits(RichTextBox richBox, List<HithIndexModel> hithIndexList) {
       foreach (var model in hithIndexList) {
         TextRange startSelection = new TextRange(
               model.startTP,

@@ -147,7 +147,7 @@ namespace gartaVia.Views
             this.completedTaskLoader.SetCallback(this);
             Utils.RunOnUIThread(Dispatcher, () =>
             {
-                this.SelecteAllOrInbox();
+                this.SelectAllOrInbox();
             });
         }
 
@@ -161,7 +161,7 @@ namespace gartaVia.Views
             this.eventBus.Post(new SyncEvent(true) { IsQuiet = true }, TimeSpan.Zero);
         }
 
-        private async void SelecteAllOrInbox()
+        private async void SelectAllOrInbox()
         {
             var ss = (ShowStatus)gartaVia.Properties.Settings.Default["SmartListAll"];
             var showAll = ss == ShowStatus.Show;

@@ -161,7 +161,7 @@ namespace gartaVia.Views
 
         private int _lastDropIndex = -1;
 
-        private async void OnDragTaskDroped(string taskId)
+        private async void OnDragTaskDropped(string taskId)
         {
             if (_lastDropIndex != -1)
             {
@@ -245,7 +245,7 @@ namespace gartaVia.Views
         public event EventHandler<ProjectIdentity> ProjectRestored;
         public event EventHandler<string> ProjectDeleted;
         public event EventHandler<string> ProjectClosed;
-        public event EventHandler<string> ProjectCopyed;
+        public event EventHandler<string> ProjectCopied;
         public event EventHandler ProjectDragged;
         public event EventHandler ProjectGroupDragged;
         public event EventHandler ProjectMoveIntoGroup;
@@ -1041,7 +1041,7 @@ namespace gartaVia.Views
             }
             var projectModel = await ProjectCopyManager.Copy(project.id);
             await LoadData();
-            ProjectCopyed?.Invoke(this,projectModel.id);
+            ProjectCopied?.Invoke(this,projectModel.id);
         }
 
         private async void DeleteProjectClick(object sender, RoutedEventArgs e)
@@ -1659,12 +1659,12 @@ namespace gartaVia.Views
 
         private async void DowngradeProject(int index, ProjectGroupModel projectGroup)
         {
-            var adjecentProject = _projectListData[index];
+            var adjacentProject = _projectListData[index];
             var next = _projectListData[index + 1];
-            ListItemViewModel.ProjectToSubProject(adjecentProject);
+            ListItemViewModel.ProjectToSubProject(adjacentProject);
             ListItemViewModel.ProjectToSubProject(next);
 
-            var adjacentProjectModel = await ProjectDao.QueryProjectListDbByIdAsync(adjecentProject.id);
+            var adjacentProjectModel = await ProjectDao.QueryProjectListDbByIdAsync(adjacentProject.id);
             var nextModel = await ProjectDao.QueryProjectListDbByIdAsync(next.id);
             if (adjacentProjectModel != null)
             {
@@ -1777,7 +1777,7 @@ namespace gartaVia.Views
 
         public void OnTaskDropped(object sender, string taskId)
         {
-            OnDragTaskDroped(taskId);
+            OnDragTaskDropped(taskId);
         }
 
         #endregion

@@ -587,7 +587,7 @@ namespace gartaVia.Views
         {
             var showPopup = false;
             await Task.Delay(10);
-            var currentPosition = GetCurrentEdittingPosition();
+            var currentPosition = GetCurrentEditingPosition();
             if (currentPosition >= 0 && currentPosition < GetTitle().Length)
             {
                 switch (GetTitle()[currentPosition].ToString())
@@ -997,10 +997,10 @@ namespace gartaVia.Views
                 var currentText = GetTitle();
                 if (currentText.Length >= 1)
                 {
-                    var charcter = GetCurrentEdittingPosition();
-                    if (charcter >= 0 && charcter < currentText.Length)
+                    var character = GetCurrentEditingPosition();
+                    if (character >= 0 && character < currentText.Length)
                     {
-                        var cur = currentText[charcter];
+                        var cur = currentText[character];
                         if (cur >= 97 && cur <= 122)
                         {
                             return false;
@@ -1012,7 +1012,7 @@ namespace gartaVia.Views
             return true;
         }
 
-        private int GetCurrentEdittingPosition()
+        private int GetCurrentEditingPosition()
         {
             var tpStart = AddTaskRichTextBox.Document.ContentStart;
             var tpEnd = AddTaskRichTextBox.CaretPosition;
@@ -1022,7 +1022,7 @@ namespace gartaVia.Views
 
         private int GetTagPreviousLength()
         {
-            var currentTextIndex = GetCurrentEdittingPosition();
+            var currentTextIndex = GetCurrentEditingPosition();
             var currentText = GetTitle();
             if (currentTextIndex >= 0 && currentTextIndex < currentText.Length)
             {

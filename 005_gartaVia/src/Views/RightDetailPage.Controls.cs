@@ -92,8 +92,8 @@ namespace gartaVia.Views {
         internal ListView taskAttachmentListView;
         internal Grid commentDisplayListPanel;
         internal Grid addCommentGrid;
-        internal Grid detailMultipleSelectdGrid;
-        internal TextBlock detailMultipleSelectdTextBlock;
+        internal Grid detailMultipleSelectedGrid;
+        internal TextBlock detailMultipleSelectedTextBlock;
         internal Grid TaskDetailBottomGrid;
         internal Popup TaskDetailMovePopup;
         internal ListView TaskDetailMovePopupListView;
@@ -319,8 +319,8 @@ namespace gartaVia.Views {
 
             commentDisplayListPanel = new Grid();
             addCommentGrid = new Grid();
-            detailMultipleSelectdGrid = new Grid();
-            detailMultipleSelectdTextBlock = new TextBlock();
+            detailMultipleSelectedGrid = new Grid();
+            detailMultipleSelectedTextBlock = new TextBlock();
 
             TaskDetailBottomGrid = new Grid();
             TaskDetailMovePopup = new Popup();

@@ -249,7 +249,7 @@ namespace gartaVia.Views
                 {
                     this.checkListItems[0].Op = 200;
                 }
-                await taskDetailItem.DeleteTaskDetailtem();
+                await taskDetailItem.DeleteTaskDetailItem();
 
                 try
                 {

@@ -86,7 +86,7 @@ namespace gartaVia.Views
 
         private bool IsMultipleMode()
         {
-            return multipleSelectedList != null && detailMultipleSelectdGrid.Visibility == Visibility.Visible;
+            return multipleSelectedList != null && detailMultipleSelectedGrid.Visibility == Visibility.Visible;
         }
 
         private System.Collections.Generic.List<string> MultipleIds()

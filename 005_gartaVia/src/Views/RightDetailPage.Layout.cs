@@ -38,7 +38,7 @@ namespace gartaVia.Views
             }
             AddTo(taskDetailGrid, taskDetailTopGrid, 0);
             AddTo(taskDetailGrid, attachmentDropGrid, 1);
-            AddTo(taskDetailGrid, detailMultipleSelectdGrid, 1);
+            AddTo(taskDetailGrid, detailMultipleSelectedGrid, 1);
             AddTo(taskDetailGrid, addCommentGrid, 2);
             AddTo(taskDetailGrid, TaskDetailBottomGrid, 3);
 
@@ -261,11 +261,11 @@ namespace gartaVia.Views
             task.Children.Add(commentDisplayListPanel);
             addCommentGrid.Visibility = Visibility.Collapsed;
 
-            detailMultipleSelectdGrid.Visibility = Visibility.Collapsed;
-            detailMultipleSelectdGrid.SetResourceReference(Panel.BackgroundProperty, "PopupBackground");
-            detailMultipleSelectdTextBlock.HorizontalAlignment = HorizontalAlignment.Center;
-            detailMultipleSelectdTextBlock.VerticalAlignment = VerticalAlignment.Center;
-            detailMultipleSelectdGrid.Children.Add(detailMultipleSelectdTextBlock);
+            detailMultipleSelectedGrid.Visibility = Visibility.Collapsed;
+            detailMultipleSelectedGrid.SetResourceReference(Panel.BackgroundProperty, "PopupBackground");
+            detailMultipleSelectedTextBlock.HorizontalAlignment = HorizontalAlignment.Center;
+            detailMultipleSelectedTextBlock.VerticalAlignment = VerticalAlignment.Center;
+            detailMultipleSelectedGrid.Children.Add(detailMultipleSelectedTextBlock);
         }
 
         private void PlaceBottomBar()

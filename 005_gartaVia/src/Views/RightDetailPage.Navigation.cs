@@ -34,8 +34,8 @@ namespace gartaVia.Views
             ChangeIsLoadData(true);
             taskDetailGrid.Visibility = Visibility.Visible;
             multipleSelectedList = taskList;
-            detailMultipleSelectdGrid.Visibility = Visibility.Visible;
-            detailMultipleSelectdTextBlock.Text = string.Format(Utils.GetString("You_Have_Chosen_Tasks"), taskList.Count);
+            detailMultipleSelectedGrid.Visibility = Visibility.Visible;
+            detailMultipleSelectedTextBlock.Text = string.Format(Utils.GetString("You_Have_Chosen_Tasks"), taskList.Count);
             taskDetailCheckBox.Visibility = Visibility.Visible;
             taskDetailCheckBoxPathGrid.Visibility = Visibility.Collapsed;
             TaskDetailAttachmentGrid.Cursor = Cursors.No;
@@ -235,7 +235,7 @@ namespace gartaVia.Views
                     isChanged = false;
                     return;
                 }
-                if (detailMultipleSelectdGrid.Visibility != Visibility.Visible)
+                if (detailMultipleSelectedGrid.Visibility != Visibility.Visible)
                 {
 
                  await new TaskViewModel(reviseTaskModel).UpdateOrInsertTask(true, "", "", "", true);
@@ -264,7 +264,7 @@ namespace gartaVia.Views
         public async Task onNavigate(TaskModel task, bool forceRefresh)
         {
             if (!forceRefresh && reviseTaskModel != null && reviseTaskModel.id == task.id &&
-                taskDetailGrid.Visibility == Visibility.Visible && detailMultipleSelectdGrid.Visibility != Visibility.Visible)
+                taskDetailGrid.Visibility == Visibility.Visible && detailMultipleSelectedGrid.Visibility != Visibility.Visible)
             {
                 return;
             }
@@ -356,7 +356,7 @@ namespace gartaVia.Views
             TryLoadComments(true);
             LoadCurrentProjectName();
             taskDetailGrid.Visibility = Visibility.Visible;
-            detailMultipleSelectdGrid.Visibility = Visibility.Collapsed;
+            detailMultipleSelectedGrid.Visibility = Visibility.Collapsed;
             TaskDetailAttachmentGrid.Cursor = null;
             if (!string.IsNullOrWhiteSpace(taskTitleTextBox.Text))
             {

@@ -97,8 +97,8 @@ namespace gartaVia.Views
                     var foldPath = saveFile.FileName;
                      try {
                         File.Copy(selectAttachment.LocalPath, foldPath, true);
-                     }catch (IOException ioExecption) {
-                        Utils.Toast(ioExecption.Message);
+                     }catch (IOException ioException) {
+                        Utils.Toast(ioException.Message);
                      }
                 }
             }

@@ -198,7 +198,7 @@ namespace gartaVia.Views
         public void HandleEvent(TaskContentChangeEvent completedEvent) {
             Utils.RunOnUIThread(Dispatcher, async () => {
                 //#5351 如果用户正在编辑 那么不跳转
-                if (!IsEditing && detailMultipleSelectdGrid.Visibility != Visibility.Visible && reviseTaskModel != null) {
+                if (!IsEditing && detailMultipleSelectedGrid.Visibility != Visibility.Visible && reviseTaskModel != null) {
                     var newTask = await gartaVia.Dal.TaskDao.QueryTaskListDBByIdAsync(reviseTaskModel.id);
                     if (newTask != null && taskDetailGrid.Visibility == Visibility.Visible) {
                         await onNavigate(newTask, true);

@@ -88,10 +88,10 @@ namespace gartaVia.Views
 
         private void InitData()
         {
-            Utils.RunOnUiThread(Dispatcher, SelecteAllOrInbox);
+            Utils.RunOnUiThread(Dispatcher, SelectAllOrInbox);
         }
 
-        private async void SelecteAllOrInbox()
+        private async void SelectAllOrInbox()
         {
             // Show always opens All. Auto opens All only when at least one task exists, for
             // example a count of 1. Anything else opens Inbox. Because of short-circuiting, the

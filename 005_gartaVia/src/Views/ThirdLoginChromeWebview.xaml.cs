@@ -362,7 +362,7 @@ namespace gartaVia.Views
                 Settings.Default["InServerBoxId"] = user.inboxId;
                 Settings.Default["CheckPoint"] = 0L;
                 Settings.Default.Save();
-                await Utils.CreatInbox();
+                await Utils.CreateInbox();
                 if (App.Window == null)
                 {
                     App.Window = new MainWindow();

@@ -21,7 +21,7 @@ namespace gartaVia.Views.Calendar
         /// <summary>
         /// The left edge of the day column under x.
         /// </summary>
-        public static double CalHorizontolOffset(double x, double columnWidth)
+        public static double CalHorizontalOffset(double x, double columnWidth)
         {
             if (columnWidth <= 0) return TimeLineWidth;
             var column = Math.Min(6, Math.Max(0, Math.Floor((x - TimeLineWidth) / columnWidth)));
@@ -29,7 +29,7 @@ namespace gartaVia.Views.Calendar
         }
 
         /// <summary>
-        /// The day of the column whose left edge is at offset (as CalHorizontolOffset gives it, less
+        /// The day of the column whose left edge is at offset (as CalHorizontalOffset gives it, less
         /// the 2 px the sections take off); null left or right of the seven days.
         /// </summary>
         public static DateTime? TranslateDate(double offset, DateTime startDate, double columnWidth)

@@ -194,7 +194,7 @@ namespace gartaVia.Views.Calendar
         public double GetHorizontalOffset(FrameworkElement element, MouseEventArgs e)
         {
             var x = e.GetPosition(this).X;
-            return GeoHelper.CalHorizontolOffset(x, GeoHelper.GetWeekColumnWidth(ActualWidth, 7)) - 2;
+            return GeoHelper.CalHorizontalOffset(x, GeoHelper.GetWeekColumnWidth(ActualWidth, 7)) - 2;
         }
 
         private void SetupTimeLine()
@@ -238,7 +238,7 @@ namespace gartaVia.Views.Calendar
         private void StartScrollUp()
         {
             _scrollingUp = true;
-            Scroll(true, ScrolUpCompletedHandler);
+            Scroll(true, ScrollUpCompletedHandler);
         }
 
         private void StopScrollUp()
@@ -248,19 +248,19 @@ namespace gartaVia.Views.Calendar
             _startScrollUpTimer.Elapsed -= OnStartScrollElapsed;
         }
 
-        private void ScrolUpCompletedHandler(object sender, EventArgs e)
+        private void ScrollUpCompletedHandler(object sender, EventArgs e)
         {
             _scrolling = false;
             if (_scrollingUp)
             {
-                Scroll(true, ScrolUpCompletedHandler);
+                Scroll(true, ScrollUpCompletedHandler);
             }
         }
 
         public void StartScrollDown()
         {
             _scrollingDown = true;
-            Scroll(false, ScrolDownCompletedHandler);
+            Scroll(false, ScrollDownCompletedHandler);
         }
 
         public void StopScrollDown()
@@ -268,12 +268,12 @@ namespace gartaVia.Views.Calendar
             _scrollingDown = false;
         }
 
-        private void ScrolDownCompletedHandler(object sender, EventArgs e)
+        private void ScrollDownCompletedHandler(object sender, EventArgs e)
         {
             _scrolling = false;
             if (_scrollingDown)
             {
-                Scroll(false, ScrolDownCompletedHandler);
+                Scroll(false, ScrollDownCompletedHandler);
             }
         }
 

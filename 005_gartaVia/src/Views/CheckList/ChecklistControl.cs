@@ -232,7 +232,7 @@ namespace gartaVia.Views.CheckList
         {
             var index = _source.IndexOf(item);
             _source.Remove(item);
-            await item.DeleteTaskDetailtem();
+            await item.DeleteTaskDetailItem();
             await SyncStatusDao.AddModifySyncStatus(TaskId);
             if (_source.Count == 0)
             {

@@ -56,7 +56,7 @@ namespace gartaVia.Views.Config
             // only shown while autostart is on.
             if (!(bool)StartOnWindowsCheckBox.IsChecked) StartToTrayGrid.Visibility = Visibility.Collapsed;
             // Start-to-tray counts as on when the shortcut has any non-blank arguments.
-            StartOnWindowsMiniCheckBox.IsChecked = !string.IsNullOrWhiteSpace(ShortcutUtils.GetShutcutArgs(""));
+            StartOnWindowsMiniCheckBox.IsChecked = !string.IsNullOrWhiteSpace(ShortcutUtils.GetShortcutArgs(""));
             GetLanguageUse();
             InitLunarHolidayPanel();
         }
@@ -235,7 +235,7 @@ namespace gartaVia.Views.Config
             {
                 // If the shortcut cannot be created, the box is unchecked again. A help note then
                 // fades in over 0.3s, stays for 3s, fades out over 0.3s and is collapsed.
-                if (ShortcutUtils.CreatShortCut("") == false)
+                if (ShortcutUtils.CreateShortcut("") == false)
                 {
                     // 用户关掉了提示框的话，要将开机自启关闭
                     ((CheckBox) sender).IsChecked = false;
@@ -266,8 +266,8 @@ namespace gartaVia.Views.Config
                 this.StartToTrayGrid.Visibility = Visibility.Collapsed;
                 // Shortcuts under both names are deleted, so unchecking removes whichever one
                 // exists.
-                ShortcutUtils.DeleteShutCut("", "滴答清单");
-                ShortcutUtils.DeleteShutCut("", "ValvoNix");
+                ShortcutUtils.DeleteShortcut("", "滴答清单");
+                ShortcutUtils.DeleteShortcut("", "ValvoNix");
             }
         }
 
@@ -280,7 +280,7 @@ namespace gartaVia.Views.Config
             {
                 // Start-to-tray is the same shortcut created with the "-hide" argument. Unchecking
                 // it recreates the shortcut without arguments, which keeps autostart on.
-                if (ShortcutUtils.CreatShortCut("", "-hide") == false)
+                if (ShortcutUtils.CreateShortcut("", "-hide") == false)
                 {
                     // 用户关掉了提示框的话，要将开机自启关闭
                     ((CheckBox) sender).IsChecked = false;
@@ -288,7 +288,7 @@ namespace gartaVia.Views.Config
             }
             else
             {
-                if (ShortcutUtils.CreatShortCut("") == false)
+                if (ShortcutUtils.CreateShortcut("") == false)
                 {
                     // 用户关掉了提示框的话，要将开机自启关闭
                     if (sender != null) ((CheckBox) sender).IsChecked = false;

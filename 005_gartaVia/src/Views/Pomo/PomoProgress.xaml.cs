@@ -18,14 +18,14 @@ namespace gartaVia.Views.Pomo
         public PomoProgress()
         {
             InitializeComponent();
-            _pomoTimer.Elapsed += SyncProgess;
+            _pomoTimer.Elapsed += SyncProgress;
         }
 
         private long _pomoDurationInMills;
 
         private DateTime _pomoStartTime = DateTime.Now;
 
-        private void SyncProgess(object sender, System.Timers.ElapsedEventArgs e)
+        private void SyncProgress(object sender, System.Timers.ElapsedEventArgs e)
         {
             Utils.RunOnUiThread(Dispatcher, () =>
             {

@@ -94,15 +94,15 @@ namespace gartaVia.Views.Pomo
 
         private async Task TrySaveAndClose()
         {
-            int.TryParse(EstimatedCount.Text, out int currentEsimatedPomo);
-            if (_originalEstimatedCount != currentEsimatedPomo)
+            int.TryParse(EstimatedCount.Text, out int currentEstimatedPomo);
+            if (_originalEstimatedCount != currentEstimatedPomo)
             {
                 if (this.DataContext != null)
                 {
                     var pomoSummaryModel = this.DataContext as Models.PomodoroSummaryModel;
                     if (pomoSummaryModel != null)
                     {
-                        pomoSummaryModel.estimatedPomo = currentEsimatedPomo;
+                        pomoSummaryModel.estimatedPomo = currentEstimatedPomo;
                         await TaskService.SetTaskEstimatePomo(pomoSummaryModel.taskId, pomoSummaryModel);
                     }
                 }
@@ -134,14 +134,14 @@ namespace gartaVia.Views.Pomo
         {
             var text = EstimatedCount.Text;
             await Task.Delay(300);
-            int.TryParse(text, out int pomoConut);
-            if (pomoConut > 30)
+            int.TryParse(text, out int pomoCount);
+            if (pomoCount > 30)
             {
                 EstimatedCount.Text = "30";
                 EstimatedCount.SelectAll();
             }
 
-            if (pomoConut <= 0)
+            if (pomoCount <= 0)
             {
                 EstimatedCount.Text = "0";
                 EstimatedCount.SelectAll();

@@ -89,7 +89,7 @@ namespace gartaVia.Views.Tag
             }
         }
 
-        public static async Task FixLegarcyTaskTags()
+        public static async Task FixLegacyTaskTags()
         {
             var tasks = await TaskDao.GetAllTaskWithoutDeleted();
             var fixTasks = new System.Collections.Generic.List<TaskModel>();

@@ -66,7 +66,7 @@ namespace gartaVia.Views.Time
             StartTimeInput.SelectedTimeChanged += OnStartTimeSelected;
             DueTimeInput.SelectedTimeChanged += OnDueTimeSelected;
             NotifyChanged();
-            StartTimeInput.FoucusHourText();
+            StartTimeInput.FocusHourText();
         }
 
 

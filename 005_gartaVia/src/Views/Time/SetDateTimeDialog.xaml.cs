@@ -237,7 +237,7 @@ namespace gartaVia.Views.Time
         {
             this.TimePointControl.Visibility = Visibility.Visible;
             this.TimePointControl.ToggleReminderPopup();
-            this.TimePointControl.FoucusHourText();
+            this.TimePointControl.FocusHourText();
 
             // Going from all-day or unset to timed replaces any reminders with the timed defaults
             // and takes the time shown (the next hour) as the start's time.

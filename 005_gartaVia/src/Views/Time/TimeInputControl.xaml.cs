@@ -136,7 +136,7 @@ namespace gartaVia.Views.Time
         }
 
         /// <summary>Focuses the box with its hour selected.</summary>
-        public void FoucusHourText()
+        public void FocusHourText()
         {
             TimeText.Focus();
             var colon = TimeText.Text.IndexOf(':');
