@@ -212,12 +212,12 @@ namespace gartaVia.Views
 
         private void PopupMenuItem_MouseEnter(object sender, MouseEventArgs e)
         {
-            (sender as Grid).Background = (Brush)Utils.FindColorInResource("popup_item_background_hover");
+            (sender as Grid).Background = Utils.FindColorInResource("popup_item_background_hover");
         }
 
         private void PopupMenuItem_MouseLeave(object sender, MouseEventArgs e)
         {
-            (sender as Grid).Background = (Brush)Utils.FindColorInResource("popup_item_background");
+            (sender as Grid).Background = Utils.FindColorInResource("popup_item_background");
         }
     }
 }

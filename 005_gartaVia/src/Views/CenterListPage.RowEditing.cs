@@ -82,12 +82,12 @@ namespace gartaVia.Views {
                     int selectTagNum = direction == Key.Up ? i - 1 : i + 1;
                     if (selectTagNum >= 0 && selectTagNum < tagPopupStackPanel.Children.Count)
                     {
-                        if ((tagPopupStackPanel.Children[i] as TextBox).Foreground == (Brush)Utils.FindColorInResource("color_primary"))
+                        if ((tagPopupStackPanel.Children[i] as TextBox).Foreground == Utils.FindColorInResource("color_primary"))
                         {
                             (tagPopupStackPanel.Children[i] as TextBox).Foreground =
-                                (Brush)Utils.FindColorInResource("text_foreground_primary");
+                                Utils.FindColorInResource("text_foreground_primary");
                             (tagPopupStackPanel.Children[selectTagNum] as TextBox).Foreground =
-                                (Brush)Utils.FindColorInResource("color_primary");
+                                Utils.FindColorInResource("color_primary");
                             TagUtils.ScrollTagItemInView(tagPopupScrollViewer, selectTagNum,
                                 direction == Key.Up ? "UP" : "Down");
                             break;
@@ -367,18 +367,18 @@ namespace gartaVia.Views {
         private void orderGrid_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             Grid selectedItem = new Grid();
-            ((((chooseOrderCustomComboBoxItem.Children[0] as StackPanel).Children[0]) as System.Windows.Shapes.Path).Fill) = (Brush)Utils.FindColorInResource("text_foreground_primary");
-            ((((chooseOrderCustomComboBoxItem.Children[0] as StackPanel).Children[1]) as TextBlock).Foreground) = (Brush)Utils.FindColorInResource("text_foreground_primary");
-            ((((chooseOrderProjectComboBoxItem.Children[0] as StackPanel).Children[0]) as System.Windows.Shapes.Path).Fill) = (Brush)Utils.FindColorInResource("text_foreground_primary");
-            ((((chooseOrderProjectComboBoxItem.Children[0] as StackPanel).Children[1]) as TextBlock).Foreground) = (Brush)Utils.FindColorInResource("text_foreground_primary");
-            ((((chooseOrderDueDateComboBoxItem.Children[0] as StackPanel).Children[0]) as System.Windows.Shapes.Path).Fill) = (Brush)Utils.FindColorInResource("text_foreground_primary");
-            ((((chooseOrderDueDateComboBoxItem.Children[0] as StackPanel).Children[1]) as TextBlock).Foreground) = (Brush)Utils.FindColorInResource("text_foreground_primary");
-            ((((chooseOrderTitleComboBoxItem.Children[0] as StackPanel).Children[0]) as System.Windows.Shapes.Path).Fill) = (Brush)Utils.FindColorInResource("text_foreground_primary");
-            ((((chooseOrderTitleComboBoxItem.Children[0] as StackPanel).Children[1]) as TextBlock).Foreground) = (Brush)Utils.FindColorInResource("text_foreground_primary");
-            ((((chooseOrderPriorityComboBoxItem.Children[0] as StackPanel).Children[0]) as System.Windows.Shapes.Path).Fill) = (Brush)Utils.FindColorInResource("text_foreground_primary");
-            ((((chooseOrderPriorityComboBoxItem.Children[0] as StackPanel).Children[1]) as TextBlock).Foreground) = (Brush)Utils.FindColorInResource("text_foreground_primary");
-            ((((chooseOrderAssignComboBoxItem.Children[0] as StackPanel).Children[0]) as System.Windows.Shapes.Path).Fill) = (Brush)Utils.FindColorInResource("text_foreground_primary");
-            ((((chooseOrderAssignComboBoxItem.Children[0] as StackPanel).Children[1]) as TextBlock).Foreground) = (Brush)Utils.FindColorInResource("text_foreground_primary");
+            ((((chooseOrderCustomComboBoxItem.Children[0] as StackPanel).Children[0]) as System.Windows.Shapes.Path).Fill) = Utils.FindColorInResource("text_foreground_primary");
+            ((((chooseOrderCustomComboBoxItem.Children[0] as StackPanel).Children[1]) as TextBlock).Foreground) = Utils.FindColorInResource("text_foreground_primary");
+            ((((chooseOrderProjectComboBoxItem.Children[0] as StackPanel).Children[0]) as System.Windows.Shapes.Path).Fill) = Utils.FindColorInResource("text_foreground_primary");
+            ((((chooseOrderProjectComboBoxItem.Children[0] as StackPanel).Children[1]) as TextBlock).Foreground) = Utils.FindColorInResource("text_foreground_primary");
+            ((((chooseOrderDueDateComboBoxItem.Children[0] as StackPanel).Children[0]) as System.Windows.Shapes.Path).Fill) = Utils.FindColorInResource("text_foreground_primary");
+            ((((chooseOrderDueDateComboBoxItem.Children[0] as StackPanel).Children[1]) as TextBlock).Foreground) = Utils.FindColorInResource("text_foreground_primary");
+            ((((chooseOrderTitleComboBoxItem.Children[0] as StackPanel).Children[0]) as System.Windows.Shapes.Path).Fill) = Utils.FindColorInResource("text_foreground_primary");
+            ((((chooseOrderTitleComboBoxItem.Children[0] as StackPanel).Children[1]) as TextBlock).Foreground) = Utils.FindColorInResource("text_foreground_primary");
+            ((((chooseOrderPriorityComboBoxItem.Children[0] as StackPanel).Children[0]) as System.Windows.Shapes.Path).Fill) = Utils.FindColorInResource("text_foreground_primary");
+            ((((chooseOrderPriorityComboBoxItem.Children[0] as StackPanel).Children[1]) as TextBlock).Foreground) = Utils.FindColorInResource("text_foreground_primary");
+            ((((chooseOrderAssignComboBoxItem.Children[0] as StackPanel).Children[0]) as System.Windows.Shapes.Path).Fill) = Utils.FindColorInResource("text_foreground_primary");
+            ((((chooseOrderAssignComboBoxItem.Children[0] as StackPanel).Children[1]) as TextBlock).Foreground) = Utils.FindColorInResource("text_foreground_primary");
 
             switch (projectData.SortType)
             {
@@ -406,8 +406,8 @@ namespace gartaVia.Views {
 
             if (selectedItem.Children.Count != 0)
             {
-                ((((selectedItem.Children[0] as StackPanel).Children[0]) as System.Windows.Shapes.Path).Fill) = (Brush)Utils.FindColorInResource("color_primary");
-                ((((selectedItem.Children[0] as StackPanel).Children[1]) as TextBlock).Foreground) = (Brush)Utils.FindColorInResource("color_primary");
+                ((((selectedItem.Children[0] as StackPanel).Children[0]) as System.Windows.Shapes.Path).Fill) = Utils.FindColorInResource("color_primary");
+                ((((selectedItem.Children[0] as StackPanel).Children[1]) as TextBlock).Foreground) = Utils.FindColorInResource("color_primary");
             }
             chooseOrderPopup.IsOpen = !chooseOrderPopup.IsOpen;
         }

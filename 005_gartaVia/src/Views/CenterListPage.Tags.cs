@@ -66,7 +66,7 @@ namespace gartaVia.Views
 
             if (tagPopupStackPanel.Children.Count != 0)
             {
-                (tagPopupStackPanel.Children[0] as System.Windows.Controls.TextBox).Foreground = (Brush)Utils.FindColorInResource("color_primary");
+                (tagPopupStackPanel.Children[0] as System.Windows.Controls.TextBox).Foreground = Utils.FindColorInResource("color_primary");
                 tagPopupScrollViewer.ScrollToTop();
             }
 
@@ -83,7 +83,7 @@ namespace gartaVia.Views
             textBox.MouseLeave += PopupMenuTBItem_MouseLeave;
             textBox.MouseLeftButtonUp += PopupMenuTBItem_MouseLeftButtonUp;
             textBox.Text = name;
-            textBox.Foreground = (Brush)Utils.FindColorInResource("text_foreground_primary");
+            textBox.Foreground = Utils.FindColorInResource("text_foreground_primary");
             return textBox;
         }
 
@@ -93,17 +93,17 @@ namespace gartaVia.Views
             {
                 for (int i = 0; i < tagPopupStackPanel.Children.Count; i++)
                 {
-                    (tagPopupStackPanel.Children[i] as System.Windows.Controls.TextBox).Background = (Brush)Utils.FindColorInResource("popup_item_background");
-                    (tagPopupStackPanel.Children[i] as System.Windows.Controls.TextBox).Foreground = (Brush)Utils.FindColorInResource("text_foreground_primary");
+                    (tagPopupStackPanel.Children[i] as System.Windows.Controls.TextBox).Background = Utils.FindColorInResource("popup_item_background");
+                    (tagPopupStackPanel.Children[i] as System.Windows.Controls.TextBox).Foreground = Utils.FindColorInResource("text_foreground_primary");
                 }
             }
-            (sender as System.Windows.Controls.TextBox).Background = (Brush)Utils.FindColorInResource("popup_item_background_hover");
-            (sender as System.Windows.Controls.TextBox).Foreground = (Brush)Utils.FindColorInResource("color_primary");
+            (sender as System.Windows.Controls.TextBox).Background = Utils.FindColorInResource("popup_item_background_hover");
+            (sender as System.Windows.Controls.TextBox).Foreground = Utils.FindColorInResource("color_primary");
         }
 
         private void PopupMenuTBItem_MouseLeave(object sender, MouseEventArgs e)
         {
-            (sender as System.Windows.Controls.TextBox).Background = (Brush)Utils.FindColorInResource("popup_item_background");
+            (sender as System.Windows.Controls.TextBox).Background = Utils.FindColorInResource("popup_item_background");
         }
 
         private void PopupMenuTBItem_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)

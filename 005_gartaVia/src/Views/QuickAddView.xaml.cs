@@ -499,9 +499,9 @@ namespace gartaVia.Views
                     if (child != null && Equals(child.Foreground, ThemeUtil.FindColorInResource("color_primary")) &&
                         index != TagPopupStackPanel.Children.Count - 1)
                     {
-                        ((TextBox)TagPopupStackPanel.Children[index]).Foreground = (Brush)ThemeUtil.FindColorInResource("text_foreground_primary");
+                        ((TextBox)TagPopupStackPanel.Children[index]).Foreground = ThemeUtil.FindColorInResource("text_foreground_primary");
                         var item = TagPopupStackPanel.Children[index + 1] as TextBox;
-                        if (item != null) item.Foreground = (Brush)ThemeUtil.FindColorInResource("color_primary");
+                        if (item != null) item.Foreground = ThemeUtil.FindColorInResource("color_primary");
                         TagUtils.ScrollTagItemInView(TagPopupScrollViewer, index + 1, "Down");
                         break;
                     }
@@ -518,9 +518,9 @@ namespace gartaVia.Views
                     var child = TagPopupStackPanel.Children[index] as TextBox;
                     if (child != null && Equals(child.Foreground, ThemeUtil.FindColorInResource("color_primary")) && index != 0)
                     {
-                        ((TextBox)TagPopupStackPanel.Children[index]).Foreground = (Brush)ThemeUtil.FindColorInResource("text_foreground_primary");
+                        ((TextBox)TagPopupStackPanel.Children[index]).Foreground = ThemeUtil.FindColorInResource("text_foreground_primary");
                         var item = TagPopupStackPanel.Children[index - 1] as TextBox;
-                        if (item != null) item.Foreground = (Brush)ThemeUtil.FindColorInResource("color_primary");
+                        if (item != null) item.Foreground = ThemeUtil.FindColorInResource("color_primary");
                         TagUtils.ScrollTagItemInView(TagPopupScrollViewer, index - 1, "Up");
                     }
                 }
@@ -532,7 +532,7 @@ namespace gartaVia.Views
             AddTaskRichTextBox.LostFocus -= TaskTextLostFocus;
             AddTaskRichTextBox.LostFocus += TaskTextLostFocus;
             OperationPanel.Visibility = Visibility.Visible;
-            TextBorder.Stroke = (Brush)ThemeUtil.FindColorInResource("color_primary");
+            TextBorder.Stroke = ThemeUtil.FindColorInResource("color_primary");
             if (string.IsNullOrEmpty(GetTitle()) && !string.IsNullOrEmpty(_model.Tag))
             {
                 AddTaskRichTextBox.AppendText(_model.Tag + " ");
@@ -542,7 +542,7 @@ namespace gartaVia.Views
 
         private void TaskTextLostFocus(object sender, RoutedEventArgs e)
         {
-            TextBorder.Stroke = (Brush)ThemeUtil.FindColorInResource("QuickAddViewBorderColor");
+            TextBorder.Stroke = ThemeUtil.FindColorInResource("QuickAddViewBorderColor");
             RefreshHint();
             OperationPanel.Visibility = Visibility.Collapsed;
         }
@@ -683,7 +683,7 @@ namespace gartaVia.Views
                 var item = TagPopupStackPanel.Children[0] as TextBox;
                 if (item != null)
                 {
-                    item.Foreground = (Brush)ThemeUtil.FindColorInResource("color_primary");
+                    item.Foreground = ThemeUtil.FindColorInResource("color_primary");
                 }
 
                 TagPopupScrollViewer.ScrollToTop();
@@ -788,7 +788,7 @@ namespace gartaVia.Views
                 var item = TagPopupStackPanel.Children[0] as TextBox;
                 if (item != null)
                 {
-                    item.Foreground = (Brush)ThemeUtil.FindColorInResource("color_primary");
+                    item.Foreground = ThemeUtil.FindColorInResource("color_primary");
                 }
 
                 TagPopupScrollViewer.ScrollToTop();
@@ -805,7 +805,7 @@ namespace gartaVia.Views
             tagTextBox.MouseLeave += PopupMenuTBItem_MouseLeave;
             tagTextBox.MouseLeftButtonUp += PopupMenuTBItem_MouseLeftButtonUp;
             tagTextBox.Text = name;
-            tagTextBox.Foreground = (Brush)ThemeUtil.FindColorInResource("text_foreground_primary");
+            tagTextBox.Foreground = ThemeUtil.FindColorInResource("text_foreground_primary");
 
             return tagTextBox;
         }
@@ -819,22 +819,22 @@ namespace gartaVia.Views
                     var child = TagPopupStackPanel.Children[index] as TextBox;
                     if (child != null)
                     {
-                        child.Background = (Brush)ThemeUtil.FindColorInResource("popup_item_background");
+                        child.Background = ThemeUtil.FindColorInResource("popup_item_background");
                     }
 
                     var textBox = TagPopupStackPanel.Children[index] as TextBox;
-                    if (textBox != null) textBox.Foreground = (Brush)ThemeUtil.FindColorInResource("text_foreground_primary");
+                    if (textBox != null) textBox.Foreground = ThemeUtil.FindColorInResource("text_foreground_primary");
                 }
             }
 
             var tagTextBox = sender as TextBox;
             if (tagTextBox != null)
             {
-                tagTextBox.Background = (Brush)ThemeUtil.FindColorInResource("popup_item_background_hover");
+                tagTextBox.Background = ThemeUtil.FindColorInResource("popup_item_background_hover");
             }
             
             var item = sender as TextBox;
-            if (item != null) item.Foreground = (Brush)ThemeUtil.FindColorInResource("color_primary");
+            if (item != null) item.Foreground = ThemeUtil.FindColorInResource("color_primary");
         }
 
         private static void PopupMenuTBItem_MouseLeave(object sender, MouseEventArgs e)
@@ -842,7 +842,7 @@ namespace gartaVia.Views
             var tagTextBox = sender as TextBox;
             if (tagTextBox != null)
             {
-                tagTextBox.Background = (Brush)ThemeUtil.FindColorInResource("popup_item_background");
+                tagTextBox.Background = ThemeUtil.FindColorInResource("popup_item_background");
             }
         }
 

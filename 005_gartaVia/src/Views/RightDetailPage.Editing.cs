@@ -391,12 +391,12 @@ namespace gartaVia.Views
 
         private void PopupMenuItem_MouseEnter(object sender, MouseEventArgs e)
         {
-            (sender as Grid).Background = (Brush)Utils.FindColorInResource("popup_item_background_hover");
+            (sender as Grid).Background = Utils.FindColorInResource("popup_item_background_hover");
         }
 
         private void PopupMenuItem_MouseLeave(object sender, MouseEventArgs e)
         {
-            (sender as Grid).Background = (Brush)Utils.FindColorInResource("popup_item_background");
+            (sender as Grid).Background = Utils.FindColorInResource("popup_item_background");
         }
 
         private void chooseDatePopupCalendar_SelectedDatesChanged(object sender, SelectionChangedEventArgs e)
@@ -409,12 +409,12 @@ namespace gartaVia.Views
             if ((sender as Grid).Children[0] is Grid)
             {
                 ((((sender as Grid).Children[0] as Grid).Children[0]) as Path).Fill =
-                    (Brush)Utils.FindColorInResource("icon_fill_hover");
+                    Utils.FindColorInResource("icon_fill_hover");
             }
             else
             {
                 ((sender as Grid).Children[0] as Path).Fill =
-                    (Brush)Utils.FindColorInResource("icon_fill_hover");
+                    Utils.FindColorInResource("icon_fill_hover");
             }
 
         }
@@ -424,12 +424,12 @@ namespace gartaVia.Views
             if ((sender as Grid).Children[0] is Grid)
             {
                 ((((sender as Grid).Children[0] as Grid).Children[0]) as Path).Fill =
-                    (Brush)Utils.FindColorInResource("icon_fill");
+                    Utils.FindColorInResource("icon_fill");
             }
             else
             {
                 ((sender as Grid).Children[0] as Path).Fill =
-                    (Brush)Utils.FindColorInResource("icon_fill");
+                    Utils.FindColorInResource("icon_fill");
             }
         }
 
