@@ -512,8 +512,7 @@ namespace gartaVia.Views
         /// <param name="e"></param>
         private async void TaskListItemGrid_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            TaskViewModel task = null;
-            task = ((TaskViewModel)taskListView.SelectedItem);
+            var task = (TaskViewModel)taskListView.SelectedItem;
             if (task != null && task.DropLineVisibility != "Visible")
             {
                 //标签下的任务收起  
