@@ -14,8 +14,8 @@ namespace ValvoNix.Tests
         private static string[] Keys(string file)
         {
             var dir = new DirectoryInfo(AppContext.BaseDirectory);
-            while (!Directory.Exists(Path.Combine(dir.FullName, "005_gartaVia"))) dir = dir.Parent;
-            var path = Path.Combine(dir.FullName, "005_gartaVia", "src", "Resource", file);
+            while (!Directory.Exists(Path.Combine(dir.FullName, "gartaVia"))) dir = dir.Parent;
+            var path = Path.Combine(dir.FullName, "gartaVia", "src", "Resource", file);
             return XDocument.Load(path).Root.Elements()
                 .Select(e => (string)e.Attribute(XName.Get("Key", "http://schemas.microsoft.com/winfx/2006/xaml"))).ToArray();
         }
