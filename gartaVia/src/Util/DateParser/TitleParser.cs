@@ -194,12 +194,7 @@ namespace gartaVia.Util.DateParser
                         {
                             var monthDay = translateNum(repeatMatcher.Groups[1].Value);
                             recurrencePattern.ByMonthDay = new List<int>(new[] { monthDay });
-                            cal = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1);
-                            if (monthDay > DateTime.DaysInMonth(cal.Year, cal.Month))
-                            {
-                                cal = cal.AddMonths(1);
-                            }
-                            cal = new DateTime(cal.Year, cal.Month, monthDay);
+                            cal = DayOfMonthOrNext(DateTime.Now, monthDay);
                             if (cal < DateTime.Now.Date)
                             { // if cal is before today, repeat start adding next month
                                 cal = cal.AddMonths(1);
@@ -1061,6 +1056,18 @@ namespace gartaVia.Util.DateParser
             return cal.Month;
         }
 
+        /// <summary>
+        /// The given day in the month of the given date, or in the next month when that one is too short for it.
+        /// </summary>
+        private static DateTime DayOfMonthOrNext(DateTime month, int day)
+        {
+            if (day > DateTime.DaysInMonth(month.Year, month.Month))
+            {
+                month = month.AddMonths(1);
+            }
+            return new DateTime(month.Year, month.Month, day);
+        }
+
         private static int setDayOfMonth(string day, DateTime cal)
         {
             if (string.IsNullOrWhiteSpace(day))
@@ -1129,11 +1136,7 @@ namespace gartaVia.Util.DateParser
                     else if (!string.IsNullOrWhiteSpace(matcher.Groups[3].Value))
                     {
                         var day = setDayOfMonth(matcher.Groups[3].Value, cal);
-                        if (day > DateTime.DaysInMonth(cal.Year, cal.Month))
-                        {
-                            cal = cal.AddMonths(1);
-                        }
-                        cal = new DateTime(cal.Year, cal.Month, day); // 必须加，清理后面多余的数据时分秒，否则影响判断是否要+1月
+                        cal = DayOfMonthOrNext(cal, day); // 必须加，清理后面多余的数据时分秒，否则影响判断是否要+1月
                         var month = setMonth(null, cal);
                         cal = new DateTime(cal.Year, month, day);
                         var year = setYear(null, cal);
@@ -1796,12 +1799,7 @@ namespace gartaVia.Util.DateParser
                         else if ("第".Equals(matcher.Groups[5].Value) && !string.IsNullOrWhiteSpace(matcher.Groups[6].Value) && !string.IsNullOrWhiteSpace(matcher.Groups[7].Value))
                         { // 处理 第六天
                             recurrencePattern.ByMonthDay = new List<int>(new[] { translateNum(matcher.Groups[6].Value) });
-                            result = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1);
-                            if (translateNum(matcher.Groups[6].Value) > DateTime.DaysInMonth(result.Value.Year, result.Value.Month))
-                            {
-                                result = result.Value.AddMonths(1);
-                            }
-                            result = new DateTime(result.Value.Year, result.Value.Month, translateNum(matcher.Groups[6].Value));
+                            result = DayOfMonthOrNext(DateTime.Now, translateNum(matcher.Groups[6].Value));
                             if (result < DateTime.Now.Date)
                             { // 如果每月6号，而当前时间是7号，则设置下一个月的6号
                                 result = result.Value.AddMonths(1);
@@ -1810,12 +1808,7 @@ namespace gartaVia.Util.DateParser
                         else if (!string.IsNullOrEmpty(matcher.Groups[6].Value))
                         {
                             recurrencePattern.ByMonthDay = new List<int>(new[] { translateNum(matcher.Groups[6].Value) });
-                            result = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1);
-                            if (translateNum(matcher.Groups[6].Value) > DateTime.DaysInMonth(result.Value.Year, result.Value.Month))
-                            {
-                                result = result.Value.AddMonths(1);
-                            }
-                            result = new DateTime(result.Value.Year, result.Value.Month, translateNum(matcher.Groups[6].Value));
+                            result = DayOfMonthOrNext(DateTime.Now, translateNum(matcher.Groups[6].Value));
                             if (result < DateTime.Now.Date)
                             {
                                 result = result.Value.AddMonths(1);
