@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -194,7 +195,7 @@ namespace gartaVia.Views
         /// <param name="selectedProject"></param>
         /// <param name="isNewProject"></param>
         /// <param name="hideDetailPage"></param>
-        public async void OnProjectSelected(ProjectIdentity selectedProject, bool isNewProject = false, bool hideDetailPage = true)
+        public async Task OnProjectSelected(ProjectIdentity selectedProject, bool isNewProject = false, bool hideDetailPage = true)
         {
             //清空防止影响选中状态
             this.isChooseDate = false;
@@ -463,13 +464,13 @@ namespace gartaVia.Views
         [EventBus.EventSubscriber]
         public void HandleEvent(RefreshListEvent refreshEvent)
         {
-            Utils.RunOnUIThread(Dispatcher, () =>
+            Utils.RunOnUIThread(Dispatcher, async () =>
             {
                 if (refreshEvent.ForeceRefresh)
                 {
                     _lastSelectedProject = this.projectIdentity;
                     taskListView.SelectionChanged -= this.taskListView_SelectionChanged;
-                    this.OnProjectSelected(this.projectIdentity, false, false);
+                    await this.OnProjectSelected(this.projectIdentity, false, false);
                     taskListView.SelectionChanged += this.taskListView_SelectionChanged;
                 }
                 else

@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using gartaVia.Util;
 
 namespace gartaVia.Views
@@ -13,7 +14,7 @@ namespace gartaVia.Views
         /// </summary>
         public interface ProjectSelectedCallback
         {
-            void OnProjectSelected(ProjectIdentity selectedProject, bool isNewProject = false, bool hideDetailPage = true);
+            Task OnProjectSelected(ProjectIdentity selectedProject, bool isNewProject = false, bool hideDetailPage = true);
         }
 
         /// <summary>
