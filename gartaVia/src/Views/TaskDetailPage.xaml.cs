@@ -227,7 +227,7 @@ namespace gartaVia.Views
 
             if (!string.IsNullOrEmpty(_task.Assignee) && _task.Assignee != "-1")
             {
-                var avatarUrl = await AvatarHelper.GetAvatarUrl(_task.Assignee, project.id);
+                var avatarUrl = await AvatarHelper.GetAvatarUrl(_task.Assignee, _task.ProjectId);
                 if (!string.IsNullOrEmpty(avatarUrl))
                 {
                     AvatarImage.ImageSource = Utils.GetImage(avatarUrl);
