@@ -631,10 +631,11 @@ namespace gartaVia.Views
 
         private async Task NotifyBatchChanged()
         {
+            var changedTaskIds = _selectedTaskIds;
             _selectedTaskIds = null;
             BatchTaskGrid.Visibility = Visibility.Collapsed;
             TaskDetailGrid.Visibility = Visibility.Collapsed;
-            TaskBatchChanged?.Invoke(this, _selectedTaskIds);
+            TaskBatchChanged?.Invoke(this, changedTaskIds);
         }
 
         private bool IsInBatchMode()
