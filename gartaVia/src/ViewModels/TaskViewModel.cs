@@ -464,7 +464,8 @@ namespace gartaVia.ViewModels
                     newTask.id = Utils.GetGuid();
                 }
                 else newTask.id = id;
-                newTask.assignee = originalTask != null ? originalTask.assignee : null;
+                newTask.assignee = string.IsNullOrWhiteSpace(Assignee) ? (originalTask != null ? originalTask.assignee : null) : Assignee;
+                newTask.etag = originalTask != null ? originalTask.etag : null;
                 newTask.content = Content;
                 newTask.sortOrder = sortOrder;
                 newTask.desc = Desc;
